@@ -1,0 +1,117 @@
+using System;
+using System.Drawing;
+
+namespace Device
+{
+    /// <summary>
+    /// Data for one row of FileListView. DrawItemText may shorten Name in place and add "...", so
+    /// Name can differ from the value first assigned.
+    /// </summary>
+    public class FileListItem
+    {
+        private string name;
+        public string Name
+        {
+            get
+            {
+                return name;
+            }
+            set
+            {
+                name = value;
+            }
+        }
+
+        private string subtitle;
+        public string Subtitle
+        {
+            get
+            {
+                return subtitle;
+            }
+            set
+            {
+                subtitle = value;
+            }
+        }
+
+        private string tag;
+        public string Tag
+        {
+            get
+            {
+                return tag;
+            }
+            set
+            {
+                tag = value;
+            }
+        }
+
+        private Bitmap bitmap = null;
+
+        private nint iconHandle = IntPtr.Zero;
+
+        private nint handle = IntPtr.Zero;
+
+        /// <summary>
+        /// Zero-based. Numbered mode shows Rank + 1, and NumberWidth sizes the number column from
+        /// the last item's Rank.
+        /// </summary>
+        private int rank = 0;
+        public int Rank
+        {
+            get
+            {
+                return rank;
+            }
+            set
+            {
+                rank = value;
+            }
+        }
+
+        /// <summary>
+        /// Selected items are drawn in the bold font.
+        /// </summary>
+        private bool selected = false;
+        public bool Selected
+        {
+            get
+            {
+                return selected;
+            }
+            set
+            {
+                selected = value;
+            }
+        }
+
+        /// <summary>
+        /// When this is non-zero, DrawItemIcon draws it and ignores IconHandle.
+        /// </summary>
+        public nint Handle
+        {
+            get
+            {
+                return handle;
+            }
+            set
+            {
+                handle = value;
+            }
+        }
+
+        public nint IconHandle
+        {
+            get
+            {
+                return iconHandle;
+            }
+            set
+            {
+                iconHandle = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,430 @@
+#region Using directives
+
+using System;
+using System.Runtime.InteropServices;
+
+#endregion
+
+namespace JalviBex.Mobile.AntiVirus
+{
+    /// <summary>
+    /// Message-only window that receives the engine's real-time notifications and runs manual
+    /// scans. Context is nulled by Close, after which messages, timer ticks and new scans do
+    /// nothing.
+    /// </summary>
+    public class ScannerWindow : Microsoft.WindowsCE.Forms.MessageWindow, IScanService
+    {
+        /// <summary>
+        /// Files carrying any of these attribute bits are skipped during a manual scan, along with
+        /// directories.
+        /// </summary>
+        private const uint RomFileAttributes = 0x2040;
+
+        /// <summary>
+        /// Window message numbers the engine posts to this window's handle; they must match the
+        /// values the engine uses.
+        /// </summary>
+        private const int WM_FLSHIELD_SCAN = 7277;
+        private const int WM_FLSHIELD_LIVE_UPDATE = 7278;
+        private const int WM_FLSHIELD_INVALIDATE = 7279;
+        private const int WM_FLSHIELD_STOP_LIVE_UPDATE = 7280;
+        private const int WM_FLSHIELD_START_LIVE_UPDATE = 7281;
+        private const int WM_FLSHIELD_INFECT = 7282;
+
+        private System.Windows.Forms.Timer liveUpdateTimer;
+        private ScanEngine2 context;
+        private bool engineStarted;
+        private ScanEventArgs scanEventArgs;
+        private bool scanInProgress;
+        private bool cancelRequested;
+        private bool cancelSilently;
+        private bool scanPerformed;
+        private A.EventNotifier notifier;
+
+        public event EventHandler ManualScanFinished;
+
+        public bool RealTimeScanningEnabled
+        {
+            // False whenever the engine is not started, so callers never reach the engine state
+            // through a null context.
+            get { return IsInitialized() && context.B().B(); }
+            set
+            {
+                // Setting is silently ignored until the engine has started.
+                if (IsInitialized())
+                    ScanEngine.A(value);
+            }
+        }
+
+        public ScannerWindow(HostContext host)
+        {
+            liveUpdateTimer = new System.Windows.Forms.Timer();
+            engineStarted = false;
+            scanEventArgs = new ScanEventArgs();
+            scanInProgress = false;
+
+            cancelRequested = false;
+            cancelSilently = false;
+            scanPerformed = false;
+            notifier = new A.EventNotifier();
+
+            context = host;
+            liveUpdateTimer.Tick += new EventHandler(OnLiveUpdateTimerTick);
+            // The engine is started with this window's handle, so the messages handled in WndProc
+            // arrive here.
+            int i = ScanEngine.A(Hwnd, host.B().b(), host.B().C());
+            switch (i)
+            {
+                case 0:
+                    ScanEngine.A(host.B().B());
+                    engineStarted = true;
+                    break;
+                // Result 4 is logged as an activity instead of thrown, leaving the window usable
+                // but uninitialized; a later UpdateDatabase can still start the engine.
+                case 4:
+                    engineStarted = false;
+                    host.b().A(DateTime.Now, ActivityKind.G, null);
+                    break;
+                default:
+                    engineStarted = false;
+                    // Any other result aborts construction, with the code formatted into the
+                    // message.
+                    throw new Exception(string.Format(Device.Resources.A("M.Error.StartingAvFailed"), i));
+            }
+        }
+
+        public void Close()
+        {
+            // A running scan is cancelled silently first so no finished status is reported to the
+            // handler while shutting down.
+            if (scanInProgress)
+                CancelScan(true);
+            // Taken under the same lock as Scan, so context is not cleared while a scan holds it.
+            lock (this)
+            {
+                context = null;
+                if (engineStarted)
+                {
+                    // Some errors like e.g. failure to stop RtS may occur in a case system has been hunged.
+                    // Catch any exceptions so that the call exits gracefully.
+                    try { ScanEngine.A(); }
+                    catch { }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns true only when the database was installed, or when the engine was started from
+        /// it. Failures are logged and reported as false rather than thrown.
+        /// </summary>
+        public bool UpdateDatabase(string updateFile, string firstValue, string secondValue)
+        {
+            if (context == null) return false;
+
+            int err = -1;
+            try
+            {
+                // With the engine not running, the update file is copied over the local database
+                // and the engine is started from it instead of updated in place.
+                if (!engineStarted)
+                {
+                    //init, don't use UpdateDatabase()
+                    string s = AppPaths.B() + "\\fsavppc.dat";
+                    uint at = c.NativeFileApi.us(s);
+                    // The read-only bit is cleared first, since the copy would fail on a read-only
+                    // target.
+                    if ((at & 1) != 0)
+                    {
+                        at &= 0xFFFFFFFE;  //0xFFFFFFFF - FileAttributes.ReadOnly
+                        c.NativeFileApi.hq(s, at);
+                    }
+                    System.IO.File.Copy(updateFile, s, true);
+
+                    err = ScanEngine.A(Hwnd, firstValue, secondValue);
+                    switch (err)
+                    {
+                        case 0:
+                            ScanEngine.A(context.B().B());
+                            engineStarted = true;
+                            return true;
+                        case 4:
+                            context.b().A(DateTime.Now, ActivityKind.G, null);
+                            return false;
+                        // Thrown only to reach the catch below, which logs the error code.
+                        default: throw new Exception();
+                    }
+                }
+                err = ScanEngine.A(updateFile, firstValue, secondValue);
+                switch (err)
+                {
+                    case 0: return true;
+                    case 4:
+                        context.b().A(DateTime.Now, ActivityKind.D, null);
+                        return false;
+                    default: context.b().A(DateTime.Now, ActivityKind.ERROR, new string[] { err.ToString() }); return false;
+                }
+            }
+            catch (Exception) { context.b().A(DateTime.Now, ActivityKind.ERROR, new string[] { err.ToString() }); };
+            return false;
+        }
+
+        public bool Scan(string path, bool recursive, EventHandler handler)
+        {
+            lock (this)
+            {
+                if (context == null)
+                    return false;
+                try
+                {
+                    // Set before the initialization check so Close sees a scan as in progress for
+                    // the whole locked call.
+                    scanInProgress = true;
+                    if (!IsInitialized())
+                        return false;
+                    cancelRequested = false;
+                    cancelSilently = false;
+                    // Clears any cancel flag left in the engine by an earlier CancelScan.
+                    ScanEngine.a(false);
+                    ScanDirectoryTree(path, recursive, handler);
+                    if (cancelRequested)
+                    {
+                        // Only a visible cancel sends the finished status; a silent one, as from
+                        // Close, stays quiet.
+                        if (!cancelSilently)
+                        {
+                            scanEventArgs.SetStatus(ScanStatus.atFinished);
+                            handler("", scanEventArgs);
+                        }
+                    }
+                    else
+                        scanPerformed = true;
+                    return true;
+                }
+                finally
+                {
+                    // Raised on every exit, including early returns and exceptions.
+                    if (ManualScanFinished != null)
+                        notifier.A(ManualScanFinished);
+                    scanInProgress = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Not locked, so it can run while Scan holds the lock. It only sets flags that the scan
+        /// loop polls between files and directories.
+        /// </summary>
+        public void CancelScan(bool silent)
+        {
+            if (context != null)
+            {
+                cancelRequested = true;
+                cancelSilently = silent;
+                ScanEngine.a(true);
+            }
+        }
+
+        public bool IsInitialized()
+        {
+            return context != null && engineStarted;
+        }
+
+        public bool IsScanPerformed()
+        {
+            return scanPerformed;
+        }
+
+        protected override void WndProc(ref Microsoft.WindowsCE.Forms.Message m)
+        {
+            if (context == null)
+            {
+                base.WndProc(ref m);
+                return;
+            }
+
+            uint FlShieldNumFiles;
+            uint FlShieldNumInfectedFiles;
+            switch (m.Msg)
+            {
+                case WM_FLSHIELD_SCAN:
+                    // Both parameters carry counts. Through ToInt32 the conversion to uint keeps
+                    // the bit pattern.
+                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
+                    FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
+                    context.D().A(FlShieldNumFiles, FlShieldNumInfectedFiles);
+                    context.b().A(DateTime.Now, ActivityKind.a, null);
+                    break;
+                case WM_FLSHIELD_LIVE_UPDATE:
+                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
+                    FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
+                    context.D().A(FlShieldNumFiles, FlShieldNumInfectedFiles);
+                    break;
+                case WM_FLSHIELD_INVALIDATE:
+                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
+                    string[] TempLogParams = { FlShieldNumFiles.ToString() };
+                    context.b().A(DateTime.Now, ActivityKind.B, TempLogParams);
+                    break;
+                case WM_FLSHIELD_INFECT:
+                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
+                    context.D().A(FlShieldNumFiles);
+                    break;
+                case WM_FLSHIELD_STOP_LIVE_UPDATE:
+                    // A stop that arrives with no pending timer is logged. Otherwise it just
+                    // cancels the pending tick.
+                    if (!liveUpdateTimer.Enabled)
+                        context.b().A(DateTime.Now, ActivityKind.e, null);
+                    else
+                        liveUpdateTimer.Enabled = false;
+                    break;
+                case WM_FLSHIELD_START_LIVE_UPDATE:
+                    // The update is handled one second after the start message, on the timer's
+                    // tick.
+                    liveUpdateTimer.Interval = 1000;
+                    liveUpdateTimer.Enabled = true;
+                    break;
+            }
+            base.WndProc(ref m);
+        }
+
+        private void OnLiveUpdateTimerTick(object sender, EventArgs e)
+        {
+            if (context == null)
+            {
+                liveUpdateTimer.Enabled = false;
+                return;
+            }
+            int i = context.D().A();
+            context.D().wc();
+            // Logged only when the value read from context.D() changes across wc().
+            if (context.D().A() != i)
+                context.b().A(DateTime.Now, ActivityKind.F, null);
+            // One-shot: the timer is disabled after each tick.
+            liveUpdateTimer.Enabled = false;
+        }
+
+        private bool ScanDirectoryTree(string directory, bool recursive, EventHandler handler)
+        {
+            if (cancelRequested)
+                return false;
+            if (!directory.EndsWith("\\"))
+                directory += "\\";
+            if (!ScanDirectoryFiles(directory, handler))
+                return false;
+            if (recursive)
+                try
+                {
+                    // Subdirectories that cannot be listed are skipped silently. The enumeration
+                    // stops at the first subtree that reports cancellation.
+                    string[] ds = System.IO.Directory.GetDirectories(directory);
+                    foreach (string s in ds)
+                        if (!ScanDirectoryTree(s, recursive, handler))
+                            return false;
+                }
+                catch { }
+            return !cancelRequested;
+        }
+
+        private bool ScanDirectoryFiles(string directory, EventHandler handler)
+        {
+            if (!directory.EndsWith("\\"))
+                directory += "\\";
+
+            // Buffer for the native find-data record plus 520 bytes of name and a 2-byte
+            // terminator. Attributes are read at offset 0 and the name at offset 40, as UTF-16
+            // text.
+            byte[] findData = new byte[Marshal.SizeOf(typeof(c.NativeFileApi.NativeFindData)) + 520 + 2];
+            IntPtr findHandle = c.NativeFileApi.hq(directory + "*.*", findData);
+            if (findHandle != c.NativeFileApi.hp)
+            {
+                try
+                {
+                    do
+                    {
+                        uint attributes = BitConverter.ToUInt32(findData, 0);
+                        string name = System.Text.Encoding.Unicode.GetString(findData, 40, 520);
+                        // The name is cut at its first null character.
+                        int j = name.IndexOf('\0');
+                        name = directory + name.Substring(0, j);
+                        if ((attributes & (uint)System.IO.FileAttributes.Directory) == 0 && (attributes & RomFileAttributes) == 0)
+                            if (!ScanFile(name, handler))
+                                return false;
+                    }
+                    while (c.NativeFileApi.hq(findHandle, findData));
+                }
+                finally { c.NativeFileApi.ut(findHandle); }
+            }
+            return !cancelRequested;
+        }
+
+        private bool ScanFile(string path, EventHandler handler)
+        {
+            if (cancelRequested)
+                return false;
+            scanEventArgs.SetStatus(ScanStatus.atStarted);
+            // The handler is told about each file before it is scanned, and it may cancel from
+            // inside this call.
+            handler(path, scanEventArgs);
+            if (cancelRequested)
+                return false;
+
+            uint firstCount;
+            uint secondCount;
+            ScanEngine.ScanOutcome outcome = (ScanEngine.ScanOutcome)ScanEngine.A(path, out firstCount, out secondCount);
+            if (cancelRequested)
+                return false;
+
+            switch (outcome)
+            {
+                case ScanEngine.ScanOutcome.A:
+                    // Outcome A with a first count of zero gets its own status; otherwise both
+                    // counts are passed on to context.D().
+                    if (firstCount == 0)
+                        scanEventArgs.SetStatus(ScanStatus.F_File);
+                    else
+                    {
+                        scanEventArgs.SetStatus(ScanStatus.F);
+                        context.D().A(firstCount, secondCount);
+                    }
+                    break;
+                case ScanEngine.ScanOutcome.B:
+                    scanEventArgs.SetStatus(ScanStatus.F_UnableToScan);
+                    break;
+                case ScanEngine.ScanOutcome.a:
+                    // This outcome ends the whole scan without a final handler call for the file.
+                    return false;
+            }
+
+            // No status is sent for a file when cancel arrived during its scan.
+            if (!cancelRequested)
+                handler(path, scanEventArgs);
+
+            return !cancelRequested;
+        }
+    }
+
+    public class ScanEventArgs : EventArgs
+    {
+        private ScanStatus status;
+
+        public ScanStatus GetStatus()
+        {
+            return status;
+        }
+        public void SetStatus(ScanStatus status)
+        {
+            this.status = status;
+        }
+
+        /// <summary>
+        /// A new instance starts out with the atStarted status.
+        /// </summary>
+        public ScanEventArgs()
+        {
+            status = ScanStatus.atStarted;
+        }
+        public ScanEventArgs(ScanStatus status)
+        {
+            this.status = status;
+        }
+    }
+}

@@ -1,0 +1,42 @@
+namespace JalviBex.Mobile.AntiVirus
+{
+	using Microsoft.WindowsCE.Forms;
+	using Device;
+	
+	/// <summary>
+	/// Our message filtering and handling class.
+	/// </summary>
+	public class MessageWindow2 : MessageFilter
+	{
+        private ScanEngine2 mainDialog;
+		
+        public MessageWindow2(ScanEngine2 pd)
+		{
+		    this.mainDialog = pd;
+		}
+		/// <summary>
+		/// This is our notification or message delivery window process.
+		/// </summary>
+		/// <param name="m">windows message</param>
+		/// <returns>whether the message was handled</returns>
+
+		public bool ProcessMessage(ref Microsoft.WindowsCE.Forms.Message m)
+		{
+			int msg = m.Msg;
+            switch(msg)
+            { 
+                // Hot key messages are passed to the engine, and its result decides whether they
+                // count as handled.
+                case 786:
+                    return this.mainDialog.HandleHotKey(ref m);
+				case 0x3FF:
+					break;
+				// This message brings the main window forward.
+				case 0x8001:
+    			    this.mainDialog.ShowMainWindow();
+    			    return true;
+			}
+			return false;
+		}
+	}
+}

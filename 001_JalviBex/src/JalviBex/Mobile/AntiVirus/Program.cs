@@ -1,0 +1,109 @@
+namespace JalviBex.Mobile.AntiVirus
+{
+  using System;
+  using System.Windows.Forms;
+	using System.IO;
+  using System.Reflection;
+  using System.Resources;
+	using System.Runtime.InteropServices;
+
+	public class Program
+	{
+		/// <summary>
+		/// Presence of this file means the pending reboot has not happened yet, so the registry
+		/// Reboot flag is kept.
+		/// </summary>
+		private const string RebootMarkerFile = "\\Windows\\FilesToBeDeleted\\fsavreboot";
+
+		private static void Main(string[] args)
+		{
+			// The loop runs up to five times, one first try and four retries, until one start gets
+			// past Initialize.
+			int retries = 4;
+			bool started = false;
+			int remaining;
+			do
+			{
+				IntPtr mutex = IntPtr.Zero;
+				string errorMessage = null;
+				try
+				{
+					mutex = c.NativeFileApi.hq(IntPtr.Zero, false, false, "8E4DFA1513074922B3480E2DE078FAD1");
+					// Error 183 means the named mutex already exists, so another instance is
+					// running and this one exits quietly.
+					if (Marshal.GetLastWin32Error() == 183)
+					{
+						break;
+					}
+					bool shouldRun = Initialize(args);
+					started = true;
+					if (shouldRun)
+					{
+						global::Device.MessagePump.RunWithForm(new a());
+					}
+				}
+				catch(OutOfMemoryException)
+				{
+          errorMessage = global::Device.Resources.A("M.Error.NotEnoughMemoryToCompleteTheOperation");
+				}
+        catch(Exception exception)
+        {
+          errorMessage = exception.Message;
+        }
+        catch
+        {
+					errorMessage = "Application terminated abnormally";
+				}
+				finally
+				{
+					// Errors show only once Initialize has returned or on the last try; earlier
+					// failures retry silently.
+					if (errorMessage != null && (started || retries == 0))
+					{
+            MessageBox.Show(errorMessage, global::Device.Resources.A("ApplicationTitle"));
+					}
+					// The mutex handle is released on every pass, so a failed try does not block
+					// the next one.
+					c.NativeFileApi.a(mutex);
+				}
+				if (started)
+				{
+					break;
+				}
+				remaining = retries - 1;
+				retries = remaining;
+			}
+			while (remaining >= 0);
+		}
+
+		private static bool Initialize(string[] args)
+		{
+      ResourceManager resourceManager = new ResourceManager("JalviBex.Mobile.AntiVirus.Resource.Common.strings", System.Reflection.Assembly.GetExecutingAssembly());
+			global::Device.Resources.A(resourceManager);
+			
+			uint rebootFlag = 0;            
+			// A Reboot flag of 1 with the marker file gone means the reboot happened, so the flag
+			// is removed.
+			if (global::Device.i.A(global::Device.i.B, HostContext.P(), "Reboot", ref rebootFlag) && rebootFlag == 1 && !File.Exists(RebootMarkerFile))
+			{
+				global::Device.i.A(global::Device.i.B, HostContext.P(), "Reboot");
+				global::Device.i.A(global::Device.i.B);
+			}
+			
+			// When this check fails Main starts no form, yet counts the start and does not retry.
+			if (!HostContext.vp())
+			{
+				return false;
+			}
+
+			j defaultSettings = new F1();
+			HostContext context = new HostContext(args, defaultSettings);
+			global::Device.MessagePump.AddMessageFilter(new MessageWindow2(context));
+			return true;
+    }
+
+		private Program()
+		{
+		}
+	}
+}
