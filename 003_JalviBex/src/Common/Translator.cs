@@ -3,12 +3,12 @@ using System.Resources;
 using System.Windows.Forms;
 using System.Text;
 
-namespace JalviBex.Common
+namespace Device
 {
 	/// <summary>
 	/// Translates control and menu texts with string resources.
 	/// </summary>
-	public class Translator
+	public class Resources
 	{
 		private static ResourceManager m_resourceManager;
 
@@ -109,14 +109,14 @@ namespace JalviBex.Common
 					if( mi.MenuItems.Count > 0 )
 					{
 						// Recursive call
-						Translator.Translate( baseResourceName, mi );
+						Resources.Translate( baseResourceName, mi );
 					}
 				}
 			}
 		}
 
     //disallow construction
-    private Translator()
+    private Resources()
     {
     }
 
