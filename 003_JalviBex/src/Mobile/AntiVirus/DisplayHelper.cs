@@ -7,7 +7,7 @@ namespace JalviBex.Mobile.AntiVirus
   /// Helper class used for stuff between different dialog
   /// in UI plugin
   /// </summary>
-  public class JalviBexLogo
+  public class DisplayHelper
   {
 
     /// <summary>
@@ -26,7 +26,7 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     /// <param name="g">Graphics object on which the title bar is drawn</param>
     /// <param name="formTitle">Title text</param>
-    public static void Draw( Graphics g, string formTitle )
+    public static void DrawTitle( Graphics g, string formTitle )
     {
       // The brush is created outside the using blocks and serves only the title text.
       Brush brush = new SolidBrush( Color.Black );
