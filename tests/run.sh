@@ -9,12 +9,16 @@ OUT="$PWD/build/${LANE:+lane-$LANE/}Tests"
 PKGS="${NUGET_PACKAGES:-$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')}"
 RUNNER="${PKGS%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 XML="$OUT/TestResults.xml"
+# The coredll stand-in answers Program Files with this folder outside the device (FileNameProvider.PluginFolderPath).
+export DEVICE_PROGRAM_FILES="$OUT/ProgramFiles"
+rm -rf "$DEVICE_PROGRAM_FILES"; mkdir -p "$DEVICE_PROGRAM_FILES"
 rm -f "$XML"
 cd "$OUT" && MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" \
 	mono "$RUNNER" JalviBex.Tests.dll -parallel none -noshadow -xml "$XML"
 RC=$?
 attr() { sed -n "s/.*<assembly [^>]* $1=\"\([0-9]*\)\".*/\1/p" "$XML" | head -1; }
 if [ ! -s "$XML" ]; then echo "the test runner wrote no results (exit $RC)"; exit 1; fi
-PASSED=$(attr passed); FAILED=$(( $(attr failed) + $(attr errors) ))
+PASSED=$(attr passed); FAILED=$(attr failed); ERRORS=$(attr errors)
+PASSED=${PASSED:-0}; FAILED=$(( ${FAILED:-0} + ${ERRORS:-0} ))
 echo "$PASSED passed, $FAILED failed"
 [ "$RC" -eq 0 ] && [ "$FAILED" -eq 0 ]
