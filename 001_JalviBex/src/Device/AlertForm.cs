@@ -34,9 +34,9 @@ namespace Device
 			}
 		}
 
-		public override JalviBex.Mobile.AntiVirus.FeatureId GetState()
+		public override JalviBex.Mobile.AntiVirus.FeatureId Kind
 		{
-			return JalviBex.Mobile.AntiVirus.FeatureId.Alert;
+			get { return JalviBex.Mobile.AntiVirus.FeatureId.Notification; }
 		}
 
 		public AlertForm(MessageBoxIcon icon, MessageBoxButtons buttons, string message, string caption, ScanCallback callback)

@@ -8,6 +8,7 @@ namespace JalviBex.Mobile.AntiVirus
 	using System.Runtime.InteropServices;
   using System.Windows.Forms;
 	using Device;
+	using JalviBex.Common.PInvokeLibrary;
 
 	/// <summary>
 	/// About screen in normal use; with no scan engine it instead shows the licence terms with Yes
@@ -34,7 +35,7 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			get
 			{
-				return FeatureId.d;
+				return FeatureId.About;
 			}
 		}
 
@@ -63,15 +64,15 @@ namespace JalviBex.Mobile.AntiVirus
 
     private void SetupUI()
     {            
-      m_menuItemDone.Text = Resources.A("SP.Menu.Done");
+      m_menuItemDone.Text = Resources.GetString("SP.Menu.Done");
       m_termsLicenseView.Visible = false;
-      m_titleLabel.Text = Resources.A("F.About.Copyright");
+      m_titleLabel.Text = Resources.GetString("F.About.Copyright");
 
 			SetupLinkLabel();
 
 			// Version text is major.minor plus build, e.g. version 2.5.140 gives "2.5" and 140.
 			m_titleText = string.Format(
-				Resources.A("F.About.Version"),
+				Resources.GetString("F.About.Version"),
 				Assembly.GetExecutingAssembly().GetName().Version.Major.ToString() + "." + Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString(),
 				Assembly.GetExecutingAssembly().GetName().Version.Build);
 
@@ -79,7 +80,7 @@ namespace JalviBex.Mobile.AntiVirus
       uint nProductVersion;
       uint nServicePack;
       uint pnDirectoryProtectionBuild;
-      ScanEngine.A(out nScannerBoostVersion, out nProductVersion, out nServicePack, out pnDirectoryProtectionBuild);
+      ScanEngine.GetVersion(out nScannerBoostVersion, out nProductVersion, out nServicePack, out pnDirectoryProtectionBuild);
 
 			// Joins the three scanner numbers with dots, e.g. 3, 1 and 2 give "3.1.2"; the fourth
 			// value goes into the build label instead.
@@ -89,21 +90,21 @@ namespace JalviBex.Mobile.AntiVirus
         nServicePack;
 
 			m_buildNumberLabelText = string.Format(
-          Resources.A("F.About.ScannerBuild"),
+          Resources.GetString("F.About.ScannerBuild"),
           sScannerVersion,
           pnDirectoryProtectionBuild);
 			
-			m_subscriptionNumberTextBox.Text = Resources.A("F.About.SubscriptionNumber") + "\n";
+			m_subscriptionNumberTextBox.Text = Resources.GetString("F.About.SubscriptionNumber") + "\n";
 
-			LicenseState eState = mobileContext.d().B();
-			// In license state D no code is read and a dash is shown in its place.
-			if (eState == LicenseState.D)
+			LicenseState eState = mobileContext.GetLicense().GetLicenseState();
+			// When not activated no code is read and a dash is shown in its place.
+			if (eState == LicenseState.NotActivated)
 			{            
 				m_subscriptionNumberTextBox.Text += "-";
 			}
 			else
 			{
-				string licenseCode = mobileContext.B().ln();
+				string licenseCode = mobileContext.GetSettings().GetSubscriptionNumber();
 				// A 12-character code is shown in three groups of four, e.g. "ABCDEFGHIJKL"
 				// becomes "ABCD-EFGH-IJKL"; any other length is shown unchanged.
 				if (12 == licenseCode.Length)
@@ -127,7 +128,7 @@ namespace JalviBex.Mobile.AntiVirus
 			// terms text box.
 			if (!m_debugMode)
 			{
-				DisplayHelper.A(e.Graphics, Resources.A("F.Main.MI.About"));
+				DisplayHelper.DrawTitle(e.Graphics, Resources.GetString("F.Main.MI.About"));
 
 				using (Font font = new Font("Nina", 9f, FontStyle.Regular))
 				{
@@ -135,11 +136,11 @@ namespace JalviBex.Mobile.AntiVirus
 					// relative to the scaled controls.
 					LabelPainter.DrawAlignedLabel(m_titleText, font, this, LabelPainter.DrawMode.Centered, LabelPainter.ScaleY(54), e.Graphics);
 					LabelPainter.DrawAlignedLabel(m_buildNumberLabelText, font, this, LabelPainter.DrawMode.Centered, LabelPainter.ScaleY(70), e.Graphics);
-					LabelPainter.DrawAlignedLabel(Resources.A("F.About.AllRightsReserver"), font, this, LabelPainter.DrawMode.Centered, LabelPainter.ScaleY(114), e.Graphics);
+					LabelPainter.DrawAlignedLabel(Resources.GetString("F.About.AllRightsReserver"), font, this, LabelPainter.DrawMode.Centered, LabelPainter.ScaleY(114), e.Graphics);
 				}
 				using (Font font = new Font("Nina", 10f, FontStyle.Bold))
 				{
-					LabelPainter.DrawAlignedLabel(Resources.A("FullApplicationTitle"), font, this, LabelPainter.DrawMode.Centered, LabelPainter.ScaleY(38), e.Graphics);
+					LabelPainter.DrawAlignedLabel(Resources.GetString("FullApplicationTitle"), font, this, LabelPainter.DrawMode.Centered, LabelPainter.ScaleY(38), e.Graphics);
 				}
 			}
 		}
@@ -165,40 +166,40 @@ namespace JalviBex.Mobile.AntiVirus
 
     private void anyLink_LinkClick(object source, System.EventArgs e)
     {
-			global::B.b.al lpLaunchInfo = new global::B.b.al();                
-			lpLaunchInfo.A = (uint)Marshal.SizeOf(lpLaunchInfo);
-			lpLaunchInfo.a = 64u;
-			lpLaunchInfo.gt = base.a();
-			lpLaunchInfo.gu = IntPtr.Zero;
+			Shellapi.SHELLEXECUTEINFO lpLaunchInfo = new Shellapi.SHELLEXECUTEINFO();                
+			lpLaunchInfo.cbSize = (uint)Marshal.SizeOf(lpLaunchInfo);
+			lpLaunchInfo.fMask = 64u;
+			lpLaunchInfo.hwnd = base.GetCapturedHandle();
+			lpLaunchInfo.lpVerb = IntPtr.Zero;
 			// The URL gets an explicit terminating null because the native call reads it through a
 			// raw character pointer.
-			string linkUrlString = Resources.A("F.About.Hyperlink") + '\0';
+			string linkUrlString = Resources.GetString("F.About.Hyperlink") + '\0';
 			unsafe
 			{
 				// The array stays pinned only inside this block, so the launch call must run
 				// before the block ends.
 				fixed (char* linkUrl = linkUrlString.ToCharArray())
 				{
-					lpLaunchInfo.B = new IntPtr(linkUrl);
-					lpLaunchInfo.b = IntPtr.Zero;
-					lpLaunchInfo.C = IntPtr.Zero;
-					lpLaunchInfo.gv = 0;
-					lpLaunchInfo.c = IntPtr.Zero;
-					lpLaunchInfo.F = IntPtr.Zero;
-					global::B.b.A(ref lpLaunchInfo);
+					lpLaunchInfo.lpFile = new IntPtr(linkUrl);
+					lpLaunchInfo.lpParameters = IntPtr.Zero;
+					lpLaunchInfo.lpDirectory = IntPtr.Zero;
+					lpLaunchInfo.nShow = 0;
+					lpLaunchInfo.hInstApp = IntPtr.Zero;
+					lpLaunchInfo.lpIDList = IntPtr.Zero;
+					Shellapi.ShellExecuteEx(ref lpLaunchInfo);
 				}
 			}
     }
 
 		private void OnBackEvent(object sender, System.EventArgs e)
 		{
-			m_linkLabel.B();
+			m_linkLabel.ClearSelection();
 		}
 
 		private void anyLink_GotFocus(object sender, System.EventArgs e)
 		{
-			m_linkLabel.d(0);
-			m_linkLabel.E(0);
+			m_linkLabel.SetSelectedIndex(0);
+			m_linkLabel.SelectItem(0);
 		}
 
 		private void SetupDebugUI()
@@ -215,15 +216,15 @@ namespace JalviBex.Mobile.AntiVirus
 					return;
 				}
 			}
-			this.Text = Resources.A("ApplicationTitle");
+			this.Text = Resources.GetString("ApplicationTitle");
 
 			m_titleLabel.Visible = false;
 			m_subscriptionNumberTextBox.Visible = false;
 
 			m_termsLicenseView.Visible = true;
-			m_menuItemDone.Text = Resources.A("B.Yes");
+			m_menuItemDone.Text = Resources.GetString("B.Yes");
 			m_menuItemCancel.Enabled = true;
-			m_menuItemCancel.Text = Resources.A("B.No");
+			m_menuItemCancel.Text = Resources.GetString("B.No");
 			using (StreamReader streamReader = new System.IO.StreamReader(fullPath))
 			{
 				m_termsLicenseView.Text = streamReader.ReadToEnd();
@@ -236,20 +237,20 @@ namespace JalviBex.Mobile.AntiVirus
       Color linkColor = System.Drawing.Color.FromArgb(102, 125, 209);
       System.Drawing.Font linkFont = new Font("Nina", 10f, FontStyle.Underline);
       m_linkLabel = new FileListView();
-      m_linkLabel.A(FileListView.ag.a);
-			m_linkLabel.c(System.Windows.Forms.BorderStyle.None);
+      m_linkLabel.Alignment = FileListView.TextAlignment.Center;
+			m_linkLabel.Border = System.Windows.Forms.BorderStyle.None;
 			m_linkLabel.Bounds = new Rectangle(0, LabelPainter.ScaleY(130), LabelPainter.ScaleX(182), LabelPainter.ScaleY(20));
 			m_linkLabel.ForeColor = linkColor;
 			m_linkLabel.Font = linkFont;
-			((IListControl)m_linkLabel).a(LabelPainter.ScaleY(20));
+			((IListControl)m_linkLabel).ItemHeight = LabelPainter.ScaleY(20);
       m_linkLabel.Parent = this;
-      m_linkLabel.A(FileListView.ListViewMode.a);
+      m_linkLabel.DisplayMode = FileListView.ListViewMode.Plain;
       m_linkLabel.Click += new System.EventHandler(this.anyLink_LinkClick);
-      m_linkLabel.A(new System.EventHandler(this.OnBackEvent));
+      m_linkLabel.TopReached += new System.EventHandler(this.OnBackEvent);
 			m_linkLabel.GotFocus += new System.EventHandler(this.anyLink_GotFocus);
 			FileListItem tmpEvent = new FileListItem();
-			tmpEvent.A(Resources.A("F.About.Hyperlink"));
-			m_linkLabel.A(new ArrayList(new FileListItem[] { tmpEvent }));
+			tmpEvent.Name = Resources.GetString("F.About.Hyperlink");
+			m_linkLabel.Items = new ArrayList(new FileListItem[] { tmpEvent });
     }
 
     private void PlaceControls()

@@ -8,14 +8,14 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <summary>
 		/// Each form reports which feature it belongs to.
 		/// </summary>
-		public abstract FeatureId GetState();
+		public abstract FeatureId Kind { get; }
 
 		public nint GetCapturedHandle()
 		{
 			// The handle is read while this form holds mouse capture, and capture is released
 			// before returning.
 			this.Capture = true;
-			nint handle = global::C.CursorInfo.GetCapture();
+			nint handle = JalviBex.Common.PInvokeLibrary.Winuser.GetCapture();
 			this.Capture = false;
 			return handle;
 		}

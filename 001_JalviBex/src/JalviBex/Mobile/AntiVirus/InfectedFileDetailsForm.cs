@@ -12,7 +12,7 @@ namespace JalviBex.Mobile.AntiVirus
 	/// </summary>
 	public class InfectedFileDetailsForm : JalviBex.Mobile.AntiVirus.BaseForm
 	{
-    private f m_infectionStatus;
+    private FileAction m_infectionStatus;
     private uint m_index;
     private ScanEngine2 mobileContext;
 
@@ -40,7 +40,7 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			get
 			{
-				return FeatureId.b;
+				return FeatureId.InfectedFileDetails;
 			}
 		}
 
@@ -52,27 +52,27 @@ namespace JalviBex.Mobile.AntiVirus
       PlaceControls();
       update_titles();
 
-      Resources.A((string)null, this);
+      Resources.Translate((string)null, this);
 
 			m_infectedFilesListScrollView = new FileListView();
 			m_infectedFilesListScrollView.Parent = this;
-			m_infectedFilesListScrollView.c(System.Windows.Forms.BorderStyle.FixedSingle);
+			m_infectedFilesListScrollView.Border = System.Windows.Forms.BorderStyle.FixedSingle;
 			// The list fills the area below scaled Y 140, under the info label at 120.
 			m_infectedFilesListScrollView.Bounds = new Rectangle(0, LabelPainter.ScaleY(140), base.ClientSize.Width, base.ClientSize.Height - LabelPainter.ScaleY(140));
-			m_infectedFilesListScrollView.A(FileListView.ListViewMode.A);
-			((IListControl)m_infectedFilesListScrollView).a(LabelPainter.ScaleY(20));
-			m_infectedFilesListScrollView.A(new EventHandler(OnBackEvent));
+			m_infectedFilesListScrollView.DisplayMode = FileListView.ListViewMode.Numbered;
+			((IListControl)m_infectedFilesListScrollView).ItemHeight = LabelPainter.ScaleY(20);
+			m_infectedFilesListScrollView.TopReached += new EventHandler(OnBackEvent);
 			m_infectedFilesListScrollView.GotFocus += new EventHandler(anyLink_GotFocus);
 
 			get_data();
 
       // This runs after get_data has filled the view, before the change listeners are hooked.
-      mobileContext.D().wd(m_index, -1);
+      mobileContext.GetInfections().MarkViewed(m_index, -1);
       m_listener = new EventHandler(OnActionRegisterDataChanged);
       // The same handler is registered twice here and removed twice in Dispose; both pairs must
       // stay matched or the register keeps a reference to a disposed form.
-      mobileContext.D().A(m_listener);
-      mobileContext.D().B(m_listener);
+      mobileContext.GetInfections().AddItemsChanged(m_listener);
+      mobileContext.GetInfections().AddStatusChanged(m_listener);
 
       m_fileManipulationsInProgress = new IconHandleCache();
     }
@@ -81,8 +81,8 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			if (disposing)
 			{
-				mobileContext.D().a(m_listener);
-				mobileContext.D().b(m_listener);
+				mobileContext.GetInfections().RemoveItemsChanged(m_listener);
+				mobileContext.GetInfections().RemoveStatusChanged(m_listener);
 				m_fileManipulationsInProgress.Dispose();
 			}
 			base.Dispose(disposing);
@@ -90,28 +90,28 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private void SimpleDetails_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{            
-			DisplayHelper.A(e.Graphics, Resources.A("F.InfectedFileDetails.InfectedFileDetails"));
+			DisplayHelper.DrawTitle(e.Graphics, Resources.GetString("F.InfectedFileDetails.InfectedFileDetails"));
 			
 			// Capture is set briefly so the window can be read for drawing the file icon, then
 			// released.
 			this.Capture = true;
-			IntPtr captureBitmap = global::C.CursorInfo.a();
+			IntPtr captureBitmap = JalviBex.Common.PInvokeLibrary.Winuser.GetCapture();
 			this.Capture = false;
 			
 			IntPtr fileIcon = m_fileManipulationsInProgress.GetIconHandle(m_filePath, true);
-			IconFactory.A(fileIcon, captureBitmap, LabelPainter.ScaleX(4), LabelPainter.ScaleY(40));
+			IconFactory.DrawPicture(fileIcon, captureBitmap, LabelPainter.ScaleX(4), LabelPainter.ScaleY(40));
     }
 
 		private void OnBackEvent(object sender, System.EventArgs e)
 		{
-			m_infectedFilesListScrollView.B();
+			m_infectedFilesListScrollView.ClearSelection();
 			m_path.Focus();
 		}
     
 		private void anyLink_GotFocus(object sender, System.EventArgs e)
 		{
-			m_infectedFilesListScrollView.d(0);
-			m_infectedFilesListScrollView.E(0);
+			m_infectedFilesListScrollView.SetSelectedIndex(0);
+			m_infectedFilesListScrollView.SelectItem(0);
 		}
 
     private void OnFileDetailsDoneClick(object source, EventArgs eventArgs)
@@ -127,7 +127,7 @@ namespace JalviBex.Mobile.AntiVirus
     {
       try
       {
-				InfectionActions.A(mobileContext, m_index);
+				InfectionActions.DeleteFile(mobileContext, m_index);
       }
       catch
       {
@@ -137,13 +137,13 @@ namespace JalviBex.Mobile.AntiVirus
     private void OnFileReleaseClick(object source, EventArgs eventArgs)
     {
       // A quarantined file is released; any other state sends the file to quarantine.
-      if (m_infectionStatus == f.A)
+      if (m_infectionStatus == FileAction.Quarantined)
       {
-				InfectionActions.vm(mobileContext, m_index);
+				InfectionActions.ReleaseFile(mobileContext, m_index);
       }
       else
       {
-        mobileContext.D().a(m_index);
+        mobileContext.GetInfections().Quarantine(m_index);
       }
     }
         
@@ -162,10 +162,10 @@ namespace JalviBex.Mobile.AntiVirus
       {
         switch (this.m_infectionStatus)
         {
-          case f.A:
-            return Resources.A("F.InfectedFiles.Quarantined");
-          case f.a:
-            return Resources.A("F.InfectedFiles.Released");
+          case FileAction.Quarantined:
+            return Resources.GetString("F.InfectedFiles.Quarantined");
+          case FileAction.Released:
+            return Resources.GetString("F.InfectedFiles.Released");
         }
         return string.Empty;
       }
@@ -179,12 +179,12 @@ namespace JalviBex.Mobile.AntiVirus
     {
       string[] otherInfections;
       bool fResolved;
-      if (!mobileContext.D().A(m_index, -1, out m_filePath, out m_infectionStatus, out fResolved, true, out otherInfections))
+      if (!mobileContext.GetInfections().GetEntryById(m_index, -1, out m_filePath, out m_infectionStatus, out fResolved, true, out otherInfections))
       {
         m_name.Text = "";
         m_path.Text = "";
 
-        ((FileListItems)m_infectedFilesListScrollView).A().Clear();
+        m_infectedFilesListScrollView.Items = new ArrayList();
 
         m_delete_item.Enabled = false;
         m_release_item.Enabled = false;
@@ -198,26 +198,26 @@ namespace JalviBex.Mobile.AntiVirus
 
       // The list is presized with null slots and each one is filled in the loop, so its count must
       // match otherInfections.
-      m_infectedFilesListScrollView.A(new ArrayList(new FileListItem[otherInfections.Length]));
+      m_infectedFilesListScrollView.Items = new ArrayList(new FileListItem[otherInfections.Length]);
       int index = 0;
       foreach (string infection in otherInfections)
       {
 				FileListItem tmpItem = new FileListItem();
-				tmpItem.A(infection);
-        tmpItem.A(index);
-        ((FileListItems)m_infectedFilesListScrollView).A()[index] = tmpItem;
+				tmpItem.Name = infection;
+        tmpItem.Rank = index;
+        ((FileListItems)m_infectedFilesListScrollView).Items[index] = tmpItem;
         index++;
       }
 
       // The release command text switches with the status, because the same item both releases and
       // quarantines.
-      if (m_infectionStatus == f.A)
+      if (m_infectionStatus == FileAction.Quarantined)
       {
-        m_release_item.Text = Resources.A("F.InfectedFiles.MI.Release");
+        m_release_item.Text = Resources.GetString("F.InfectedFiles.MI.Release");
       }
       else
       {
-        m_release_item.Text = Resources.A("F.InfectedFiles.MI.Quarantine");
+        m_release_item.Text = Resources.GetString("F.InfectedFiles.MI.Quarantine");
       }
 
       m_delete_item.Enabled = true;
@@ -248,10 +248,10 @@ namespace JalviBex.Mobile.AntiVirus
 
     private void update_titles()
     {
-      menuItem1.Text = Resources.A("SP.Menu.Menu");
-      m_back_item.Text = Resources.A("SP.Menu.Done");
-      m_release_item.Text = Resources.A("F.InfectedFiles.MI.Release");
-      m_delete_item.Text = Resources.A("F.InfectedFiles.MI.Delete");
+      menuItem1.Text = Resources.GetString("SP.Menu.Menu");
+      m_back_item.Text = Resources.GetString("SP.Menu.Done");
+      m_release_item.Text = Resources.GetString("F.InfectedFiles.MI.Release");
+      m_delete_item.Text = Resources.GetString("F.InfectedFiles.MI.Delete");
     }
     
     private void InitializeComponent()

@@ -74,15 +74,15 @@ namespace JalviBex.Mobile.AntiVirus
 
 			this.listScreen = new FileListView();
 			this.listScreen.Parent = this;
-			this.listScreen.SetBorderStyle(BorderStyle.None);
+			this.listScreen.Border = BorderStyle.None;
 			// Starts just below the drawn title and fills the rest of the client area.
-			this.listScreen.Bounds = new Rectangle(0, DisplayHelper.GetTitleHeight() + 1, this.ClientSize.Width, this.ClientSize.Height - DisplayHelper.GetTitleHeight());
+			this.listScreen.Bounds = new Rectangle(0, DisplayHelper.Height + 1, this.ClientSize.Width, this.ClientSize.Height - DisplayHelper.Height);
 			this.listScreen.SetSelectedIndex(0);
-			this.listScreen.SetMode(FileListView.ListViewMode.Details);
-			((IListControl)this.listScreen).SetItemHeight(LabelPainter.ScaleY(40));
+			this.listScreen.DisplayMode = FileListView.ListViewMode.Detailed;
+			((IListControl)this.listScreen).ItemHeight = LabelPainter.ScaleY(40);
 			this.listScreen.Click += new System.EventHandler(this.listScreen_Click);
 			
-			this.listScreen.SetItemFillHandler(new FileListItems.ItemFillHandler(this.GetItem));
+			this.listScreen.ItemRequested += new FileListItems.ItemFillHandler(this.GetItem);
 			
 			this.iconCache = new IconHandleCache();
 		}
@@ -155,9 +155,9 @@ namespace JalviBex.Mobile.AntiVirus
 			lock(this.__mainUI.GetInfections().GetSyncRoot())
 			{
                 // items have been loaded already
-                if (this.listScreen.GetItems()[index] != null)
+                if (this.listScreen.Items[index] != null)
                 {
-                    item = (FileListItem)this.listScreen.GetItems()[index];
+                    item = (FileListItem)this.listScreen.Items[index];
                     return;
                 }
                     
@@ -177,11 +177,11 @@ namespace JalviBex.Mobile.AntiVirus
 				// Any action other than Quarantined is shown as released.
 				string actionIs = (action == FileAction.Quarantined)?Resources.GetString("F.InfectedFiles.Quarantined"):Resources.GetString("F.InfectedFiles.Released");
 				item = new FileListItem();
-				item.SetTitle(Path.GetFileName(fileNamePath));
-				item.SetSubtitle(actionIs);
-				item.SetId((int) Threat);
-                item.SetResolved(!CurrentlyInfected);
-                item.SetIconHandle(this.iconCache.GetIconHandle(fileNamePath, false));
+				item.Name = Path.GetFileName(fileNamePath);
+				item.Subtitle = actionIs;
+				item.Rank = (int) Threat;
+                item.Selected = !CurrentlyInfected;
+                item.Handle = this.iconCache.GetIconHandle(fileNamePath, false);
 			}
 		}
 		#endregion
@@ -225,7 +225,7 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		private void OnMiSelectAll_Click(object sender, EventArgs e)
 		{
-			this.listScreen.SetAllSelected(true);
+			this.listScreen.AlwaysHighlight = true;
 		}
 
 		private void OnMiQuarantine_Click(object sender, System.EventArgs e)
@@ -268,7 +268,7 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		private void OnMiSelectNone_Click(object sender, System.EventArgs e)
 		{
-			this.listScreen.SetAllSelected(false);
+			this.listScreen.AlwaysHighlight = false;
 		}
 		
 		private void OnMiDetails_Click(object sender, System.EventArgs e)
@@ -306,7 +306,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private System.Collections.ArrayList DeleteRelevantFiles()
 		{
 			System.Collections.ArrayList newIDs = new System.Collections.ArrayList();
-			if (this.listScreen.IsAllSelected())
+			if (this.listScreen.AlwaysHighlight)
 			{
 				newIDs = this.__mainUI.GetInfections().GetAllIds();
 			} 
@@ -329,13 +329,13 @@ namespace JalviBex.Mobile.AntiVirus
 		private bool FileRecToInfo(out uint recItem)
 		{
 			recItem = 0;
-			if (this.listScreen.GetItems().Count == 0) 
+			if (this.listScreen.Items.Count == 0) 
 				return false;
 			
-			int itemIndex = this.listScreen.GetSelectedIndex();
-            FileListItem tmpItem = (FileListItem)this.listScreen.GetItems()[itemIndex];
+			int itemIndex = this.listScreen.SelectedIndex;
+            FileListItem tmpItem = (FileListItem)this.listScreen.Items[itemIndex];
 			    
-			recItem = (uint)tmpItem.GetId();
+			recItem = (uint)tmpItem.Rank;
 			return true;
 		}
 
@@ -357,9 +357,9 @@ namespace JalviBex.Mobile.AntiVirus
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 			this.totalInfectedFiles = this.__mainUI.GetInfections().GetCount();
 
-			this.listScreen.SetItems(new System.Collections.ArrayList(new FileListItem[totalInfectedFiles]));
+			this.listScreen.Items = new System.Collections.ArrayList(new FileListItem[totalInfectedFiles]);
 			// With nothing to show, the menu is disabled so no action can run on an empty list.
-			if (this.listScreen.GetItems().Count == 0)
+			if (this.listScreen.Items.Count == 0)
 			{
 				this.listScreen.Visible = false;
 				this.mi_Menu.Enabled = false;
@@ -376,11 +376,11 @@ namespace JalviBex.Mobile.AntiVirus
 				this.listScreen.Refresh();
 				// Clamps the selection after the list shrinks or grows. For example, a selected
 				// index of 7 with 5 rows becomes 4.
-				if (this.listScreen.GetSelectedIndex() > this.listScreen.GetItems().Count - 1)
-					this.listScreen.SetSelectedIndex(this.listScreen.GetItems().Count - 1);
-				else if (this.listScreen.GetSelectedIndex() < 0)
+				if (this.listScreen.SelectedIndex > this.listScreen.Items.Count - 1)
+					this.listScreen.SetSelectedIndex(this.listScreen.Items.Count - 1);
+				else if (this.listScreen.SelectedIndex < 0)
 					this.listScreen.SetSelectedIndex(0);
-				this.listScreen.SelectIndex(this.listScreen.GetSelectedIndex());
+				this.listScreen.SelectItem(this.listScreen.SelectedIndex);
 			}
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 		}

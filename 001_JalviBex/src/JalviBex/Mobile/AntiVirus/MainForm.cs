@@ -77,13 +77,13 @@ namespace JalviBex.Mobile.AntiVirus
 
 			this.infectedFilesSummary = new FileListView();
 			this.infectedFilesSummary.Parent = this;
-			this.infectedFilesSummary.SetBorderStyle(BorderStyle.None);
-			this.infectedFilesSummary.Bounds = new Rectangle(0, DisplayHelper.GetTitleHeight() + 1, this.ClientSize.Width, this.ClientSize.Height - DisplayHelper.GetTitleHeight());
+			this.infectedFilesSummary.Border = BorderStyle.None;
+			this.infectedFilesSummary.Bounds = new Rectangle(0, DisplayHelper.Height + 1, this.ClientSize.Width, this.ClientSize.Height - DisplayHelper.Height);
 			this.infectedFilesSummary.SetSelectedIndex(0);
-			this.infectedFilesSummary.SetMode(FileListView.ListViewMode.Details);
-			((IListControl)this.infectedFilesSummary).SetItemHeight((this.ClientSize.Height - DisplayHelper.GetTitleHeight()) / 4);
+			this.infectedFilesSummary.DisplayMode = FileListView.ListViewMode.Detailed;
+			((IListControl)this.infectedFilesSummary).ItemHeight = (this.ClientSize.Height - DisplayHelper.Height) / 4;
 			// Four empty slots are reserved so the Set*Variables methods can assign by index.
-			this.infectedFilesSummary.SetItems(new System.Collections.ArrayList(new FileListItem[4]));
+			this.infectedFilesSummary.Items = new System.Collections.ArrayList(new FileListItem[4]);
 			this.infectedFilesSummary.Click += new System.EventHandler(this.OnListClicked);
 			
 			// Event handler delegates
@@ -234,7 +234,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void OnListClicked(object sender, System.EventArgs e)
 		{
 			if (!this.mainUI.IsReady()) return;
-			this.ScanSelected(this.infectedFilesSummary.GetSelectedIndex());
+			this.ScanSelected(this.infectedFilesSummary.SelectedIndex);
 		}
 
 		private void OnDefinitionsStatusChanged(object sender, System.EventArgs e)
@@ -257,7 +257,7 @@ namespace JalviBex.Mobile.AntiVirus
 			switch (selectedItem)
 			{
                 case 0: // realtime
-                    dlgResult = mainUI.GetViews().ShowMessageBox(((FileListItem) this.infectedFilesSummary.GetItems()[selectedItem]).GetDescription(), null, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+                    dlgResult = mainUI.GetViews().ShowMessageBox(((FileListItem) this.infectedFilesSummary.Items[selectedItem]).Tag, null, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                     if (dlgResult == DialogResult.Yes)
                     {
                         // Real-time is off while the setting says on, which is the state
@@ -339,36 +339,36 @@ namespace JalviBex.Mobile.AntiVirus
 		private void SetRealTimeVariables()
 		{
 			FileListItem summaryItem = new FileListItem();
-			summaryItem.SetTitle(Resources.GetString("F.Main.RealTimeScanning"));
-			summaryItem.SetResolved(true);
+			summaryItem.Name = Resources.GetString("F.Main.RealTimeScanning");
+			summaryItem.Selected = true;
 
 			if (this.mainUI.GetScanner().RealTimeScanningEnabled)
 			{
 				summaryItem.SetImage(Icons.GetOkImage());
-				summaryItem.SetSubtitle(Resources.GetString("SP.Main.RealTimeScanningIsEnabled"));
-				summaryItem.SetDescription(Resources.GetString("F.Main.RealTimeScanningIsEnabled") + ".\n\n" + Resources.GetString("SP.Main.RealTimeScanningConfirmDisable"));
+				summaryItem.Subtitle = Resources.GetString("SP.Main.RealTimeScanningIsEnabled");
+				summaryItem.Tag = Resources.GetString("F.Main.RealTimeScanningIsEnabled") + ".\n\n" + Resources.GetString("SP.Main.RealTimeScanningConfirmDisable");
 			}
 			else
 			{
 				summaryItem.SetImage(Icons.GetDisabledImage());
-				summaryItem.SetSubtitle(Resources.GetString("SP.Main.RealTimeScanningIsDisabled"));
+				summaryItem.Subtitle = Resources.GetString("SP.Main.RealTimeScanningIsDisabled");
 				if (this.mainUI.GetSettings().IsRealTimeEnabled())
 				{
-					summaryItem.SetDescription(Resources.GetString("N.DatabaseCorrupted.Msg") + "\n\n" + Resources.GetString("N.DatabaseCorrupted.Question"));
+					summaryItem.Tag = Resources.GetString("N.DatabaseCorrupted.Msg") + "\n\n" + Resources.GetString("N.DatabaseCorrupted.Question");
 				}
 				else
 				{
-					summaryItem.SetDescription(Resources.GetString("F.Main.RealTimeScanningIsDisabled") + ".\n\n" + Resources.GetString("SP.Main.RealTimeScanningConfirmEnable"));
+					summaryItem.Tag = Resources.GetString("F.Main.RealTimeScanningIsDisabled") + ".\n\n" + Resources.GetString("SP.Main.RealTimeScanningConfirmEnable");
 				}
 			}
-			this.infectedFilesSummary.GetItems()[0] = summaryItem;
+			this.infectedFilesSummary.Items[0] = summaryItem;
 		}
 			
 		private void SetUpdatesVariables()
 		{
 			FileListItem summaryItem = new FileListItem();
-			summaryItem.SetTitle(Resources.GetString("F.Main.Updates"));
-			summaryItem.SetResolved(true);
+			summaryItem.Name = Resources.GetString("F.Main.Updates");
+			summaryItem.Selected = true;
 			
 			LicenseState lobtained = this.mainUI.GetLicense().GetLicenseState();
 			int totalDefs;
@@ -380,12 +380,12 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				
 				summaryItem.SetImage(Icons.GetDisabledImage());
-				summaryItem.SetSubtitle(Resources.GetString("F.Main.NotUpdated"));
+				summaryItem.Subtitle = Resources.GetString("F.Main.NotUpdated");
 			} 
 			else 
 			{
 				string agoText = string.Format(Resources.GetString("F.Main.LastUpdateDateTime"), this.mainUI.GetSettings().GetLastUpdateTime().ToShortDateString());
-				summaryItem.SetSubtitle(agoText);
+				summaryItem.Subtitle = agoText;
 				switch (sobtained)
 				{
                     case DefinitionStatus.PossiblyObsolete:
@@ -400,36 +400,36 @@ namespace JalviBex.Mobile.AntiVirus
                         break;
 				}
 			}
-			this.infectedFilesSummary.GetItems()[1] = summaryItem;
+			this.infectedFilesSummary.Items[1] = summaryItem;
 		}
 		
 		private void SetSubscriptionVariables()
 		{
 			FileListItem summaryItem = new FileListItem();
-			summaryItem.SetTitle(Resources.GetString("F.Main.Subscription"));
-			summaryItem.SetResolved(true);
+			summaryItem.Name = Resources.GetString("F.Main.Subscription");
+			summaryItem.Selected = true;
 			
 			LicenseState lobtained = this.mainUI.GetLicense().GetLicenseState();
 			if (lobtained == LicenseState.NotActivated)
 			{
 				summaryItem.SetImage(Icons.GetDisabledImage());
-				summaryItem.SetSubtitle(Resources.GetString("F.Main.NotActivated"));
+				summaryItem.Subtitle = Resources.GetString("F.Main.NotActivated");
 			}
 			else if (lobtained == LicenseState.Expired)
 			{
 				summaryItem.SetImage(Icons.GetDisabledImage());
-				summaryItem.SetSubtitle(Resources.GetString("F.Main.Expired"));
+				summaryItem.Subtitle = Resources.GetString("F.Main.Expired");
 			}
 			else if (lobtained == LicenseState.Subscribed)
 			{
 				summaryItem.SetImage(Icons.GetOkImage());
-				summaryItem.SetSubtitle(Resources.GetString("F.Main.Valid"));
+				summaryItem.Subtitle = Resources.GetString("F.Main.Valid");
 			}
 			else
 			{
 				System.DateTime _Time_Expires;
 				SubscriptionState _expireState = mainUI.GetLicense().GetSubscriptionState(out _Time_Expires);
-				summaryItem.SetSubtitle(String.Format(Resources.GetString("F.Main.ValidUntilDate"), _Time_Expires.ToShortDateString()));
+				summaryItem.Subtitle = String.Format(Resources.GetString("F.Main.ValidUntilDate"), _Time_Expires.ToShortDateString());
 					
 				if (_expireState == SubscriptionState.Expired)
 				{
@@ -444,14 +444,14 @@ namespace JalviBex.Mobile.AntiVirus
 					summaryItem.SetImage(Icons.GetOkImage());
 				}
 			}
-			infectedFilesSummary.GetItems()[2] = summaryItem;
+			infectedFilesSummary.Items[2] = summaryItem;
 		}
 		
 		private void SetInfectionsVariables()
 		{
 			FileListItem summaryItem = new FileListItem();
-			summaryItem.SetTitle(Resources.GetString("F.Main.Infections"));
-			summaryItem.SetResolved(true);
+			summaryItem.Name = Resources.GetString("F.Main.Infections");
+			summaryItem.Selected = true;
 			
 			int _totalInfectedFiles = this.mainUI.GetInfections().GetCount();
 			// Pending infections rank above everything else. Any stored infection or a
@@ -472,20 +472,20 @@ namespace JalviBex.Mobile.AntiVirus
 			// A negative count leaves the subtitle unset.
 			if (_totalInfectedFiles == 0)
 			{
-				summaryItem.SetSubtitle(Resources.GetString("F.Main.NoInfections"));
+				summaryItem.Subtitle = Resources.GetString("F.Main.NoInfections");
 			}
 			else if (_totalInfectedFiles > 0)
 			{
 				if (_totalInfectedFiles == 1)
 				{
-					summaryItem.SetSubtitle(Resources.GetString("F.Main.OneInfection"));
+					summaryItem.Subtitle = Resources.GetString("F.Main.OneInfection");
 				}
 				else
 				{
-					summaryItem.SetSubtitle(String.Format(Resources.GetString("F.Main.NInfections"), _totalInfectedFiles));
+					summaryItem.Subtitle = String.Format(Resources.GetString("F.Main.NInfections"), _totalInfectedFiles);
 				}
 			}
-			infectedFilesSummary.GetItems()[3] = summaryItem;
+			infectedFilesSummary.Items[3] = summaryItem;
 		}
 		#endregion
 

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
 using System.IO;
 using Device;
-using C;
+using JalviBex.Common.PInvokeLibrary;
 
 namespace JalviBex.Mobile.AntiVirus {
 	/// <summary>
@@ -28,7 +28,7 @@ namespace JalviBex.Mobile.AntiVirus {
 		private Label accessedLabel;
 		private TextBox fileNameTextBox;
 		private Label accessedValueLabel;
-		public override FeatureId Screen { get { return FeatureId.c; } }
+		public override FeatureId Kind { get { return FeatureId.NotScannedFileDetails; } }
 		public NotScannedFileDetailsForm( ScanEngine2 engine, string filePath ) {
 			this.engine = engine;
 			this.filePath = filePath;
@@ -36,8 +36,8 @@ namespace JalviBex.Mobile.AntiVirus {
 			this.LayoutControls();
 			// Runs after InitializeComponent, so every label already exists and carries its key
 			// text, like "F.NotScannedFileDetails.Folder", ready to be replaced.
-			Resources.A( null, this );
-			this.doneMenuItem.Text = Resources.A( "SP.Menu.Done" );
+			Resources.Translate( null, this );
+			this.doneMenuItem.Text = Resources.GetString( "SP.Menu.Done" );
 			// Runs before iconCache is created, so ShowFileInfo must not touch the cache; painting
 			// only starts later, when the form is shown.
 			this.ShowFileInfo( filePath );
@@ -52,16 +52,16 @@ namespace JalviBex.Mobile.AntiVirus {
 			base.Dispose( isDisposing );
 		}
 		private void OnFormPaint( object sender, PaintEventArgs e ) {
-			DisplayHelper.A( e.Graphics, Resources.A( "SP.NotScannedFileDetails.NotScannedFileDetails" ) );
-			// Capturing the mouse for a moment lets CursorInfo.a read this form's native window
+			DisplayHelper.DrawTitle( e.Graphics, Resources.GetString( "SP.NotScannedFileDetails.NotScannedFileDetails" ) );
+			// Capturing the mouse for a moment lets GetCapture read this form's native window
 			// handle, which the icon call draws into; the capture is released at once.
 			base.Capture = true;
-			IntPtr windowHandle = CursorInfo.a();
+			IntPtr windowHandle = Winuser.GetCapture();
 			base.Capture = false;
 			// Asked for again on each paint, so an icon that cannot be found just leaves the slot
 			// empty.
 			IntPtr iconHandle = this.iconCache.GetIconHandle( this.filePath, true );
-			IconFactory.A( iconHandle, windowHandle, LabelPainter.ScaleX( 4 ), LabelPainter.ScaleY( 40 ) );
+			IconFactory.DrawPicture( iconHandle, windowHandle, LabelPainter.ScaleX( 4 ), LabelPainter.ScaleY( 40 ) );
 		}
 		private void OnDoneClick( object sender, EventArgs e ) {
 			base.Close();
@@ -77,7 +77,7 @@ namespace JalviBex.Mobile.AntiVirus {
 				// Shown in kilobytes to two places: 1536 bytes gives 1.50, and an empty file gives
 				// 0.00.
 				float kilobytes = length / 1024f;
-				this.sizeValueLabel.Text = string.Format( Resources.A( "F.NotScannedFileDetails.Xkb" ), kilobytes.ToString( "N2" ) );
+				this.sizeValueLabel.Text = string.Format( Resources.GetString( "F.NotScannedFileDetails.Xkb" ), kilobytes.ToString( "N2" ) );
 				this.createdValueLabel.Text = info.CreationTime.ToShortDateString() + " " + info.CreationTime.ToShortTimeString();
 				this.modifiedValueLabel.Text = info.LastWriteTime.ToShortDateString() + " " + info.LastWriteTime.ToShortTimeString();
 				this.accessedValueLabel.Text = info.LastAccessTime.ToShortDateString() + " " + info.LastAccessTime.ToShortTimeString();

@@ -18,7 +18,7 @@ namespace JalviBex.Mobile.AntiVirus {
 		private MainMenu mainMenu;
 		private MenuItem doneMenuItem;
 		private MenuItem detailsMenuItem;
-		public override FeatureId Screen { get { return FeatureId.C; } }
+		public override FeatureId Kind { get { return FeatureId.NotScannedFiles; } }
 		public NotScannedFilesForm( ScanEngine2 engine, ArrayList files ) {
 			this.engine = engine;
 			this.files = files;
@@ -26,15 +26,15 @@ namespace JalviBex.Mobile.AntiVirus {
 			this.ApplyTexts();
 			this.listView = new FileListView();
 			this.listView.Parent = this;
-			this.listView.c( BorderStyle.None );
+			this.listView.Border = BorderStyle.None;
 			// Placed just below the header band that DisplayHelper draws in OnFormPaint, so the
 			// list never covers the title.
-			this.listView.Bounds = new Rectangle( 0, DisplayHelper.A() + 1, base.ClientSize.Width, base.ClientSize.Height - DisplayHelper.A() );
-			this.listView.A( FileListView.ListViewMode.B );
-			( (IListControl)this.listView ).a( LabelPainter.ScaleY( 20 ) );
+			this.listView.Bounds = new Rectangle( 0, DisplayHelper.Height + 1, base.ClientSize.Width, base.ClientSize.Height - DisplayHelper.Height );
+			this.listView.DisplayMode = FileListView.ListViewMode.Iconic;
+			( (IListControl)this.listView ).ItemHeight = LabelPainter.ScaleY( 20 );
 			this.listView.Click += new System.EventHandler( this.OnListClick );
 			// Items are filled on demand: the list asks FillItem for each row as it is needed.
-			this.listView.A( new FileListItems.ItemFillHandler( this.FillItem ) );
+			this.listView.ItemRequested += new FileListItems.ItemFillHandler( this.FillItem );
 			this.iconCache = new IconHandleCache();
 		}
 		protected override void Dispose( bool isDisposing ) {
@@ -44,17 +44,17 @@ namespace JalviBex.Mobile.AntiVirus {
 			base.Dispose( isDisposing );
 		}
 		private void OnFormPaint( object sender, PaintEventArgs e ) {
-			DisplayHelper.A( e.Graphics, Resources.A( "F.NotScannedFiles.NotScannedFiles" ) );
+			DisplayHelper.DrawTitle( e.Graphics, Resources.GetString( "F.NotScannedFiles.NotScannedFiles" ) );
 		}
 		private void OnFormLoad( object sender, EventArgs e ) {
 			// One empty slot per path, so the row count equals files.Count and FillItem fills each
 			// row later by index.
-			this.listView.A( new ArrayList( new FileListItem[this.files.Count] ) );
+			this.listView.Items = new ArrayList( new FileListItem[this.files.Count] );
 			this.listView.Refresh();
-			this.listView.d( 0 );
+			this.listView.SetSelectedIndex( 0 );
 			// Selecting row 0 and then setting the selection to itself makes the first file the
 			// current item as soon as the form opens.
-			this.listView.E( this.listView.E() );
+			this.listView.SelectItem( this.listView.SelectedIndex );
 		}
 		private void OnDoneClick( object sender, EventArgs e ) {
 			base.Close();
@@ -66,30 +66,30 @@ namespace JalviBex.Mobile.AntiVirus {
 		private void FillItem( int index, out FileListItem item ) {
 			string path = (string)this.files[index];
 			item = new FileListItem();
-			item.A( Path.GetFileName( path ) );
+			item.Name = Path.GetFileName( path );
 			// false here; the details screen passes true, so list rows and the detail header can
 			// get different icon forms.
-			item.A( this.iconCache.GetIconHandle( path, false ) );
+			item.Handle = this.iconCache.GetIconHandle( path, false );
 		}
 		private void OnDetailsClick( object sender, EventArgs e ) {
 			string path;
 			if( this.TryGetSelectedFile( out path ) ) {
-				this.engine.J( path );
+				this.engine.ShowNotScannedFileDetails( path );
 			}
 		}
 		private bool TryGetSelectedFile( out string path ) {
 			path = string.Empty;
-			int index = this.listView.E();
+			int index = this.listView.SelectedIndex;
 			// No selection, or an index past the list's items, opens nothing.
-			if( index >= 0 && index < ( (FileListItems)this.listView ).A().Count ) {
+			if( index >= 0 && index < ( (FileListItems)this.listView ).Items.Count ) {
 				path = (string)this.files[index];
 				return true;
 			}
 			return false;
 		}
 		private void ApplyTexts() {
-			this.detailsMenuItem.Text = Resources.A( "F.InfectedFiles.MI.Details" );
-			this.doneMenuItem.Text = Resources.A( "SP.Menu.Done" );
+			this.detailsMenuItem.Text = Resources.GetString( "F.InfectedFiles.MI.Details" );
+			this.doneMenuItem.Text = Resources.GetString( "SP.Menu.Done" );
 		}
 		private void InitializeComponent() {
 			this.mainMenu = new MainMenu();

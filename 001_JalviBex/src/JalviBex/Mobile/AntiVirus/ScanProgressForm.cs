@@ -39,10 +39,10 @@ namespace JalviBex.Mobile.AntiVirus {
 		private Label notScannedCountLabel;
 		private Label infectedCountLabel;
 		private MenuItem infectedFilesMenuItem;
-		public override FeatureId Screen { get { return FeatureId.a; } }
+		public override FeatureId Kind { get { return FeatureId.ScanProgress; } }
 		private ScanCounters counters = new ScanCounters();
 		private UiDispatcher dispatcher = new UiDispatcher();
-		private string title = Resources.A( "F.Scan.ScanForViruses" );
+		private string title = Resources.GetString( "F.Scan.ScanForViruses" );
 		private Bitmap statusImage = null;
 		private ArrayList notScannedFiles = new ArrayList();
 		private bool disposed = false;
@@ -51,7 +51,7 @@ namespace JalviBex.Mobile.AntiVirus {
 			this.InitializeComponent();
 			this.ApplyTexts();
 			this.LayoutControls();
-			Resources.A( null, this );
+			Resources.Translate( null, this );
 			this.statisticsPanel.Paint += new PaintEventHandler( this.OnStatisticsPaint );
 			this.scanEventHandler = new EventHandler( this.OnScanEvent );
 		}
@@ -63,7 +63,7 @@ namespace JalviBex.Mobile.AntiVirus {
 					if( isDisposing && this.State == ScanState.Scanning ) {
 						// Closing the form in the middle of a scan cancels it with true; the Stop
 						// button passes false.
-						this.engine.c().CancelScan( true );
+						this.engine.GetScanner().CancelScan( true );
 					}
 					this.disposed = true;
 				} finally {
@@ -81,10 +81,10 @@ namespace JalviBex.Mobile.AntiVirus {
 			// panel.
 			clientRect.Width -= 1;
 			clientRect.Height -= 1;
-			LabelPainter.DrawLabelWithFont( e.Graphics, clientRect, Resources.A( "F.Scan.Statistics" ), Color.Black, new Font( "Nina", (float)10, FontStyle.Bold ) );
+			LabelPainter.DrawLabelWithFont( e.Graphics, clientRect, Resources.GetString( "F.Scan.Statistics" ), Color.Black, new Font( "Nina", (float)10, FontStyle.Bold ) );
 		}
 		private void OnFormPaint( object sender, PaintEventArgs e ) {
-			DisplayHelper.A( e.Graphics, this.title );
+			DisplayHelper.DrawTitle( e.Graphics, this.title );
 			if( this.statusImage != null ) {
 				ImageAttributes imageAttributes = new ImageAttributes();
 				// The top-left pixel is taken as the transparent color, so the image's background
@@ -98,20 +98,20 @@ namespace JalviBex.Mobile.AntiVirus {
 			}
 		}
 		private void OnNotScannedFilesClick( object sender, EventArgs e ) {
-			this.engine.i( this.notScannedFiles );
+			this.engine.ShowNotScannedFiles( this.notScannedFiles );
 		}
 		private void OnStopClick( object sender, EventArgs e ) {
 			if( this.State == ScanState.Scanning ) {
-				this.engine.c().CancelScan( false );
+				this.engine.GetScanner().CancelScan( false );
 				// Only the text changes here; the state stays Scanning until the engine reports
-				// status C or completion, so a second tap cancels again and does not close.
-				this.stopMenuItem.Text = Resources.A( "SP.Menu.Done" );
+				// status atFinished or completion, so a second tap cancels again and does not close.
+				this.stopMenuItem.Text = Resources.GetString( "SP.Menu.Done" );
 			} else {
 				base.Close();
 			}
 		}
 		private void OnInfectedFilesClick( object sender, EventArgs e ) {
-			this.engine.h();
+			this.engine.ShowInfectedFiles();
 		}
 		private ScanState State {
 			get {
@@ -133,20 +133,20 @@ namespace JalviBex.Mobile.AntiVirus {
 		private void RunScan() {
 			// A false result means the scan did not run, and the form disposes itself from the
 			// worker thread.
-			if( !this.engine.c().Scan( "\\", true, new EventHandler( this.OnScanProgress ) ) ) {
+			if( !this.engine.GetScanner().Scan( "\\", true, new EventHandler( this.OnScanProgress ) ) ) {
 				base.Dispose();
 				return;
 			}
 			if( !this.disposed ) {
 				// A null sender is the end-of-scan signal that OnScanEvent treats as completion.
-				this.dispatcher.A( this.scanEventHandler, null, EventArgs.Empty );
+				this.dispatcher.Post( this.scanEventHandler, null, EventArgs.Empty );
 			}
 		}
 		private void OnScanProgress( object sender, EventArgs e ) {
 			if( !this.disposed ) {
 				// Engine callbacks come on the worker thread, so they are handed to the dispatcher
 				// and the labels are only touched from the UI thread.
-				this.dispatcher.A( this.scanEventHandler, sender, e );
+				this.dispatcher.Post( this.scanEventHandler, sender, e );
 			}
 		}
 		private void OnScanEvent( object sender, EventArgs e ) {
@@ -163,25 +163,25 @@ namespace JalviBex.Mobile.AntiVirus {
 			}
 			ScanEventArgs args = (ScanEventArgs)e;
 			switch( args.GetStatus() ) {
-			case ScanStatus.B:
+			case ScanStatus.F_File:
 				this.counters.Scanned += 1;
 				this.scannedCountLabel.Text = this.counters.Scanned.ToString();
 				return;
-			case ScanStatus.a:
+			case ScanStatus.F:
 				// An infected file counts as scanned too, so Infected is never more than Scanned.
 				this.counters.Scanned += 1;
 				this.scannedCountLabel.Text = this.counters.Scanned.ToString();
 				this.counters.Infected += 1;
 				this.infectedCountLabel.Text = this.counters.Infected.ToString();
 				return;
-			case ScanStatus.b:
+			case ScanStatus.F_UnableToScan:
 				// Not-scanned files are left out of Scanned; their paths are kept for the
 				// not-scanned list.
 				this.counters.NotScanned += 1;
 				this.notScannedCountLabel.Text = this.counters.NotScanned.ToString();
 				this.notScannedFiles.Add( (string)sender );
 				return;
-			case ScanStatus.C:
+			case ScanStatus.atFinished:
 				this.State = ScanState.Aborted;
 				return;
 			}
@@ -196,7 +196,7 @@ namespace JalviBex.Mobile.AntiVirus {
 			case ScanState.Aborted:
 				// Moved right to make room for the status image drawn at x 8.
 				this.statusLabel.Location = new Point( LabelPainter.ScaleX( 38 ), LabelPainter.ScaleY( 44 ) );
-				this.stopMenuItem.Text = Resources.A( "SP.Menu.Done" );
+				this.stopMenuItem.Text = Resources.GetString( "SP.Menu.Done" );
 				this.menuMenuItem.Enabled = true;
 				// Lists with nothing in them stay disabled; they are only turned off after the
 				// scan, never turned back on.
@@ -211,28 +211,28 @@ namespace JalviBex.Mobile.AntiVirus {
 			switch( this.State ) {
 			case ScanState.Scanning:
 				this.statusImage = null;
-				this.statusLabel.Text = Resources.A( "SP.Scan.ScanProgress" );
+				this.statusLabel.Text = Resources.GetString( "SP.Scan.ScanProgress" );
 				break;
 			case ScanState.Completed:
 			case ScanState.Aborted:
-				this.title = Resources.A( "SP.Scan.ScanningResults.AllCaps" );
+				this.title = Resources.GetString( "SP.Scan.ScanningResults.AllCaps" );
 				// An abort is shown first, even when infections were found before it.
 				if( this.State == ScanState.Aborted ) {
-					this.statusImage = (Bitmap)Icons.a();
-					this.statusLabel.Text = Resources.A( "SP.Scan.ScanningWasAbortedByUser" );
+					this.statusImage = (Bitmap)Icons.GetWarningImage();
+					this.statusLabel.Text = Resources.GetString( "SP.Scan.ScanningWasAbortedByUser" );
 				} else if( this.counters.Infected > 0) {
-					this.statusImage = (Bitmap)Icons.B();
-					this.statusLabel.Text = Resources.A( "SP.Scan.InfectionsWereDetected" );
+					this.statusImage = (Bitmap)Icons.GetErrorImage();
+					this.statusLabel.Text = Resources.GetString( "SP.Scan.InfectionsWereDetected" );
 				} else {
-					this.statusImage = (Bitmap)Icons.A();
-					this.statusLabel.Text = Resources.A( "SP.Scan.NoInfectionsWereDetected" );
+					this.statusImage = (Bitmap)Icons.GetOkImage();
+					this.statusLabel.Text = Resources.GetString( "SP.Scan.NoInfectionsWereDetected" );
 				}
 				// Asked on both completion and abort; Yes opens the infected-files list directly.
 				if( this.counters.Infected > 0) {
-					string message = Resources.A( "M.InfectionsDetected" );
-					DialogResult dialogResult = this.engine.C().c( message, Resources.A( "ApplicationTitle" ), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1 );
+					string message = Resources.GetString( "M.InfectionsDetected" );
+					DialogResult dialogResult = this.engine.GetViews().ShowMessageBox( message, Resources.GetString( "ApplicationTitle" ), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1 );
 					if( dialogResult == DialogResult.Yes ) {
-						this.engine.h();
+						this.engine.ShowInfectedFiles();
 					}
 				}
 				break;
@@ -242,10 +242,10 @@ namespace JalviBex.Mobile.AntiVirus {
 			this.Refresh();
 		}
 		private void ApplyTexts() {
-			this.stopMenuItem.Text = Resources.A( "SP.Menu.Stop" );
-			this.menuMenuItem.Text = Resources.A( "SP.Menu.Menu" );
-			this.infectedFilesMenuItem.Text = Resources.A( "F.Main.MI.InfectedFiles" );
-			this.notScannedMenuItem.Text = Resources.A( "F.NotScannedFiles.NotScannedFiles" );
+			this.stopMenuItem.Text = Resources.GetString( "SP.Menu.Stop" );
+			this.menuMenuItem.Text = Resources.GetString( "SP.Menu.Menu" );
+			this.infectedFilesMenuItem.Text = Resources.GetString( "F.Main.MI.InfectedFiles" );
+			this.notScannedMenuItem.Text = Resources.GetString( "F.NotScannedFiles.NotScannedFiles" );
 		}
 		private void LayoutControls() {
 			this.notScannedLabel.Location = new Point( LabelPainter.ScaleX( 8 ), LabelPainter.ScaleY( 80 ) );
