@@ -206,10 +206,10 @@ namespace JalviBex.Mobile.AntiVirus
 		{
 			// The terms file is looked up in one folder, then the other; if neither has it the
 			// form closes without setting up the UI.
-			string fullPath = AppPaths.b() + "\\" + AppPaths.K();
+			string fullPath = AppPaths.GetLanguageFolder() + "\\" + AppPaths.GetLicenseTermsFileName();
 			if (!System.IO.File.Exists(fullPath))
 			{
-				fullPath = AppPaths.B() + "\\" + AppPaths.K();
+				fullPath = AppPaths.GetInstallFolder() + "\\" + AppPaths.GetLicenseTermsFileName();
 				if (!System.IO.File.Exists(fullPath))
 				{
 					Close();
