@@ -2,6 +2,7 @@
 
 using System;
 using System.Runtime.InteropServices;
+using JalviBex.Common.PInvokeLibrary;
 
 #endregion
 
@@ -39,7 +40,7 @@ namespace JalviBex.Mobile.AntiVirus
         private bool cancelRequested;
         private bool cancelSilently;
         private bool scanPerformed;
-        private A.EventNotifier notifier;
+        private Device.UiDispatcher notifier;
 
         public event EventHandler ManualScanFinished;
 
@@ -47,16 +48,16 @@ namespace JalviBex.Mobile.AntiVirus
         {
             // False whenever the engine is not started, so callers never reach the engine state
             // through a null context.
-            get { return IsInitialized() && context.B().B(); }
+            get { return IsInitialized() && context.GetSettings().IsRealTimeEnabled(); }
             set
             {
                 // Setting is silently ignored until the engine has started.
                 if (IsInitialized())
-                    ScanEngine.A(value);
+                    ScanEngine.SetRealTimeEnabled(value);
             }
         }
 
-        public ScannerWindow(HostContext host)
+        public ScannerWindow(ScanEngine2 host)
         {
             liveUpdateTimer = new System.Windows.Forms.Timer();
             engineStarted = false;
@@ -66,30 +67,30 @@ namespace JalviBex.Mobile.AntiVirus
             cancelRequested = false;
             cancelSilently = false;
             scanPerformed = false;
-            notifier = new A.EventNotifier();
+            notifier = new Device.UiDispatcher();
 
             context = host;
             liveUpdateTimer.Tick += new EventHandler(OnLiveUpdateTimerTick);
             // The engine is started with this window's handle, so the messages handled in WndProc
             // arrive here.
-            int i = ScanEngine.A(Hwnd, host.B().b(), host.B().C());
+            int i = ScanEngine.Start(Hwnd, host.GetSettings().GetEngineDatabaseFolder(), host.GetSettings().GetEngineTempFolder());
             switch (i)
             {
                 case 0:
-                    ScanEngine.A(host.B().B());
+                    ScanEngine.SetRealTimeEnabled(host.GetSettings().IsRealTimeEnabled());
                     engineStarted = true;
                     break;
                 // Result 4 is logged as an activity instead of thrown, leaving the window usable
                 // but uninitialized; a later UpdateDatabase can still start the engine.
                 case 4:
                     engineStarted = false;
-                    host.b().A(DateTime.Now, ActivityKind.G, null);
+                    host.GetActivityLog().Add(DateTime.Now, ActivityKind.EngineNotStarted, null);
                     break;
                 default:
                     engineStarted = false;
                     // Any other result aborts construction, with the code formatted into the
                     // message.
-                    throw new Exception(string.Format(Device.Resources.A("M.Error.StartingAvFailed"), i));
+                    throw new Exception(string.Format(Device.Resources.GetString("M.Error.StartingAvFailed"), i));
             }
         }
 
@@ -107,7 +108,7 @@ namespace JalviBex.Mobile.AntiVirus
                 {
                     // Some errors like e.g. failure to stop RtS may occur in a case system has been hunged.
                     // Catch any exceptions so that the call exits gracefully.
-                    try { ScanEngine.A(); }
+                    try { ScanEngine.Stop(); }
                     catch { }
                 }
             }
@@ -129,42 +130,42 @@ namespace JalviBex.Mobile.AntiVirus
                 if (!engineStarted)
                 {
                     //init, don't use UpdateDatabase()
-                    string s = AppPaths.B() + "\\fsavppc.dat";
-                    uint at = c.NativeFileApi.us(s);
+                    string s = AppPaths.GetInstallFolder() + "\\fsavppc.dat";
+                    uint at = Winbase.GetFileAttributes(s);
                     // The read-only bit is cleared first, since the copy would fail on a read-only
                     // target.
                     if ((at & 1) != 0)
                     {
                         at &= 0xFFFFFFFE;  //0xFFFFFFFF - FileAttributes.ReadOnly
-                        c.NativeFileApi.hq(s, at);
+                        Winbase.SetFileAttributes(s, at);
                     }
                     System.IO.File.Copy(updateFile, s, true);
 
-                    err = ScanEngine.A(Hwnd, firstValue, secondValue);
+                    err = ScanEngine.Start(Hwnd, firstValue, secondValue);
                     switch (err)
                     {
                         case 0:
-                            ScanEngine.A(context.B().B());
+                            ScanEngine.SetRealTimeEnabled(context.GetSettings().IsRealTimeEnabled());
                             engineStarted = true;
                             return true;
                         case 4:
-                            context.b().A(DateTime.Now, ActivityKind.G, null);
+                            context.GetActivityLog().Add(DateTime.Now, ActivityKind.EngineNotStarted, null);
                             return false;
                         // Thrown only to reach the catch below, which logs the error code.
                         default: throw new Exception();
                     }
                 }
-                err = ScanEngine.A(updateFile, firstValue, secondValue);
+                err = ScanEngine.UpdateDatabase(updateFile, firstValue, secondValue);
                 switch (err)
                 {
                     case 0: return true;
                     case 4:
-                        context.b().A(DateTime.Now, ActivityKind.D, null);
+                        context.GetActivityLog().Add(DateTime.Now, ActivityKind.DatabaseUpdateNotApplied, null);
                         return false;
-                    default: context.b().A(DateTime.Now, ActivityKind.ERROR, new string[] { err.ToString() }); return false;
+                    default: context.GetActivityLog().Add(DateTime.Now, ActivityKind.ERROR, new string[] { err.ToString() }); return false;
                 }
             }
-            catch (Exception) { context.b().A(DateTime.Now, ActivityKind.ERROR, new string[] { err.ToString() }); };
+            catch (Exception) { context.GetActivityLog().Add(DateTime.Now, ActivityKind.ERROR, new string[] { err.ToString() }); };
             return false;
         }
 
@@ -184,7 +185,7 @@ namespace JalviBex.Mobile.AntiVirus
                     cancelRequested = false;
                     cancelSilently = false;
                     // Clears any cancel flag left in the engine by an earlier CancelScan.
-                    ScanEngine.a(false);
+                    ScanEngine.SetCancel(false);
                     ScanDirectoryTree(path, recursive, handler);
                     if (cancelRequested)
                     {
@@ -204,7 +205,7 @@ namespace JalviBex.Mobile.AntiVirus
                 {
                     // Raised on every exit, including early returns and exceptions.
                     if (ManualScanFinished != null)
-                        notifier.A(ManualScanFinished);
+                        notifier.Post(ManualScanFinished);
                     scanInProgress = false;
                 }
             }
@@ -220,7 +221,7 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 cancelRequested = true;
                 cancelSilently = silent;
-                ScanEngine.a(true);
+                ScanEngine.SetCancel(true);
             }
         }
 
@@ -251,28 +252,28 @@ namespace JalviBex.Mobile.AntiVirus
                     // the bit pattern.
                     FlShieldNumFiles = (uint)m.WParam.ToInt32();
                     FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
-                    context.D().A(FlShieldNumFiles, FlShieldNumInfectedFiles);
-                    context.b().A(DateTime.Now, ActivityKind.a, null);
+                    context.GetInfections().AddInfection(FlShieldNumFiles, FlShieldNumInfectedFiles);
+                    context.GetActivityLog().Add(DateTime.Now, ActivityKind.RealTimeScanned, null);
                     break;
                 case WM_FLSHIELD_LIVE_UPDATE:
                     FlShieldNumFiles = (uint)m.WParam.ToInt32();
                     FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
-                    context.D().A(FlShieldNumFiles, FlShieldNumInfectedFiles);
+                    context.GetInfections().AddInfection(FlShieldNumFiles, FlShieldNumInfectedFiles);
                     break;
                 case WM_FLSHIELD_INVALIDATE:
                     FlShieldNumFiles = (uint)m.WParam.ToInt32();
                     string[] TempLogParams = { FlShieldNumFiles.ToString() };
-                    context.b().A(DateTime.Now, ActivityKind.B, TempLogParams);
+                    context.GetActivityLog().Add(DateTime.Now, ActivityKind.RealTimeInvalidated, TempLogParams);
                     break;
                 case WM_FLSHIELD_INFECT:
                     FlShieldNumFiles = (uint)m.WParam.ToInt32();
-                    context.D().A(FlShieldNumFiles);
+                    context.GetInfections().ShowInfectionAlert(FlShieldNumFiles);
                     break;
                 case WM_FLSHIELD_STOP_LIVE_UPDATE:
                     // A stop that arrives with no pending timer is logged. Otherwise it just
                     // cancels the pending tick.
                     if (!liveUpdateTimer.Enabled)
-                        context.b().A(DateTime.Now, ActivityKind.e, null);
+                        context.GetActivityLog().Add(DateTime.Now, ActivityKind.LiveUpdateStoppedIdle, null);
                     else
                         liveUpdateTimer.Enabled = false;
                     break;
@@ -293,11 +294,11 @@ namespace JalviBex.Mobile.AntiVirus
                 liveUpdateTimer.Enabled = false;
                 return;
             }
-            int i = context.D().A();
-            context.D().wc();
-            // Logged only when the value read from context.D() changes across wc().
-            if (context.D().A() != i)
-                context.b().A(DateTime.Now, ActivityKind.F, null);
+            int i = context.GetInfections().GetCount();
+            context.GetInfections().Reload();
+            // Logged only when the value read from context.GetInfections() changes across Reload().
+            if (context.GetInfections().GetCount() != i)
+                context.GetActivityLog().Add(DateTime.Now, ActivityKind.InfectionsChanged, null);
             // One-shot: the timer is disabled after each tick.
             liveUpdateTimer.Enabled = false;
         }
@@ -332,9 +333,9 @@ namespace JalviBex.Mobile.AntiVirus
             // Buffer for the native find-data record plus 520 bytes of name and a 2-byte
             // terminator. Attributes are read at offset 0 and the name at offset 40, as UTF-16
             // text.
-            byte[] findData = new byte[Marshal.SizeOf(typeof(c.NativeFileApi.NativeFindData)) + 520 + 2];
-            IntPtr findHandle = c.NativeFileApi.hq(directory + "*.*", findData);
-            if (findHandle != c.NativeFileApi.hp)
+            byte[] findData = new byte[Marshal.SizeOf(typeof(Winbase.WIN32_FIND_DATA)) + 520 + 2];
+            IntPtr findHandle = Winbase.FindFirstFile(directory + "*.*", findData);
+            if (findHandle != Winbase.INVALID_HANDLE_VALUE)
             {
                 try
                 {
@@ -349,9 +350,9 @@ namespace JalviBex.Mobile.AntiVirus
                             if (!ScanFile(name, handler))
                                 return false;
                     }
-                    while (c.NativeFileApi.hq(findHandle, findData));
+                    while (Winbase.FindNextFile(findHandle, findData));
                 }
-                finally { c.NativeFileApi.ut(findHandle); }
+                finally { Winbase.FindClose(findHandle); }
             }
             return !cancelRequested;
         }
@@ -369,27 +370,27 @@ namespace JalviBex.Mobile.AntiVirus
 
             uint firstCount;
             uint secondCount;
-            ScanEngine.ScanOutcome outcome = (ScanEngine.ScanOutcome)ScanEngine.A(path, out firstCount, out secondCount);
+            ScanEngine.ScanOutcome outcome = (ScanEngine.ScanOutcome)ScanEngine.ScanFile(path, out firstCount, out secondCount);
             if (cancelRequested)
                 return false;
 
             switch (outcome)
             {
-                case ScanEngine.ScanOutcome.A:
-                    // Outcome A with a first count of zero gets its own status; otherwise both
-                    // counts are passed on to context.D().
+                case ScanEngine.ScanOutcome.Scanned:
+                    // Outcome Scanned with a first count of zero gets its own status; otherwise both
+                    // counts are passed on to context.GetInfections().
                     if (firstCount == 0)
                         scanEventArgs.SetStatus(ScanStatus.F_File);
                     else
                     {
                         scanEventArgs.SetStatus(ScanStatus.F);
-                        context.D().A(firstCount, secondCount);
+                        context.GetInfections().AddInfection(firstCount, secondCount);
                     }
                     break;
-                case ScanEngine.ScanOutcome.B:
+                case ScanEngine.ScanOutcome.UnableToScan:
                     scanEventArgs.SetStatus(ScanStatus.F_UnableToScan);
                     break;
-                case ScanEngine.ScanOutcome.a:
+                case ScanEngine.ScanOutcome.Aborted:
                     // This outcome ends the whole scan without a final handler call for the file.
                     return false;
             }

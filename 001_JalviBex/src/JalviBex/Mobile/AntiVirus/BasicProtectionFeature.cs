@@ -26,12 +26,12 @@ namespace JalviBex.Mobile.AntiVirus
 
         public override bool AppliesTo(ActivityKind kind)
         {
-            return kind == ActivityKind.H || kind == ActivityKind.g || kind == ActivityKind.F;
+            return kind == ActivityKind.RealTimeInfectionFound || kind == ActivityKind.ManualScanInfectionFound || kind == ActivityKind.InfectionsChanged;
         }
 
         public override void AddStartupFeature()
         {
-            vz(new ScanFeature(i()));
+            AddFeature(new ScanFeature(GetEngine()));
         }
     }
 }

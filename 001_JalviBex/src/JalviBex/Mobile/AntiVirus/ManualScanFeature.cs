@@ -22,27 +22,27 @@ namespace JalviBex.Mobile.AntiVirus
             // Cleared first, so finish events raised before Start succeeds are ignored.
             started = false;
             ActivityKind[] primaryKinds = { 
-                ActivityKind.b,
-                ActivityKind.e,
-                ActivityKind.f,
-                ActivityKind.g,
+                ActivityKind.ManualScanStarted,
+                ActivityKind.LiveUpdateStoppedIdle,
+                ActivityKind.ManualScanFinished,
+                ActivityKind.ManualScanInfectionFound,
             };
-            i().b().a(primaryKinds);
+            GetEngine().GetActivityLog().RegisterPrimaryKinds(primaryKinds);
             ActivityKind[] secondaryKinds = { 
                 default(ActivityKind),
-                ActivityKind.C,
-                ActivityKind.c,
-                ActivityKind.D,
-                ActivityKind.d,
-                ActivityKind.E,
-                ActivityKind.G,
+                ActivityKind.ManualScanCancelled,
+                ActivityKind.ManualScanFileSkipped,
+                ActivityKind.DatabaseUpdateNotApplied,
+                ActivityKind.DatabaseUpdated,
+                ActivityKind.DatabaseUpdateFailed,
+                ActivityKind.EngineNotStarted,
             };
-            i().b().B(secondaryKinds);
+            GetEngine().GetActivityLog().RegisterSecondaryKinds(secondaryKinds);
             // Subscribed before the start call below, so the handler exists even if that call
             // fails. Stop removes it.
-            i().c().ManualScanFinished += OnManualScanFinished;
+            GetEngine().GetScanner().ManualScanFinished += OnManualScanFinished;
 
-            if (!i().C().d(FeatureId.a, null, OnManualScanFinished))
+            if (!GetEngine().GetViews().Open(FeatureId.ScanProgress, null, OnManualScanFinished))
                 return false;
             started = true;
             return true;
@@ -50,19 +50,19 @@ namespace JalviBex.Mobile.AntiVirus
 
         public override void Stop()
         {
-            i().c().ManualScanFinished -= OnManualScanFinished;
-            // After a completed manual scan, the setting from i().B() is turned off only while
-            // i().D().A() is zero.
-            if (i().B().a() && i().c().IsScanPerformed() && i().D().A() == 0)
+            GetEngine().GetScanner().ManualScanFinished -= OnManualScanFinished;
+            // After a completed manual scan, the new-infections setting is turned off only while
+            // the register is empty.
+            if (GetEngine().GetSettings().HasNewInfections() && GetEngine().GetScanner().IsScanPerformed() && GetEngine().GetInfections().GetCount() == 0)
             {
-                i().B().A(false);
-                i().B().vr();
+                GetEngine().GetSettings().SetNewInfections(false);
+                GetEngine().GetSettings().ApplySettings();
             }
         }
 
         public override bool AppliesTo(ActivityKind kind)
         {
-            return kind == ActivityKind.H || kind == ActivityKind.g || kind == ActivityKind.F;
+            return kind == ActivityKind.RealTimeInfectionFound || kind == ActivityKind.ManualScanInfectionFound || kind == ActivityKind.InfectionsChanged;
         }
 
         protected override void OnManualScanFinished(object sender, EventArgs e)

@@ -14,10 +14,10 @@ namespace JalviBex.Mobile.AntiVirus
     {
         private ScanEngine2 context;
         private bool initialized = false;
-        public NativeInfoWindow(HostContext host)
+        public NativeInfoWindow(ScanEngine2 host)
         {
             context = host;
-            int i = NativeScanApi.A(Hwnd);
+            int i = NativeScanApi.Register(Hwnd);
             switch (i)
             {
                 case (int)NativeScanApi.ResultCode.Success:
@@ -40,7 +40,7 @@ namespace JalviBex.Mobile.AntiVirus
             {
                 // Some errors like e.g. failure to stop RtS may occur in a case system has been hunged.
                 // Catch any exceptions so that the call exits gracefully.
-                try { NativeScanApi.A(); }
+                try { NativeScanApi.Unregister(); }
                 catch { }
             }
         }
@@ -66,7 +66,7 @@ namespace JalviBex.Mobile.AntiVirus
                     byte[] buffer = new byte[1000];
                     uint length = 0;
 
-                    NativeScanApi.A(buffer, ref length);
+                    NativeScanApi.GetInfo(buffer, ref length);
                     break;
             }
             base.WndProc(ref m);

@@ -10,11 +10,11 @@ namespace JalviBex.Mobile.AntiVirus
     public class NativeScanApi
     {
         [DllImport("fssce.dll", EntryPoint = "#24")]
-        public static extern int A(byte[] buffer, ref UInt32 length);
+        public static extern int GetInfo(byte[] buffer, ref UInt32 length);
         [DllImport("fssce.dll", EntryPoint = "#25")]
-        public static extern int A();
+        public static extern int Unregister();
         [DllImport("fssce.dll", EntryPoint = "#23")]
-        public static extern int A(IntPtr hwnd);
+        public static extern int Register(IntPtr hwnd);
 
         private NativeScanApi()
         {

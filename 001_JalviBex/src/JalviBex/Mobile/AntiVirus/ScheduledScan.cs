@@ -236,7 +236,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void OnScanProgressChanged(object sender, StatusEventArgs ae)
 		{
 			if (this.ScannedHandler != null)
-				this.ScannedHandler(this, new ProgressEventArgs((int) ae.GetProgress()));
+				this.ScannedHandler(this, new ProgressEventArgs((int) ae.Result));
 		}
 	}
 }
