@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using C;
+using JalviBex.Common.PInvokeLibrary;
 using Microsoft.WindowsCE.Forms;
 
 namespace Device
@@ -17,7 +17,7 @@ namespace Device
 		
 		private static Form m_Form = null;
 		
-		private static CursorInfo.az m_Msg = new CursorInfo.az();
+		private static Winuser.MSG m_Msg = new Winuser.MSG();
 
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void AddExitHandler(EventHandler handler)
@@ -45,23 +45,23 @@ namespace Device
 
 		public static void Exit()
 		{
-			CursorInfo.vb(0);
+			Winuser.PostQuitMessage(0);
 		}
 		
 		public static void PumpMessages()
 		{
-			while(CursorInfo.A(out m_Msg, IntPtr.Zero, 0, 0, 0))
+			while(Winuser.PeekMessage(out m_Msg, IntPtr.Zero, 0, 0, 0))
 			{
 				PeekInternal();
 			}
 		}
 		
-		public static void AddMessageFilter(MessageFilter filter)
+		public static void AddMessageFilter(MessageHooks.IMessageFilter filter)
 		{
 			m_Filters.Add(filter);
 		}
 		
-		public static void RemoveMessageFilter(MessageFilter filter)
+		public static void RemoveMessageFilter(MessageHooks.IMessageFilter filter)
 		{
 			m_Filters.Remove(filter);
 		}
@@ -81,26 +81,26 @@ namespace Device
 		
 		private static bool PeekInternal()
 		{
-			if(CursorInfo.A(out m_Msg, IntPtr.Zero, 0, 0) == 0)
+			if(Winuser.GetMessage(out m_Msg, IntPtr.Zero, 0, 0) == 0)
 				return false;
 
 			Microsoft.WindowsCE.Forms.Message msg;
-			foreach (MessageFilter filter in m_Filters)
+			foreach (MessageHooks.IMessageFilter filter in m_Filters)
 			{
 				msg = Microsoft.WindowsCE.Forms.Message.Create(
-					m_Msg.A, 
-					(int)m_Msg.jz, 
-					m_Msg.a, 
-					m_Msg.B);
+					m_Msg.hwnd, 
+					(int)m_Msg.message, 
+					m_Msg.wParam, 
+					m_Msg.lParam);
 					
-				if (filter.A(ref msg))
+				if (filter.ProcessMessage(ref msg))
 				{
 					return true;
 				}
 			}
 			
-			CursorInfo.A(out m_Msg);
-			CursorInfo.vd(ref m_Msg);
+			Winuser.TranslateMessage(out m_Msg);
+			Winuser.DispatchMessage(ref m_Msg);
 			
 			return true;
 		}
@@ -119,7 +119,7 @@ namespace Device
 
 		private static void OnClosed(Object sender, EventArgs e)
 		{
-			CursorInfo.vb(0);
+			Winuser.PostQuitMessage(0);
 		}
 	}
 

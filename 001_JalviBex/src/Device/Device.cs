@@ -4,13 +4,8 @@ using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using C;
-using Gdi = FileEncryption.b;
-using GdiTypes = CryptoApi.b;
-using Shell = B.b;
-using Rect = B.a.A;
-using DeviceApi = C.A;
-using SystemApi = StreamEncryption.A;
+using JalviBex.Common.PInvokeLibrary;
+using Rect = Device.Wingdi.RECT;
 
 #region Device Helper 
 
@@ -24,6 +19,7 @@ namespace Device
 		private const int LOGPIXELSY = 90;
 
 		private IntPtr	m_OffscreenDC;
+		private IntPtr	m_DeviceDC;
 		private int		m_Width;
 		private int		m_Height;
 		private bool	m_Disposed;
@@ -51,6 +47,19 @@ namespace Device
 			m_Disposed = false;
 		}
 
+		//
+		// Summary:
+		//	Off-screen buffer of the given size, compatible with the device context hdc
+		public GdiTextRenderer(IntPtr hdc, int width, int height) : this()
+		{
+			m_DeviceDC = hdc;
+			m_OffscreenDC = Winuser.CreateCompatibleDC(hdc);
+			m_OldBitmap = Wingdi.SelectObject(m_OffscreenDC, Wingdi.CreateCompatibleBitmap(hdc, width, height));
+			m_IsSetup = true;
+			m_Width = width;
+			m_Height = height;
+		}
+
 		~GdiTextRenderer()
 		{
 			ReleaseResources(false);
@@ -70,21 +79,21 @@ namespace Device
 			{
 				if (m_IsSetup)
 				{
-					Gdi.a(Gdi.A(m_OffscreenDC, m_OldBitmap));
+					Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, m_OldBitmap));
 				}
 				if (m_IsClean)
 				{
-					Gdi.a(Gdi.A(m_OffscreenDC, m_OldPen));
+					Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, m_OldPen));
 				}
 				if (m_IsBrushSetup)
 				{
-					Gdi.a(Gdi.A(m_OffscreenDC, m_OldBrush));
+					Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, m_OldBrush));
 				}
 				if (m_IsFontSetup)
 				{
-					Gdi.a(Gdi.A(m_OffscreenDC, m_OldFont));
+					Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, m_OldFont));
 				}
-				Gdi.uz(m_OffscreenDC);
+				Wingdi.DeleteDC(m_OffscreenDC);
 			}    
 			m_Disposed = true;
 		}
@@ -99,8 +108,8 @@ namespace Device
 		{
 			SetupFont(font);
 
-			Gdi.au size = new Gdi.au();
-			Gdi.A(m_OffscreenDC, text, text.Length, 0, IntPtr.Zero, IntPtr.Zero, ref size);
+			Wingdi.SIZE size = new Wingdi.SIZE();
+			Wingdi.GetTextExtentExPoint(m_OffscreenDC, text, text.Length, 0, IntPtr.Zero, IntPtr.Zero, ref size);
 			return new Size(size.A, size.a);
 		}
 	
@@ -113,17 +122,17 @@ namespace Device
 
 			if (foreColor != m_FontForeColor) 
 			{ 
-				Gdi.A(m_OffscreenDC, Win32Color(foreColor));
+				Wingdi.SetTextColor(m_OffscreenDC, Win32Color(foreColor));
 				m_FontForeColor = foreColor;
 			}
 			if (backColor != m_FontBackColor) 
 			{ 
-				Gdi.a(m_OffscreenDC, Win32Color(backColor));
+				Wingdi.SetBkColor(m_OffscreenDC, Win32Color(backColor));
 				m_FontBackColor = backColor;
 			}
 
 			Rect r = new Rect(rc.Left, rc.Top, rc.Right, rc.Bottom);
-			Gdi.A(m_OffscreenDC, text, text.Length, ref r, 32u);
+			Wingdi.DrawText(m_OffscreenDC, text, text.Length, ref r, 32u);
 		}
 	
 		//
@@ -131,8 +140,8 @@ namespace Device
 		//	Set off-screeen device spec
 		public void SetClipSize(int width, int height)
 		{
-			IntPtr bitmap = Gdi.ux(m_OffscreenDC, width, height);
-			Gdi.a(Gdi.A(m_OffscreenDC, bitmap));
+			IntPtr bitmap = Wingdi.CreateCompatibleBitmap(m_DeviceDC, width, height);
+			Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, bitmap));
 			m_Width = width;
 			m_Height = height;
 		}
@@ -142,7 +151,7 @@ namespace Device
 		//	Flushing in-memory data to screen
 		public void CopyTo(IntPtr drawDC )
 		{
-			Gdi.A(drawDC,
+			Wingdi.BitBlt(drawDC,
 				0,
 				0,
 				m_Width,
@@ -179,20 +188,20 @@ namespace Device
 		//	yDest	: Y of destination
 		public void DrawImage(IntPtr hBitmap, int xDest, int yDest)
 		{
-			GdiTypes.ay bitmap = new GdiTypes.ay();
+			Wingdi.BITMAP bitmap = new Wingdi.BITMAP();
 
 			// Get image data
-			Gdi.A(hBitmap, Marshal.SizeOf(bitmap), ref bitmap);
+			Wingdi.GetObject(hBitmap, Marshal.SizeOf(bitmap), ref bitmap);
 
-			IntPtr currentDC = Gdi.A(m_OffscreenDC);
-			IntPtr originalBitmap = Gdi.A(currentDC, hBitmap);
+			IntPtr currentDC = Winuser.CreateCompatibleDC(m_OffscreenDC);
+			IntPtr originalBitmap = Wingdi.SelectObject(currentDC, hBitmap);
 
 			// Copy image
-			Gdi.A(m_OffscreenDC, xDest, yDest, bitmap.a, bitmap.B, currentDC, 0, 0, bitmap.a, bitmap.B, Gdi.A(currentDC, 0, 0));
+			Wingdi.TransparentImage(m_OffscreenDC, xDest, yDest, bitmap.a, bitmap.B, currentDC, 0, 0, bitmap.a, bitmap.B, Wingdi.GetPixel(currentDC, 0, 0));
 
 			// Restore originalBitmap
-			Gdi.A(currentDC, originalBitmap);
-			Gdi.uz(currentDC);
+			Wingdi.SelectObject(currentDC, originalBitmap);
+			Wingdi.DeleteDC(currentDC);
 		}
 
 		// 
@@ -200,7 +209,7 @@ namespace Device
 		//	Draws an icon at the given position.
 		public void DrawBitmapAt(IntPtr hIcon, int xDest, int yDest)
 		{
-			CursorInfo.A(m_OffscreenDC, xDest, yDest, hIcon, 0, 0, 0u, 0, CursorInfo.B.B);
+			Winuser.DrawIconEx(m_OffscreenDC, xDest, yDest, hIcon, 0, 0, 0u, 0, Winuser.DI_Flags.DI_NORMAL);
 		}
 		
 		#endregion
@@ -218,22 +227,22 @@ namespace Device
 			{
 				SetupHollowBrush();
 			}
-			Gdi.A(m_OffscreenDC, rect.Left, rect.Top, rect.Right, rect.Bottom);
+			Wingdi.Rectangle(m_OffscreenDC, rect.Left, rect.Top, rect.Right, rect.Bottom);
 		}
 
 		private void SetupPen(Color color)
 		{
 			if (color == m_PenColor) return;
 
-			IntPtr hpen = Gdi.A(0, 0, Win32Color(color));
+			IntPtr hpen = Wingdi.CreatePen(0, 0, Win32Color(color));
 			if (!m_IsClean)
 			{
-				m_OldPen = Gdi.A(m_OffscreenDC, hpen);
+				m_OldPen = Wingdi.SelectObject(m_OffscreenDC, hpen);
 				m_IsClean = true;
 			}
 			else 
 			{
-				Gdi.a(Gdi.A(m_OffscreenDC, hpen));
+				Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, hpen));
 			}
 			m_PenColor = color;
 		}
@@ -242,15 +251,15 @@ namespace Device
 		{
 			if (color == m_BrushColor && !m_IsHollow) return;
 
-			IntPtr hbrush = Gdi.A(Win32Color(color));
+			IntPtr hbrush = Wingdi.CreateSolidBrush(Win32Color(color));
 			if (!m_IsBrushSetup)
 			{
-				m_OldBrush = Gdi.A(m_OffscreenDC, hbrush);
+				m_OldBrush = Wingdi.SelectObject(m_OffscreenDC, hbrush);
 				m_IsBrushSetup = true;
 			}
 			else 
 			{
-				Gdi.a(Gdi.A(m_OffscreenDC, hbrush));
+				Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, hbrush));
 			}
 			m_BrushColor = color;
 			m_IsHollow = false;
@@ -260,15 +269,15 @@ namespace Device
 		{
 			if (m_IsHollow) return;
 
-			IntPtr hbrush = Gdi.A(5);
+			IntPtr hbrush = Wingdi.GetStockObject(Wingdi.NULL_BRUSH);
 			if (!m_IsBrushSetup)
 			{
-				m_OldBrush = Gdi.A(m_OffscreenDC, hbrush);
+				m_OldBrush = Wingdi.SelectObject(m_OffscreenDC, hbrush);
 				m_IsBrushSetup = true;
 			}
 			else 
 			{
-				Gdi.a(Gdi.A(m_OffscreenDC, hbrush));
+				Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, hbrush));
 			}
 			m_IsHollow = true;
 		}
@@ -282,10 +291,10 @@ namespace Device
 			if (font == m_Font) return;
 
 			// Build LOGFONT formatted data
-			GdiTypes.ax logfont = new GdiTypes.ax();
-			IntPtr screenDC = CursorInfo.vf(IntPtr.Zero);
-			int pixelsPerInch = Gdi.uw(screenDC, LOGPIXELSY);
-			CursorInfo.A(IntPtr.Zero, screenDC);
+			Wingdi.LOGFONT logfont = new Wingdi.LOGFONT();
+			IntPtr screenDC = Winuser.GetDC(IntPtr.Zero);
+			int pixelsPerInch = Winuser.GetDeviceCaps(screenDC, LOGPIXELSY);
+			Winuser.ReleaseDC(IntPtr.Zero, screenDC);
 			float emHeight = font.Size * pixelsPerInch / 72f;
 			int height = (int)(emHeight + 0.5);
 			logfont.ip = -height;
@@ -303,15 +312,15 @@ namespace Device
 			logfont.d = 0;
 			logfont.iw = font.Name;
 
-			IntPtr win32Font = Gdi.A(logfont.A());
+			IntPtr win32Font = Wingdi.CreateFontIndirect(ref logfont);
 			if (!m_IsFontSetup)
 			{
-				m_OldFont = Gdi.A(m_OffscreenDC, win32Font);
+				m_OldFont = Wingdi.SelectObject(m_OffscreenDC, win32Font);
 				m_IsFontSetup = true;
 			}
 			else
 			{
-				Gdi.a(Gdi.A(m_OffscreenDC, win32Font));
+				Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, win32Font));
 			}
 
 			m_Font = font;
@@ -411,7 +420,7 @@ namespace Device
 			byte[] buffer = new byte[148];
 			MemoryStream ms = new MemoryStream(buffer, 0, buffer.Length, true, true);
 			ms.Write(BitConverter.GetBytes(buffer.Length), 0, 4);
-			SystemApi.hq(buffer);
+			Winbase.GetVersionEx(buffer);
 			uint dw1 = BitConverter.ToUInt32(buffer, 4);
 			uint dw2 = BitConverter.ToUInt32(buffer, 8);
 			uint dw3 = BitConverter.ToUInt32(buffer, 12);
@@ -421,22 +430,22 @@ namespace Device
 			IntPtr systemRoot = IntPtr.Zero, platform1 = IntPtr.Zero;
 			try
 			{
-				DeviceApi.ao platformCriteria = new DeviceApi.ao();
-				platformCriteria.A = (uint)Marshal.SizeOf(typeof(DeviceApi.ao));
+				Tapi.LINEINITIALIZEEXPARAMS platformCriteria = new Tapi.LINEINITIALIZEEXPARAMS();
+				platformCriteria.A = (uint)Marshal.SizeOf(typeof(Tapi.LINEINITIALIZEEXPARAMS));
 				platformCriteria.b = 2u;
 
 				uint flags = 0;
 				uint mask = 0x00020002u;
 				int error = 0;
-				error = DeviceApi.hg(ref systemRoot, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref flags, ref mask, ref platformCriteria);
+				error = Tapi.lineInitializeEx(ref systemRoot, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, ref flags, ref mask, ref platformCriteria);
 
 				uint platformFlags = 0;
-				DeviceApi.ap platformSpec = new DeviceApi.ap();
-				if (error == 0) error = DeviceApi.hg(systemRoot, 0u, 0u, uint.MaxValue, ref platformFlags, ref platformSpec);
+				Tapi.LINEEXTENSIONID platformSpec = new Tapi.LINEEXTENSIONID();
+				if (error == 0) error = Tapi.lineNegotiateAPIVersion(systemRoot, 0u, 0u, uint.MaxValue, ref platformFlags, ref platformSpec);
 
-				DeviceApi.b platformEnum = new DeviceApi.b();
-				platformEnum.A = (uint)Marshal.SizeOf(typeof(DeviceApi.b));
-				if (error == 0) error = DeviceApi.hg(systemRoot, 0u, ref platform1, platformFlags, 0u, 0u, 1u, 0u, ref platformEnum);
+				Tapi.LINECALLPARAMS platformEnum = new Tapi.LINECALLPARAMS();
+				platformEnum.A = (uint)Marshal.SizeOf(typeof(Tapi.LINECALLPARAMS));
+				if (error == 0) error = Tapi.lineOpen(systemRoot, 0u, ref platform1, platformFlags, 0u, 0u, 1u, 0u, ref platformEnum);
 
 				if (error == 0) 
 				{
@@ -446,7 +455,7 @@ namespace Device
 
 					while (true)
 					{
-						error = DeviceApi.hg(platform1, buffer2);
+						error = Tapi.lineGetGeneralInfo(platform1, buffer2);
 						if (error != 0) 
 						{
 							return false;
@@ -471,8 +480,8 @@ namespace Device
 			}
 			finally
 			{
-				if (platform1 != IntPtr.Zero) { DeviceApi.a(platform1); }
-				if (systemRoot != IntPtr.Zero) { DeviceApi.hg(systemRoot); }
+				if (platform1 != IntPtr.Zero) { Tapi.lineClose(platform1); }
+				if (systemRoot != IntPtr.Zero) { Tapi.lineShutdown(systemRoot); }
 			}
 			return true;
 
@@ -536,7 +545,7 @@ namespace Device
 				byte[] fileInfo = new byte[692];
 				uint flags = 0x100;
 				if (!large) flags = flags | 1;
-				if (Shell.A(filename, 0u, fileInfo, (uint)fileInfo.Length, flags) == 0)
+				if (Shellapi.SHGetFileInfo(filename, 0u, fileInfo, (uint)fileInfo.Length, flags) == 0)
 				{
 					return IntPtr.Zero;
 				}
@@ -555,7 +564,7 @@ namespace Device
 			foreach (Object key in cache.Keys)
 			{
 				hIcon = (IntPtr)cache[key as String];
-				CursorInfo.vh(hIcon);
+				Winuser.DestroyIcon(hIcon);
 			}
 			cache.Clear();
 		}
@@ -576,10 +585,10 @@ namespace Device
 
 		static LabelPainter()
 		{
-			IntPtr hdc = CursorInfo.vf(IntPtr.Zero);
-			DOT_PER_INCH_X = CursorInfo.ve(hdc, LOGPIXELSX) / 96.0;
-			DOT_PER_INCH_Y = CursorInfo.ve(hdc, LOGPIXELSY) / 96.0;
-			CursorInfo.A(IntPtr.Zero, hdc);
+			IntPtr hdc = Winuser.GetDC(IntPtr.Zero);
+			DOT_PER_INCH_X = Winuser.GetDeviceCaps(hdc, LOGPIXELSX) / 96.0;
+			DOT_PER_INCH_Y = Winuser.GetDeviceCaps(hdc, LOGPIXELSY) / 96.0;
+			Winuser.ReleaseDC(IntPtr.Zero, hdc);
 		}
 
 		public static void DrawLabel(Graphics g, Rectangle rect, string header, Color color)
@@ -692,34 +701,34 @@ namespace Device
 			MemoryStream iconStream = new MemoryStream();
 			BinaryWriter writer = new BinaryWriter(iconStream);
 
-			IntPtr hdc = CursorInfo.vf(IntPtr.Zero);
+			IntPtr hdc = Winuser.GetDC(IntPtr.Zero);
 			int width, height;
 			if (large)
 			{
-				width = CursorInfo.vc(SM_CXICON);
-				height = CursorInfo.vc(SM_CYICON);
+				width = Winuser.GetSystemMetrics(SM_CXICON);
+				height = Winuser.GetSystemMetrics(SM_CYICON);
 			}
 			else
 			{
-				width = CursorInfo.vc(SM_CXSMICON);
-				height = CursorInfo.vc(SM_CYSMICON);
+				width = Winuser.GetSystemMetrics(SM_CXSMICON);
+				height = Winuser.GetSystemMetrics(SM_CYSMICON);
 			}
 			
-			GdiTypes.B bitmapHeader = new GdiTypes.B();
+			Wingdi.BITMAPINFOHEADER bitmapHeader = new Wingdi.BITMAPINFOHEADER();
 			bitmapHeader.jc = 0;
 			bitmapHeader.a = height;
 			bitmapHeader.ja = width;
-			bitmapHeader.A = (uint)Marshal.SizeOf(typeof(GdiTypes.B));
+			bitmapHeader.A = (uint)Marshal.SizeOf(typeof(Wingdi.BITMAPINFOHEADER));
 			bitmapHeader.jb = 0x00080001;	// 1 plane, 8 bits per pixel
 			bitmapHeader.b = (uint)((((width * 8 + 31) & ~31) >> 3) * height);
 			bitmapHeader.jd = 2834;
 			bitmapHeader.je = 2834;
 			IntPtr bits;
-			IntPtr hbmColor = GdiTypes.A(hdc, bitmapHeader, 1u, out bits, IntPtr.Zero, 0u);
-			IntPtr PaintDC = GdiTypes.A(hdc);
-			IntPtr oldBitmap = GdiTypes.A(PaintDC, hbmColor);
-			CursorInfo.A(PaintDC, 0, 0, hIcon, 0, 0, 0u, 0, CursorInfo.B.a);
-			GdiTypes.A(PaintDC, oldBitmap);
+			IntPtr hbmColor = Wingdi.CreateDIBSection(hdc, bitmapHeader, 1u, out bits, IntPtr.Zero, 0u);
+			IntPtr PaintDC = Winuser.CreateCompatibleDC(hdc);
+			IntPtr oldBitmap = Wingdi.SelectObject(PaintDC, hbmColor);
+			Winuser.DrawIconEx(PaintDC, 0, 0, hIcon, 0, 0, 0u, 0, Winuser.DI_Flags.DI_IMAGE);
+			Wingdi.SelectObject(PaintDC, oldBitmap);
 
 			writer.Write((short)0);
 			writer.Write((short)1);
@@ -731,13 +740,13 @@ namespace Device
 			writer.Write((ushort)1);	// Number of color planes
 			writer.Write((ushort)8);	// Number of bits per pixel
 			int bsStartpos = (int)iconStream.Position;
-			int dataLength = Marshal.SizeOf(typeof(GdiTypes.B));
+			int dataLength = Marshal.SizeOf(typeof(Wingdi.BITMAPINFOHEADER));
 			writer.Write(0);
 			writer.Write(bsStartpos + 8);
 
 			int[] rgb = new int[256];
-			IntPtr q = GdiTypes.A(15);
-			uint nCols = GdiTypes.A(q, 0u, 256u, rgb);
+			IntPtr q = Wingdi.GetStockObject(Wingdi.DEFAULT_PALETTE);
+			uint nCols = Wingdi.GetPaletteEntries(q, 0u, 256u, rgb);
 
 			dataLength += (int)(nCols * 4);
 
@@ -769,10 +778,10 @@ namespace Device
 			// mask
 			bitmapHeader.jb = 0x00010001;	// 1 plane, 1 bit per pixel
 			bitmapHeader.b = (uint)((((width + 31) & ~31) >> 3) * height);
-			IntPtr hbmMask = GdiTypes.A(hdc, bitmapHeader, 0u, out bits, IntPtr.Zero, 0u);
-			oldBitmap = GdiTypes.A(PaintDC, hbmMask);
-			CursorInfo.A(PaintDC, 0, 0, hIcon, 0, 0, 0u, 0, CursorInfo.B.A);
-			GdiTypes.A(PaintDC, oldBitmap);
+			IntPtr hbmMask = Wingdi.CreateDIBSection(hdc, bitmapHeader, 0u, out bits, IntPtr.Zero, 0u);
+			oldBitmap = Wingdi.SelectObject(PaintDC, hbmMask);
+			Winuser.DrawIconEx(PaintDC, 0, 0, hIcon, 0, 0, 0u, 0, Winuser.DI_Flags.DI_MASK);
+			Wingdi.SelectObject(PaintDC, oldBitmap);
 
 			//Fill image data.
 			data = new byte[bitmapHeader.b];
@@ -781,10 +790,10 @@ namespace Device
 			dataLength += (int)bitmapHeader.b;
 			writer.BaseStream.Position = bsStartpos;
 			writer.Write(dataLength);
-			GdiTypes.va(hbmColor);
-			GdiTypes.va(hbmMask);
-			GdiTypes.a(PaintDC);
-			CursorInfo.A(IntPtr.Zero, hdc);
+			Wingdi.DeleteObject(hbmColor);
+			Wingdi.DeleteObject(hbmMask);
+			Wingdi.DeleteDC(PaintDC);
+			Winuser.ReleaseDC(IntPtr.Zero, hdc);
 
 			byte[] payload = iconStream.ToArray();
 			return payload;
@@ -792,9 +801,9 @@ namespace Device
 
 		public static bool DrawPicture(IntPtr hIcon, IntPtr hDC, int x, int y)
 		{
-			IntPtr hMaskDC = CursorInfo.vf(hDC);
-			bool result = CursorInfo.A(hMaskDC, x, y, hIcon, 0, 0, 0u, 0, CursorInfo.B.B);
-			CursorInfo.A(hDC, hMaskDC);
+			IntPtr hMaskDC = Winuser.GetDC(hDC);
+			bool result = Winuser.DrawIconEx(hMaskDC, x, y, hIcon, 0, 0, 0u, 0, Winuser.DI_Flags.DI_NORMAL);
+			Winuser.ReleaseDC(hDC, hMaskDC);
 			return result;
 		}
 

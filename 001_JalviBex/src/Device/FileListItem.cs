@@ -113,5 +113,19 @@ namespace Device
                 iconHandle = value;
             }
         }
+
+        /// <summary>
+        /// Keeps the image and hands its HBITMAP to IconHandle, which DrawImage draws with the
+        /// top-left pixel as the transparent colour. The HBITMAP of an earlier image is deleted.
+        /// </summary>
+        public void SetImage(Bitmap image)
+        {
+            if (bitmap != null && iconHandle != IntPtr.Zero)
+            {
+                Wingdi.DeleteObject(iconHandle);
+            }
+            bitmap = image;
+            iconHandle = (image == null) ? IntPtr.Zero : image.GetHbitmap();
+        }
     }
 }

@@ -212,7 +212,7 @@ namespace Device
         private void DrawItemIcon(ItemPaintEventArgs e)
         {
             FileListItem item = (FileListItem)base.Items[e.Index];
-            int iconSize = global::C.CursorInfo.ScaleSize(50);
+            int iconSize = global::JalviBex.Common.PInvokeLibrary.Winuser.GetSystemMetrics(50);
             int top;
             if (displayMode == ListViewMode.Detailed)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using FileEncryption;
+using JalviBex.Common.PInvokeLibrary;
 
 namespace Device
 {
@@ -42,6 +42,21 @@ namespace Device
 		private bool needsFullPaint;
 
 		private bool disposed;
+
+		/// <summary>
+		/// Creates the hidden scroll bar, takes the window's device context for the renderer and
+		/// gives rows a default height, so that layout works before a form sets ItemHeight.
+		/// </summary>
+		protected IListControl()
+		{
+			itemHeight = LabelPainter.ScaleY(20);
+			scrollBar = new VScrollBar();
+			scrollBar.Visible = false;
+			scrollBar.ValueChanged += new EventHandler(this.OnScroll);
+			this.Controls.Add(scrollBar);
+			windowHandle = this.Handle;
+			deviceContext = Winuser.GetDC(windowHandle);
+		}
 
 		public BorderStyle Border
 		{
@@ -194,7 +209,7 @@ namespace Device
 						renderer.Dispose();
 					}
 					// ReleaseDC is called even when disposing is false.
-					global::C.CursorInfo.ReleaseDC(windowHandle, deviceContext);
+					Winuser.ReleaseDC(windowHandle, deviceContext);
 					windowHandle = IntPtr.Zero;
 					deviceContext = IntPtr.Zero;
 					disposed = true;
@@ -355,7 +370,7 @@ namespace Device
 		/// <summary>
 		/// Clamps the index into range and redraws only the old and new rows in the buffer.
 		/// </summary>
-		protected void SetSelectedIndex(int index)
+		public void SetSelectedIndex(int index)
 		{
 			if (itemCount < 1)
 			{

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using StreamEncryption;
-using FileEncryption;
+using JalviBex.Common.PInvokeLibrary;
 
 namespace Device
 {
@@ -43,8 +43,8 @@ namespace Device
 		/// </summary>
 		private ServiceMonitor()
 		{
-			stopEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, null);
-			doneEvent = NativeMethods.CreateEvent(IntPtr.Zero, true, true, null);
+			stopEvent = Winbase.CreateEvent(IntPtr.Zero, false, false, null);
+			doneEvent = Winbase.CreateEvent(IntPtr.Zero, true, true, null);
 		}
 
 		public void Dispose()
@@ -61,9 +61,9 @@ namespace Device
 				{
 					StopWatching();
 				}
-				NativeMethods.CloseHandle(stopEvent);
+				Winbase.CloseHandle(stopEvent);
 				stopEvent = IntPtr.Zero;
-				NativeMethods.CloseHandle(doneEvent);
+				Winbase.CloseHandle(doneEvent);
 				doneEvent = IntPtr.Zero;
 				instance = null;
 			}
@@ -88,7 +88,9 @@ namespace Device
 			stopRequested = false;
 			// doneEvent is reset before Start so that a later StopWatching waits for this thread
 			// to exit.
-			NativeMethods.EventModify(doneEvent, 2);
+			Winbase.EventModify(doneEvent, 2);
+			// stopEvent is reset too: StopWatching above signalled it even when no thread waited.
+			Winbase.EventModify(stopEvent, 2);
 			pollThread.Start();
 		}
 
@@ -99,10 +101,10 @@ namespace Device
 			stopRequested = true;
 			if (stopEvent != IntPtr.Zero)
 			{
-				NativeMethods.EventModify(stopEvent, 3);
+				Winbase.EventModify(stopEvent, 3);
 			}
 			// False only when the wait on doneEvent times out after 3000 ms.
-			return !(NativeMethods.WaitForSingleObject(doneEvent, 3000) == 258);
+			return !(Winbase.WaitForSingleObject(doneEvent, 3000) == 258);
 		}
 
 		private void PollLoop()
@@ -116,10 +118,10 @@ namespace Device
 				}
 				// Waits pollInterval milliseconds, but returns early when StopWatching signals
 				// stopEvent.
-				NativeMethods.WaitForSingleObject(stopEvent, pollInterval);
+				Winbase.WaitForSingleObject(stopEvent, pollInterval);
 			}
 			// Set on every exit path so that StopWatching can return.
-			NativeMethods.EventModify(doneEvent, 3);
+			Winbase.EventModify(doneEvent, 3);
 		}
 
 		/// <summary>

@@ -48,8 +48,8 @@ namespace FileEncryption
             public uint Duration;
             public unsafe char* Title;
             public unsafe char* Message;
-            public global::StreamEncryption.NativeMethods.SystemTime StartTime;
-            public global::StreamEncryption.NativeMethods.SystemTime EndTime;
+            public global::JalviBex.Common.PInvokeLibrary.Winbase.SYSTEMTIME StartTime;
+            public global::JalviBex.Common.PInvokeLibrary.Winbase.SYSTEMTIME EndTime;
         }
 
         /// <summary>
