@@ -4,9 +4,11 @@ using System.IO;
 using System.Windows.Forms;
 using System.Threading;
 
-using JalviBex.Mobile.AntiVirus.Global;
+using JalviBex.Common;
 using JalviBex.Mobile.AntiVirus.Global.PlatformCommon;
 using JalviBex.Mobile.AntiVirus.Global.PlatformDependent;
+using Device;
+using FileEncryption;
 
 namespace JalviBex.Mobile.AntiVirus.Updater {
     /// <summary>
@@ -90,7 +92,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             mProgressBar.Value = 0;
             mProgressBar.Visible = false;
             mDoneButton.Enabled = true;
-            statusLabel.Height = Utility.PlatformLength(50);
+            statusLabel.Height = GraphicalUtilities.ScaleY(50);
 
             // On a clean completion with no restart and no further step, the download and install
             // rows are marked as well, since SetState may not have marked them.
@@ -131,14 +133,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
 
                     string message = String.Empty;
 
-                    if (eventListener.ProductActivation()) {
-                        message = Utility.LocalizedString("F.Update.ProductActivationComplete") + " ";
+                    if (eventListener.IsActivation()) {
+                        message = Resources.GetString("F.Update.ProductActivationComplete") + " ";
                     }
 
-                    message += Utility.LocalizedString("F.Update.VirusProtectionUpToDate");
+                    message += Resources.GetString("F.Update.VirusProtectionUpToDate");
 
                     if (eventListener.Session().RebootNeeded()) {
-                        message = message + " " + Utility.LocalizedString("M.ConfirmDeviceRestart.Msg");
+                        message = message + " " + Resources.GetString("M.ConfirmDeviceRestart.Msg");
                     }
 
                     statusLabel.Text = message;
@@ -159,7 +161,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
                     Cursor.Current = Cursors.Default;
                     // The same menu item now means Retry; the click handler tells the two apart by
                     // comparing this text.
-                    mCancelButton.Text = Utility.LocalizedString("B.Retry");
+                    mCancelButton.Text = Resources.GetString("B.Retry");
                     // Cancel stays disabled when the session marks the product update as
                     // cancellable.
                     if (eventListener.Session().ProductUpdateCancellable()) {
@@ -196,7 +198,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
                     }
 
                     Cursor.Current = Cursors.Default;
-                    mCancelButton.Text = Utility.LocalizedString("B.Retry");
+                    mCancelButton.Text = Resources.GetString("B.Retry");
                     mCancelButton.Enabled = true;
 
                     // The Error mark goes on the row of the step that was running when the update
@@ -310,10 +312,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         }
 
         public UpdateForm(UpdaterUI eventListener) {
-            caption = Utility.LocalizedString("ApplicationTitle");
+            caption = Resources.GetString("ApplicationTitle");
             boldFont = new Font("Nina", 10f, FontStyle.Bold);
             normalFont = new Font("Nina", 10f, FontStyle.Regular);
-            updateString = Utility.LocalizedString("F.Update.Update");
+            updateString = Resources.GetString("F.Update.Update");
             // eventListener stays null until the Initialize calls have run; they must not use it.
             this.eventListener = null;
             banner_progress = UpdateState.None;
@@ -330,8 +332,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             // the form from opening.
             CopyLegalnoticeFile();
             this.eventListener = eventListener;
-            if (eventListener.ProductActivation()) {
-                updateString = Utility.LocalizedString("F.Update.ProductActivation");
+            if (eventListener.IsActivation()) {
+                updateString = Resources.GetString("F.Update.ProductActivation");
             }
             _updateHeader.Paint += new PaintEventHandler(UpdateHeader_Paint);
         }
@@ -349,29 +351,41 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             }
         }
 
+        /// <summary>
+        /// The updater's entry point: the whole update, window and form included, runs on its own
+        /// thread, and the process ends when that thread does.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args) {
+            Thread updateThread = new Thread(delegate() { UpdateThreadFunc(args); });
+            updateThread.SetApartmentState(ApartmentState.STA);
+            updateThread.Start();
+            updateThread.Join();
+        }
+
         public void PromptRestart(RestartChoice restartChoice) {
             string message = String.Empty;
             DialogResult dialogResult;
 
             switch (restartChoice) {
                 case RestartChoice.RestartRequired:
-                    message = Utility.LocalizedString("M.ConfirmDeviceRestart.Msg") + " " + Utility.LocalizedString("M.ConfirmDeviceRestart.Question");
+                    message = Resources.GetString("M.ConfirmDeviceRestart.Msg") + " " + Resources.GetString("M.ConfirmDeviceRestart.Question");
 
                     dialogResult = MessageBox.Show(message, caption,  MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                     if (dialogResult == DialogResult.Yes) {
                         // The reboot flag is written and flushed to the registry before the reboot
                         // call, since the reboot does not return and unflushed data could be lost.
-                        Registry.Write(
-                                Registry.LocalMachine, "Software\\F-Secure\\Anti-Virus", "Reboot");
+                        RegistryStore.SetValue(
+                                RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot", 1);
 
-                        Registry.Flush(Registry.LocalMachine);
+                        RegistryStore.Flush(RegistryStore.RootKey);
 
-                        JalviBexImports.KernelIoControl(JalviBexImports.IOCTL_HAL_REBOOT, IntPtr.Zero, 0, IntPtr.Zero, 0, IntPtr.Zero);
+                        KernelIo.KernelIoControl(KernelIo.IoControlCode, IntPtr.Zero, 0, IntPtr.Zero, 0, IntPtr.Zero);
                     }
                     break;
 
                 case RestartChoice.SubscriptionTransferred:
-                    MessageBox.Show(Utility.LocalizedString("N.SubscriptionTransferred"), caption,  MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(Resources.GetString("N.SubscriptionTransferred"), caption,  MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                     break;
 
                 default:
@@ -425,10 +439,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             notransferLabel.BackgroundImage = CustomButton.Blank();
             transferLabel.BackgroundImage = CustomButton.Blank();
             finalActionLabel.BackgroundImage = CustomButton.Blank();
-            mCancelButton.Text = Utility.LocalizedString("B.Cancel");
+            mCancelButton.Text = Resources.GetString("B.Cancel");
             mCancelButton.Enabled = true;
             statusLabel.Text = "";
-            statusLabel.Height = Utility.PlatformLength(40);
+            statusLabel.Height = GraphicalUtilities.ScaleY(40);
 
             eventListener.ResetScan();
         }
@@ -436,11 +450,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         private void mMenuItemCancel_Click(object sender, EventArgs e) {
             // One menu item serves as both Cancel and Retry; the current localized text decides
             // which action runs.
-            if (mCancelButton.Text == Utility.LocalizedString("B.Cancel")) {
+            if (mCancelButton.Text == Resources.GetString("B.Cancel")) {
                 Cursor.Current = Cursors.WaitCursor;
                 mCancelButton.Enabled = false;
                 eventListener.Session().DoCancel(true);
-            } else if (mCancelButton.Text == Utility.LocalizedString("B.Retry")) {
+            } else if (mCancelButton.Text == Resources.GetString("B.Retry")) {
                 mDoneButton.Enabled = false;
                 Reset();
             }
@@ -455,7 +469,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             rectangle.Width -= 1;
             rectangle.Height -= 1;
 
-            Utility.DrawHeader(e.Graphics, rectangle, Utility.LocalizedString("F.Update.Status"), Color.Black, boldFont);
+            GraphicalUtilities.DrawFrameWithCaption(e.Graphics, rectangle, Resources.GetString("F.Update.Status"), Color.Black, boldFont);
             return;
         }
 
@@ -465,7 +479,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         }
 
         private void UpdateForm_Paint(object sender, PaintEventArgs e) {
-            Utility.DrawMessageAppTitle(e.Graphics, updateString);
+            DisplayHelper.DrawTitle(e.Graphics, updateString);
         }
 
         private void UpdateForm_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
@@ -481,20 +495,20 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         }
 
         private void InitializeResources() {
-            mDoneButton.Text = Utility.LocalizedString("SP.Done");
-            mCancelButton.Text = Utility.LocalizedString("B.Cancel");
+            mDoneButton.Text = Resources.GetString("SP.Done");
+            mCancelButton.Text = Resources.GetString("B.Cancel");
         }
 
         private void InitializeTexts() {
             this.Text = caption;
-            transferLabel.Text = Utility.LocalizedString("F.Update.DownloadUpdates");
-            notransferLabel.Text = Utility.LocalizedString("F.Update.CheckForUpdates");
-            finalActionLabel.Text = Utility.LocalizedString("F.Update.InstallUpdates");
+            transferLabel.Text = Resources.GetString("F.Update.DownloadUpdates");
+            notransferLabel.Text = Resources.GetString("F.Update.CheckForUpdates");
+            finalActionLabel.Text = Resources.GetString("F.Update.InstallUpdates");
         }
 
         private void CopyLegalnoticeFile() {
             try {
-                File.Copy(Utility.TmpPath() + "\\" + Utility.LegalNoticeFileName(), Utility.AntiVirusAppPath() + "\\" + Utility.LegalNoticeFileName(), true);
+                File.Copy(Path.GetTempPath() + "\\" + AppPaths.GetLicenseTermsFileName(), AppPaths.GetInstallFolder() + "\\" + AppPaths.GetLicenseTermsFileName(), true);
             } catch (System.Exception) {
             }
         }
@@ -502,20 +516,20 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         private void InitializeControls() {
             // Sizes and positions go through PlatformWidth and PlatformLength so the layout scales
             // to the device's screen.
-            finalActionLabel.Location = new Point(Utility.PlatformWidth(8), Utility.PlatformLength(58));
-            finalActionLabel.Size = new Size(Utility.PlatformWidth(156), Utility.PlatformLength(18));
-            transferLabel.Location = new Point(Utility.PlatformWidth(8), Utility.PlatformLength(38));
-            transferLabel.Size = new Size(Utility.PlatformWidth(156), Utility.PlatformLength(18));
-            notransferLabel.Location = new Point(Utility.PlatformWidth(8), Utility.PlatformLength(18));
-            notransferLabel.Size = new Size(Utility.PlatformWidth(156), Utility.PlatformLength(18));
+            finalActionLabel.Location = new Point(GraphicalUtilities.ScaleX(8), GraphicalUtilities.ScaleY(58));
+            finalActionLabel.Size = new Size(GraphicalUtilities.ScaleX(156), GraphicalUtilities.ScaleY(18));
+            transferLabel.Location = new Point(GraphicalUtilities.ScaleX(8), GraphicalUtilities.ScaleY(38));
+            transferLabel.Size = new Size(GraphicalUtilities.ScaleX(156), GraphicalUtilities.ScaleY(18));
+            notransferLabel.Location = new Point(GraphicalUtilities.ScaleX(8), GraphicalUtilities.ScaleY(18));
+            notransferLabel.Size = new Size(GraphicalUtilities.ScaleX(156), GraphicalUtilities.ScaleY(18));
 
-            mProgressBar.Location = new Point(Utility.PlatformWidth(8), Utility.PlatformLength(160));
-            mProgressBar.Size = new Size(Utility.PlatformWidth(156), Utility.PlatformLength(18));
-            _updateHeader.Location = new Point(Utility.PlatformWidth(4), Utility.PlatformLength(38));
-            _updateHeader.Size = new Size(Utility.PlatformWidth(168), Utility.PlatformLength(80));
+            mProgressBar.Location = new Point(GraphicalUtilities.ScaleX(8), GraphicalUtilities.ScaleY(160));
+            mProgressBar.Size = new Size(GraphicalUtilities.ScaleX(156), GraphicalUtilities.ScaleY(18));
+            _updateHeader.Location = new Point(GraphicalUtilities.ScaleX(4), GraphicalUtilities.ScaleY(38));
+            _updateHeader.Size = new Size(GraphicalUtilities.ScaleX(168), GraphicalUtilities.ScaleY(80));
 
-            statusLabel.Location = new Point(Utility.PlatformWidth(4), Utility.PlatformLength(120));
-            statusLabel.Size = new Size(Utility.PlatformWidth(168), Utility.PlatformLength(40));
+            statusLabel.Location = new Point(GraphicalUtilities.ScaleX(4), GraphicalUtilities.ScaleY(120));
+            statusLabel.Size = new Size(GraphicalUtilities.ScaleX(168), GraphicalUtilities.ScaleY(40));
         }
         
         private void InitializeComponent() {

@@ -1,4 +1,5 @@
 using System;
+using Device;
 
 namespace JalviBex.Mobile.AntiVirus.Updater
 {
@@ -133,7 +134,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				string[] values = reader.SelectValues("avupdate/product/license_information/devicechanged");
 				if (values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"4"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"4"));
 				}
 				else
 				{
@@ -146,7 +147,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/ticketnumber");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"5"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"5"));
 				}
 				else
 				{
@@ -157,7 +158,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/servicestate");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"6"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"6"));
 				}
 				else
 				{
@@ -168,7 +169,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/software/version");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"7"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"7"));
 				}
 				else
 				{
@@ -179,7 +180,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/software/size");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"8"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"8"));
 				}
 				else
 				{
@@ -190,7 +191,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/software/filename");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"9"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"9"));
 				}
 				else
 				{
@@ -201,7 +202,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/database/lastsignatureid");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"10"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"10"));
 				}
 				else
 				{
@@ -212,7 +213,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/database/softwareversionrequired");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"11"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"11"));
 				}
 				else
 				{
@@ -223,7 +224,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/database/size");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"12"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"12"));
 				}
 				else
 				{
@@ -234,7 +235,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/database/filename");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"13"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"13"));
 				}
 				else
 				{
@@ -245,7 +246,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/key");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"14"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"14"));
 				}
 				else
 				{
@@ -256,7 +257,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/servicewarningnotification");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"15"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"15"));
 				}
 				else
 				{
@@ -267,7 +268,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/servicecriticalwarningnotification");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"16"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"16"));
 				}
 				else
 				{
@@ -278,7 +279,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/updatewarningnotification");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"17"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"17"));
 				}
 				else
 				{
@@ -289,7 +290,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/license_information/updatecriticalwarningnotification");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"18"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"18"));
 				}
 				else
 				{
@@ -300,7 +301,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				values = reader.SelectValues("avupdate/product/subscriptionexpires");
 				if(values.Length != 1)
 				{
-					throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"19"));
+					throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"19"));
 				}
 				else
 				{
@@ -311,7 +312,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			{
 				// Every failure inside the try is replaced here by code 23. That includes the
 				// element codes 4 to 19 and conversion errors, so callers only ever see 23.
-				throw new Exception(string.Format(Strings.Get("M.Error.InternalError"),"23"));	
+				throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"),"23"));	
 			}
 		}
 	}

@@ -1,6 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.WindowsCE.Forms;
+using Device;
+using StreamEncryption;
+using IStatusView = JalviBex.Mobile.AntiVirus.Updater.IUpdateView;
+using NativeWindow = JalviBex.Common.PInvokeLibrary.Winuser;
+using NativeFactory = JalviBex.Common.PInvokeLibrary.Winbase;
 
 namespace JalviBex.Mobile.AntiVirus.Updater
 {
@@ -17,7 +22,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		private IUpdateHost host;
 		private ProgressReporter progress;
 		private UpdateInfo info;
-		private Service.DeviceInfo deviceInfo;
+		private DeviceInfo deviceInfo;
 		private string windowName;
 		private IntPtr connection;
 		private bool connected;
@@ -80,31 +85,31 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		public void Connect()
 		{
-			Guid destination = Service.NativeMethods.InternetDestination;			
-			Service.NativeMethods.ConnectionOptions options = new Service.NativeMethods.ConnectionOptions();
+			Guid destination = CellConnection.ConnectionId;			
+			CellConnection.ConnectionInfo options = new CellConnection.ConnectionInfo();
 			// Size must hold the marshalled size of the structure, not a managed size.
 			options.Size = (uint) Marshal.SizeOf(options);
-			options.Params = 1;
 			options.Flags = 1;
-			options.Priority = 0x8000;
-			options.Exclusive = 0;
-			options.Disabled = 0;
-			options.DestinationNetwork = destination;
+			options.Timeout = 1;
+			options.Options = 0x8000;
+			options.RequestedStatus = 0;
+			options.ResultStatus = 0;
+			options.ConnectionGuid = destination;
 			options.WindowHandle = IntPtr.Zero;
-			options.Message = 0;
-			options.LParam = IntPtr.Zero;
-			options.MaxCost = 0;
-			options.MinReceiveBandwidth = 0;
-			options.MaxConnectionLatency = 0;
+			options.Cookie = 0;
+			options.CallbackHandle = IntPtr.Zero;
+			options.Priority = 0;
+			options.Kind = 0;
+			options.Subtype = 0;
 
 			uint status = 0;
 			uint timeoutSeconds = 90;
 
 			// The timeout is in milliseconds: 0x3e8 * 90 = 90000 ms.
-			int result = Service.NativeMethods.EstablishConnection(ref options, ref this.connection, 0x3e8 * timeoutSeconds, ref status);
+			int result = CellConnection.ConnMgrEstablishConnectionSync(ref options, ref this.connection, 0x3e8 * timeoutSeconds, ref status);
 			if (result != 0)
 			{
-				throw new Exception(Strings.Get("M.Error.ConnectionError"));
+				throw new Exception(Resources.GetString("M.Error.ConnectionError"));
 			}
 			// Only status 0x10 counts as connected. Any other status throws even when the call
 			// itself returned 0.
@@ -115,14 +120,14 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			
 			if (!this.connected)
 			{				
-				throw new Exception(Strings.Get("M.Error.ConnectionError"));			
+				throw new Exception(Resources.GetString("M.Error.ConnectionError"));			
 			}
 		}
 
 
 		private void Disconnect()
 		{
-			int result = Service.NativeMethods.ReleaseConnection(this.connection, 0);
+			int result = CellConnection.ConnMgrReleaseConnection(this.connection, 0);
 			return;
 		}
 
@@ -182,7 +187,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				/* Check if expired */
 				if(this.Expired)
 				{
-					throw new Exception(Strings.Get("M.Error.SubscriptionExpired"));
+					throw new Exception(Resources.GetString("M.Error.SubscriptionExpired"));
 				}
 
 				/* Stop activation */
@@ -205,7 +210,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			// Check if expired			
 			if(this.Expired)
 			{
-				throw new Exception(Strings.Get("M.Error.SubscriptionExpired"));
+				throw new Exception(Resources.GetString("M.Error.SubscriptionExpired"));
 			}
 
 			/* Cancel? */
@@ -218,9 +223,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			if(temp)
 			{			
 				// The size is shown in KB using integer division.
-				string text1 = String.Format( Strings.Get("F.Update.NewSoftwareAvailable.Message"), (Convert.ToInt32(this.Info.SoftwareSize)/1024) ) + Strings.Get("F.Update.NewSoftwareAvailable.Question");
+				string text1 = String.Format( Resources.GetString("F.Update.NewSoftwareAvailable.Message"), (Convert.ToInt32(this.Info.SoftwareSize)/1024) ) + Resources.GetString("F.Update.NewSoftwareAvailable.Question");
 				
-				if(this.Progress.Confirm(text1, Strings.Get("M.ConfirmDownload"), false))
+				if(this.Progress.Confirm(text1, Resources.GetString("M.ConfirmDownload"), false))
 				{					
 					this.installClient = true;
 				}
@@ -308,7 +313,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				// The cancel path reports through a message and status text, then sets cancelled
 				// for the finally block.
 				this.Post(0x402);
-				this.Progress.SetStatusText(Strings.Get("F.Update.OperationCancelled"));
+				this.Progress.SetStatusText(Resources.GetString("F.Update.OperationCancelled"));
 				this.cancelled = true;
 			} catch(Exception excp) { 
 				
@@ -366,12 +371,12 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						if(this.settingsChanged)
 						{
 							// Each registry write is flushed straight away so the value persists.
-							RegistryStore.SetValue(RegistryStore.RootKey, "Software\\F-Secure\\Anti-Virus", "ActivationDone", 1);							
+							RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ActivationDone", 1);							
 							RegistryStore.Flush(RegistryStore.RootKey);
 						}
 
 						// Save update time
-						RegistryStore.SetValue(RegistryStore.RootKey, "Software\\F-Secure\\Anti-Virus", "LastUpdateDate", ( System.DateTime.Now.ToUniversalTime() ).ToString(System.Globalization.CultureInfo.InvariantCulture));
+						RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "LastUpdateDate", ( System.DateTime.Now.ToUniversalTime() ).ToString(System.Globalization.CultureInfo.InvariantCulture));
 						RegistryStore.Flush(RegistryStore.RootKey);
 					} else
 					{
@@ -527,7 +532,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 		}
 
-		public Service.DeviceInfo DeviceInfo
+		public DeviceInfo DeviceInfo
 		{
 			get
 			{
@@ -535,12 +540,12 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				// reset to null, so the next access retries, and then it throws.
 				if (this.deviceInfo == null)
 				{
-					this.deviceInfo = new Service.DeviceInfo();
-					bool temp = this.deviceInfo.Load();
-					if (temp != true || this.deviceInfo.GetDeviceId() == "")
+					this.deviceInfo = new DeviceInfo();
+					bool temp = this.deviceInfo.ReadDeviceInfo();
+					if (temp != true || this.deviceInfo.DeviceId == "")
 					{
 						this.deviceInfo = null; 				
-						throw new Exception(Strings.Get("M.Error.UnableToGetDeviceInformation"));		
+						throw new Exception(Resources.GetString("M.Error.UnableToGetDeviceInformation"));		
 					}
 				}
 				return(this.deviceInfo);
@@ -580,13 +585,13 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 					this.Progress.SetPaused(true);
 					if(this.host.IsActivation())
 					{
-						if(!this.Progress.Confirm(Strings.Get("M.CancelProductActivation"), Strings.Get("M.ConfirmCancel.Caption"), true))
+						if(!this.Progress.Confirm(Resources.GetString("M.CancelProductActivation"), Resources.GetString("M.ConfirmCancel.Caption"), true))
 						{
 							flag1 = false;
 						}
 					} else
 					{
-						if(!this.Progress.Confirm(Strings.Get("M.CancelUpdate"), Strings.Get("M.ConfirmCancel.Caption"), true))
+						if(!this.Progress.Confirm(Resources.GetString("M.CancelUpdate"), Resources.GetString("M.ConfirmCancel.Caption"), true))
 						{
 							flag1 = false;
 						}

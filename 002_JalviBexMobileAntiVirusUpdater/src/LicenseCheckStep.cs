@@ -1,0 +1,23 @@
+namespace JalviBex.Mobile.AntiVirus.Updater {
+    /// <summary>
+    /// Check: asks the licence server whether this device may activate or take the updates.
+    /// </summary>
+    public class LicenseCheckStep : UpdateStep {
+        public LicenseCheckStep(UpdateWindow window) : base(window) {
+        }
+
+        public override void Run() {
+            Query(window.Host.IsActivation() ? "activate" : "license");
+            UpdateInfo info = window.Info;
+            window.Expired = !IsServiceValid(info.ServiceState);
+            if (!window.Expired && window.Host.IsActivation()) {
+                window.SettingsChanged = true;
+            }
+            if (info.DeviceChanged == 1) {
+                // The subscription moved to this device.
+                window.SettingsChanged = true;
+                window.Progress.PromptRestart(RestartChoice.SubscriptionTransferred);
+            }
+        }
+    }
+}
