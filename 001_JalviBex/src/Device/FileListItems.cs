@@ -55,7 +55,7 @@ namespace Device
 					}
 					this.SelectItem(this.SelectedIndex - 1);
 					this.EnsureVisible(this.SelectedIndex);
-					if (this.SelectedIndex == 0)
+					if (this.SelectedIndex == 0 && this.LastSelected == 0)
 					{
 						this.OnTopReached();
 					}
