@@ -6,7 +6,7 @@ namespace JalviBex.Mobile.AntiVirus
 	/// <summary>
 	/// Our message filtering and handling class.
 	/// </summary>
-	public class MessageWindow2 : MessageFilter
+	public class MessageWindow2 : MessageHooks.IMessageFilter
 	{
         private ScanEngine2 mainDialog;
 		

@@ -28,7 +28,7 @@ namespace JalviBex.Mobile.AntiVirus
 				string errorMessage = null;
 				try
 				{
-					mutex = c.NativeFileApi.hq(IntPtr.Zero, false, false, "8E4DFA1513074922B3480E2DE078FAD1");
+					mutex = JalviBex.Common.PInvokeLibrary.Winbase.CreateEvent(IntPtr.Zero, false, false, "8E4DFA1513074922B3480E2DE078FAD1");
 					// Error 183 means the named mutex already exists, so another instance is
 					// running and this one exits quietly.
 					if (Marshal.GetLastWin32Error() == 183)
@@ -39,12 +39,12 @@ namespace JalviBex.Mobile.AntiVirus
 					started = true;
 					if (shouldRun)
 					{
-						global::Device.MessagePump.RunWithForm(new a());
+						global::Device.MessagePump.RunWithForm(new MainWindow());
 					}
 				}
 				catch(OutOfMemoryException)
 				{
-          errorMessage = global::Device.Resources.A("M.Error.NotEnoughMemoryToCompleteTheOperation");
+          errorMessage = global::Device.Resources.GetString("M.Error.NotEnoughMemoryToCompleteTheOperation");
 				}
         catch(Exception exception)
         {
@@ -60,11 +60,11 @@ namespace JalviBex.Mobile.AntiVirus
 					// failures retry silently.
 					if (errorMessage != null && (started || retries == 0))
 					{
-            MessageBox.Show(errorMessage, global::Device.Resources.A("ApplicationTitle"));
+            MessageBox.Show(errorMessage, global::Device.Resources.GetString("ApplicationTitle"));
 					}
 					// The mutex handle is released on every pass, so a failed try does not block
 					// the next one.
-					c.NativeFileApi.a(mutex);
+					JalviBex.Common.PInvokeLibrary.Winbase.CloseHandle(mutex);
 				}
 				if (started)
 				{
@@ -79,25 +79,25 @@ namespace JalviBex.Mobile.AntiVirus
 		private static bool Initialize(string[] args)
 		{
       ResourceManager resourceManager = new ResourceManager("JalviBex.Mobile.AntiVirus.Resource.Common.strings", System.Reflection.Assembly.GetExecutingAssembly());
-			global::Device.Resources.A(resourceManager);
+			global::Device.Resources.ResourceManager = resourceManager;
 			
 			uint rebootFlag = 0;            
 			// A Reboot flag of 1 with the marker file gone means the reboot happened, so the flag
 			// is removed.
-			if (global::Device.i.A(global::Device.i.B, HostContext.P(), "Reboot", ref rebootFlag) && rebootFlag == 1 && !File.Exists(RebootMarkerFile))
+			if (global::Device.RegistryStore.GetValue(global::Device.RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot", ref rebootFlag) && rebootFlag == 1 && !File.Exists(RebootMarkerFile))
 			{
-				global::Device.i.A(global::Device.i.B, HostContext.P(), "Reboot");
-				global::Device.i.A(global::Device.i.B);
+				global::Device.RegistryStore.DeleteValue(global::Device.RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot");
+				global::Device.RegistryStore.Flush(global::Device.RegistryStore.RootKey);
 			}
 			
 			// When this check fails Main starts no form, yet counts the start and does not retry.
-			if (!HostContext.vp())
+			if (!ScanEngine2.AcceptLicenseTerms())
 			{
 				return false;
 			}
 
-			j defaultSettings = new F1();
-			HostContext context = new HostContext(args, defaultSettings);
+			DefaultSettings defaultSettings = new DefaultSettings();
+			ScanEngine2 context = new ScanEngine2(args, defaultSettings);
 			global::Device.MessagePump.AddMessageFilter(new MessageWindow2(context));
 			return true;
     }
