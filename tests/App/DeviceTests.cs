@@ -45,7 +45,8 @@ public class DeviceTests : IDisposable
 		Assert.Equal( new[] { "5.2.1235", "352099001761481" }, new[] { info.OsVersion, info.DeviceId } );
 	}
 
-	byte[] RoundTrip( string phrase, string decryptPhrase )
+	// Encrypts 2500 bytes (two full chunks and a final one) with one phrase and decrypts them with another.
+	byte[] RoundTrip( string phrase, string decryptPhrase, bool decrypted )
 	{
 		byte[] data = new byte[2500];
 		new Random( 7 ).NextBytes( data );
@@ -53,7 +54,7 @@ public class DeviceTests : IDisposable
 		File.WriteAllBytes( plain, data );
 		Assert.True( StreamEncryptor.EncryptFile( plain, sealed_, phrase ) );
 		Assert.NotEqual( data, File.ReadAllBytes( sealed_ ) );
-		FileEncryptor.EncryptFile( sealed_, back, decryptPhrase );
+		Assert.Equal( decrypted, FileEncryptor.EncryptFile( sealed_, back, decryptPhrase ) );
 		return File.ReadAllBytes( back );
 	}
 
@@ -62,7 +63,7 @@ public class DeviceTests : IDisposable
 	{
 		byte[] data = new byte[2500];
 		new Random( 7 ).NextBytes( data );
-		Assert.Equal( data, RoundTrip( "pass phrase", "pass phrase" ) );
+		Assert.Equal( data, RoundTrip( "pass phrase", "pass phrase", true ) );
 	}
 
 	[Fact]
@@ -70,7 +71,7 @@ public class DeviceTests : IDisposable
 	{
 		byte[] data = new byte[2500];
 		new Random( 7 ).NextBytes( data );
-		Assert.NotEqual( data, RoundTrip( "pass phrase", "other phrase" ) );
+		Assert.NotEqual( data, RoundTrip( "pass phrase", "other phrase", false ) );
 	}
 
 	class KeyList : FileListView

@@ -80,7 +80,7 @@ namespace FileEncryption
 			{
 				srcFile = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read);
 				tgtFile = new FileStream(target, FileMode.Create, FileAccess.Write, FileShare.None);
-				EncryptStream(srcFile, tgtFile, key);
+				if (!EncryptStream(srcFile, tgtFile, key)) return false;
 			}
 			catch(Exception)
 			{

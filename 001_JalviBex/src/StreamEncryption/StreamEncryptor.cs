@@ -84,7 +84,7 @@ namespace StreamEncryption
 			{
 				srcFile = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read);
 				tgtFile = new FileStream(target, FileMode.Create, FileAccess.Write, FileShare.None);
-				EncryptStream(srcFile, tgtFile, key);
+				if (!EncryptStream(srcFile, tgtFile, key)) return false;
 			}
 			catch(Exception)
 			{
