@@ -37,11 +37,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             view = form;
             window = new UpdateWindow(this, form, commandLine["target"], UpdaterWindowName);
             session = new UpdateSession(window);
-            try {
-                Application.Run(form);
-            } finally {
-                window.Dispose();
-            }
+            // The message window lives as long as the process: it ends when the screen closes.
+            Application.Run(form);
         }
 
         public UpdateSession Session() {
