@@ -9,11 +9,6 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
     /// window that runs the steps, and the run's session.
     /// </summary>
     public class UpdaterUI : IUpdateHost {
-        /// <summary>
-        /// Title of the updater's message window; the main program posts 0x408 and 0x409 to it.
-        /// </summary>
-        public const string UpdaterWindowName = "JalviBexAntiVirusUpdater";
-
         private const string StringTableName = "JalviBex.Mobile.AntiVirus.Resource.Common.strings";
 
         private bool activation;
@@ -35,7 +30,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
 
             UpdateForm form = new UpdateForm(this);
             view = form;
-            window = new UpdateWindow(this, form, commandLine["target"], UpdaterWindowName);
+            window = new UpdateWindow(this, form, commandLine["target"], ScanEngine2.UpdaterWindowName);
             session = new UpdateSession(window);
             // The message window lives as long as the process: it ends when the screen closes.
             Application.Run(form);
