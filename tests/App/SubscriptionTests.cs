@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Resources;
+using System.Windows.Forms;
+using Device;
+using JalviBex.Mobile.AntiVirus;
+using JalviBex.Mobile.AntiVirus.SubscriptionPlugin;
+using Xunit;
+using Status = JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SubscriptionPluginV1.SubscriptionStatus;
+
+// Subscription (job M13, row 2 of M2): the program loads the operator's plug-in from its folder and buys through it;
+// the subscription row and menu follow the stored licence state.
+public class SubscriptionTests : IDisposable
+{
+	class KeyTable : ResourceManager
+	{
+		public override string GetString( string name ) { return name; }
+	}
+
+	readonly ScanEngine2 engine;
+
+	public SubscriptionTests()
+	{
+		Resources.ResourceManager = new KeyTable();
+		// The operator installs its plug-in in the program's plug-in folder, as on the device.
+		Directory.CreateDirectory( FileNameProvider.PluginFolderPath );
+		File.Copy( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, FileNameProvider.PluginFileName ),
+			FileNameProvider.PluginFolderPath + "\\" + FileNameProvider.PluginFileName, true );
+		engine = ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() );
+	}
+
+	public void Dispose() { Store( null, null ); }
+
+	// The licence state and expiry date as the program keeps them (null removes the value).
+	static void Store( Status? state, DateTime? expires )
+	{
+		using ( Microsoft.Win32.RegistryKey key = RegistryStore.RootKey.CreateSubKey( ScanEngine2.GetRegistryPath() ) )
+		{
+			if ( state.HasValue ) key.SetValue( "LicenseState", (int) state.Value ); else key.DeleteValue( "LicenseState", false );
+			if ( expires.HasValue ) key.SetValue( "ExpiryDate", expires.Value.ToUniversalTime().ToString( CultureInfo.InvariantCulture ) );
+			else key.DeleteValue( "ExpiryDate", false );
+		}
+	}
+
+	static void Pump( Func<bool> done, int milliseconds )
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while ( !done() && watch.ElapsedMilliseconds < milliseconds ) { Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+	}
+
+	// The billing stand-in's switch; only this test's own call sets it.
+	static void SetPaid( bool paid )
+	{
+		AppDomain.CurrentDomain.GetAssemblies().Single( a => a.GetName().Name == "ixsavex" )
+			.GetTypes().Single( t => t.IsSubclassOf( typeof( SubscriptionPluginV1 ) ) ).GetMethod( "SetPaid" ).Invoke( null, new object[] { paid } );
+	}
+
+	[Fact]
+	public void PurchaseThroughTheInstalledPlugInEndsUnpaidAndLeavesTheLicence()
+	{
+		Store( Status.Expired, DateTime.Now.AddDays( -3 ) );
+		int changes = 0;
+		EventHandler counted = delegate { changes++; };
+		engine.GetLicense().AddChanged( counted );
+		try
+		{
+			engine.ShowSubscription();
+			Pump( () => false, 1500 );
+			Assert.Equal( 0, changes );
+			Assert.Equal( Status.Expired, engine.GetLicense().GetLicenseState() );
+			// The unpaid purchase has ended: a paid answer to the next one reaches the licence, which stays expired
+			// until an activation run.
+			SetPaid( true );
+			engine.ShowSubscription();
+			Pump( () => changes > 0, 5000 );
+			Assert.Equal( 1, changes );
+			Assert.Equal( Status.Expired, engine.GetLicense().GetLicenseState() );
+		}
+		finally
+		{
+			SetPaid( false );
+			engine.GetLicense().RemoveChanged( counted );
+		}
+	}
+
+	[Theory]
+	[InlineData( Status.NotActivated, null, "F.Main.NotActivated", "F.Main.MI.Subscribe", false )]
+	[InlineData( Status.Expired, -3, "F.Main.Expired", "F.Main.MI.Subscribe", true )]
+	[InlineData( Status.Subscribed, 100, "F.Main.Valid", "F.Main.MI.CancelSubscription", true )]
+	[InlineData( Status.Valid, 100, "F.Main.ValidUntilDate", "F.Main.MI.Subscribe", true )]
+	public void SubscriptionRowAndMenuFollowTheLicenceState( Status state, int? days, string subtitle, string menuText, bool menuEnabled )
+	{
+		Store( state, days.HasValue ? DateTime.Now.AddDays( days.Value ) : (DateTime?) null );
+		using ( MainForm form = new MainForm( engine ) )
+		{
+			form.Show();
+			Application.DoEvents();
+			FileListView rows = form.Controls.OfType<FileListView>().Single();
+			Assert.Equal( "F.Main.Subscription", ( (FileListItem) rows.Items[2] ).Name );
+			Assert.Equal( subtitle, ( (FileListItem) rows.Items[2] ).Subtitle );
+			MenuItem subscribe = form.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Single( m => m.Text.StartsWith( "F.Main.MI." ) && m.Text.Contains( "Subscri" ) );
+			Assert.Equal( menuText, subscribe.Text );
+			Assert.Equal( menuEnabled, subscribe.Enabled );
+		}
+	}
+}
