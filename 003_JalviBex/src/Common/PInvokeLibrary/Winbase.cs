@@ -222,6 +222,7 @@ namespace JalviBex.Common.PInvokeLibrary
 		/// <summary>
 		/// Declared as a class, unlike the structs here, so CreateProcess can fill it in place.
 		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
 		public class ProcessInfo
 		{
 			public IntPtr hProcess;
