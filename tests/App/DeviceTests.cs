@@ -45,10 +45,10 @@ public class DeviceTests : IDisposable
 		Assert.Equal( new[] { "5.2.1235", "352099001761481" }, new[] { info.OsVersion, info.DeviceId } );
 	}
 
-	// Encrypts 2500 bytes (two full chunks and a final one) with one phrase and decrypts them with another.
+	// Encrypts 2995 bytes (two full chunks and a final one) with one phrase and decrypts them with another.
 	byte[] RoundTrip( string phrase, string decryptPhrase, bool decrypted )
 	{
-		byte[] data = new byte[2500];
+		byte[] data = new byte[2995];
 		new Random( 7 ).NextBytes( data );
 		string plain = Path.Combine( folder, "plain" ), sealed_ = Path.Combine( folder, "sealed" ), back = Path.Combine( folder, "back" );
 		File.WriteAllBytes( plain, data );
@@ -61,7 +61,7 @@ public class DeviceTests : IDisposable
 	[Fact]
 	public void FileEncryptedWithAPhraseDecryptsWithTheSamePhrase()
 	{
-		byte[] data = new byte[2500];
+		byte[] data = new byte[2995];
 		new Random( 7 ).NextBytes( data );
 		Assert.Equal( data, RoundTrip( "pass phrase", "pass phrase", true ) );
 	}
@@ -69,9 +69,9 @@ public class DeviceTests : IDisposable
 	[Fact]
 	public void FileEncryptedWithAPhraseDoesNotDecryptWithAnother()
 	{
-		byte[] data = new byte[2500];
+		byte[] data = new byte[2995];
 		new Random( 7 ).NextBytes( data );
-		Assert.NotEqual( data, RoundTrip( "pass phrase", "other phrase", false ) );
+		Assert.NotEqual( data, RoundTrip( "pass phr\u00e4se", "pass phr\u00e4sf", false ) );
 	}
 
 	class KeyList : FileListView

@@ -30,7 +30,7 @@ namespace FileEncryption
 					return false;
 				}
 				byte[] keyData = Encoding.UTF8.GetBytes(key);
-				if(!CryptoApi2.HashData(hash, keyData, (uint)key.Length, 0))
+				if(!CryptoApi2.HashData(hash, keyData, (uint)keyData.Length, 0))
 				{
 					int error = Marshal.GetLastWin32Error();
 					return false;
@@ -47,7 +47,7 @@ namespace FileEncryption
 				{
 					nlen = (uint)Encrypted.Read(buffer, 0, CHUNK_SIZE);
 					if (nlen == 0) break;
-					finished = (nlen < CHUNK_SIZE);
+					finished = (Encrypted.Position == Encrypted.Length);
 				
 					if(!CryptoApi2.Decrypt(sessionKey, 0, finished, 0, buffer, ref nlen))
 					{

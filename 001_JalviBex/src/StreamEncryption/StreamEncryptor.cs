@@ -31,7 +31,7 @@ namespace StreamEncryption
 					return false;
 				}
 				byte[] keyData = Encoding.UTF8.GetBytes(key);
-				if(!CryptoApi2.HashData(hash, keyData, (uint)key.Length, 0))
+				if(!CryptoApi2.HashData(hash, keyData, (uint)keyData.Length, 0))
 				{
 					int error = Marshal.GetLastWin32Error();
 					return false;
@@ -51,7 +51,7 @@ namespace StreamEncryption
 				{
 					nlen = (uint)UnEncrypted.Read(buffer, 0, CHUNK_SIZE);
 					if (nlen == 0) break;
-					finished = (nlen < CHUNK_SIZE);
+					finished = (UnEncrypted.Position == UnEncrypted.Length);
 		
 					if(!CryptoApi2.Encrypt(sessionKey, 0, finished, 0, buffer, ref nlen, (uint)BUFFER_SIZE))
 					{
