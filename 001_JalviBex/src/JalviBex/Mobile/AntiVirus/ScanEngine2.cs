@@ -205,6 +205,10 @@ namespace JalviBex.Mobile.AntiVirus
 		private void OnShutdown(object sender, EventArgs e)
 		{
 			this.exiting = true;
+			if (current == this)
+			{
+				current = null;
+			}
 			this.views.CloseAll();
 			this.StopFeatures();
 			this.updaterLink.Dispose();

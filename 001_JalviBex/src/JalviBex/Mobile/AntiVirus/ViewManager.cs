@@ -79,12 +79,13 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// Takes a form made elsewhere (the main window) under its Kind.
+		/// Takes a form made elsewhere (the main window) under its Kind, until it closes or is disposed.
 		/// </summary>
 		public void Register(BaseForm form)
 		{
 			openForms[form.Kind] = form;
 			form.Closed += new EventHandler(OnFormClosed);
+			form.Disposed += new EventHandler(OnFormClosed);
 		}
 
 		public void Close(FeatureId id)
@@ -94,11 +95,6 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				form.Close();
 			}
-		}
-
-		public bool IsOpen(FeatureId id)
-		{
-			return openForms[id] != null;
 		}
 
 		/// <summary>

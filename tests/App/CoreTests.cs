@@ -1,0 +1,196 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Windows.Forms;
+using Device;
+using JalviBex.Common.PInvokeLibrary;
+using JalviBex.Mobile.AntiVirus;
+using Xunit;
+using Status = JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SubscriptionPluginV1.SubscriptionStatus;
+
+// The program core (jobs M1, M2, M9, M10, M14 and the main program's side of M12): Program's start, the main screen's
+// rules, the settings view, exit, hot key and the updater's messages, through ScanEngine2 and the registry it keeps.
+public class CoreTests : IDisposable
+{
+	class KeyTable : ResourceManager
+	{
+		public override string GetString( string name ) { return name; }
+	}
+
+	static readonly string[] Values = { "Reboot", "TermsAccepted", "LicenseState", "ActivationDone", "ExpiryDate", "LastUpdateDate", "RealTimeScanning" };
+
+	public CoreTests()
+	{
+		Resources.ResourceManager = new KeyTable();
+		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
+		string database = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "fsavppc.dat" );
+		if ( File.Exists( database ) ) File.Copy( database, AppPaths.GetInstallFolder() + "\\fsavppc.dat", true );
+		Dispose();
+	}
+
+	public void Dispose()
+	{
+		foreach ( string name in Values ) RegistryStore.DeleteValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name );
+		File.Delete( AppPaths.GetUpdaterFileName() );
+	}
+
+	static void Store( string name, object value ) { RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, value ); }
+
+	static ScanEngine2 Engine() { return ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() ); }
+
+	static void Pump( Func<bool> done )
+	{
+		for ( int i = 0; i < 100 && !done(); i++ ) { Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+	}
+
+	static bool Initialize()
+	{
+		return (bool) typeof( MessageWindow2 ).Assembly.GetType( "JalviBex.Mobile.AntiVirus.Program" )
+			.GetMethod( "Initialize", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, new object[] { new string[0] } );
+	}
+
+	[Fact]
+	public void StartLoadsTheStringsClearsAPastRebootAndMakesTheContext()
+	{
+		Store( "Reboot", 1u );
+		Store( "TermsAccepted", 1u );
+		Assert.True( Initialize() );
+		Assert.Equal( "Scan all", Resources.GetString( "F.Main.MI.ScanAll" ) );
+		uint reboot = 0;
+		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot", ref reboot ) );
+		Assert.NotNull( ScanEngine2.GetCurrent() );
+	}
+
+	[Fact]
+	public void DeclinedLicenceTermsStopTheStart()
+	{
+		File.WriteAllText( AppPaths.GetInstallFolder() + "\\" + AppPaths.GetLicenseTermsFileName(), "Terms" );
+		Timer answer = new Timer { Interval = 200 };
+		answer.Tick += delegate { foreach ( AboutForm terms in Application.OpenForms.OfType<AboutForm>().ToArray() ) terms.DialogResult = DialogResult.No; };
+		answer.Start();
+		try { Assert.False( ScanEngine2.AcceptLicenseTerms() ); }
+		finally { answer.Dispose(); File.Delete( AppPaths.GetInstallFolder() + "\\" + AppPaths.GetLicenseTermsFileName() ); }
+		uint accepted = 0;
+		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "TermsAccepted", ref accepted ) );
+	}
+
+	// Soft key and Update item: activation before the licence (enabled only with the updater installed), scan and
+	// update after it.
+	[Theory]
+	[InlineData( false, false, "F.Main.B.Activate", false, "F.Main.MI.ScanAll" )]
+	[InlineData( false, true, "F.Main.B.Activate", true, "F.Main.MI.ScanAll" )]
+	[InlineData( true, true, "F.Main.MI.ScanAll", true, "F.Main.MI.Update" )]
+	public void MenuFollowsLicenceAndUpdater( bool activated, bool updaterInstalled, string mainKey, bool mainEnabled, string scanKey )
+	{
+		if ( activated ) Store( "ActivationDone", 1u );
+		if ( updaterInstalled ) File.WriteAllText( AppPaths.GetUpdaterFileName(), "" );
+		ScanEngine2 engine = Engine();
+		using ( MainForm form = new MainForm( engine ) )
+		{
+			form.Show();
+			Application.DoEvents();
+			MenuItem main = form.Menu.MenuItems[0], scan = form.Menu.MenuItems[1].MenuItems[0];
+			Assert.Equal( new object[] { mainKey, scanKey }, new object[] { main.Text, scan.Text } );
+			Assert.Equal( mainEnabled, activated ? scan.Enabled : main.Enabled );
+			Assert.True( form.Menu.MenuItems[1].Enabled );
+		}
+	}
+
+	[Theory]
+	[InlineData( null, DefinitionStatus.NotUpdated )]
+	[InlineData( -1, DefinitionStatus.UpToDate )]
+	[InlineData( -10, DefinitionStatus.PossiblyObsolete )]
+	public void DefinitionsStatusFollowsTheLastUpdate( int? days, DefinitionStatus expected )
+	{
+		if ( days.HasValue ) Store( "LastUpdateDate", DateTime.UtcNow.AddDays( days.Value ).ToString( CultureInfo.InvariantCulture ) );
+		ScanEngine2 engine = Engine();
+		int total;
+		DefinitionStatus status = engine.GetDefinitions().GetVirusDefinitionsStatus( out total );
+		Assert.Equal( days.HasValue && !engine.GetScanner().IsInitialized() ? DefinitionStatus.Obsolete : expected, status );
+	}
+
+	[Theory]
+	[InlineData( null, null, Status.NotActivated, null, SubscriptionState.Expired )]
+	[InlineData( null, 1u, Status.Valid, 5, SubscriptionState.ExpiringSoon )]
+	[InlineData( (int) Status.Resigned, 1u, Status.Resigned, 100, SubscriptionState.Valid )]
+	[InlineData( null, 1u, Status.Valid, -1, SubscriptionState.Expired )]
+	public void LicenceComesFromWhatIsStored( int? state, uint? activationDone, Status expected, int? days, SubscriptionState expectedSubscription )
+	{
+		if ( state.HasValue ) Store( "LicenseState", (uint) state.Value );
+		if ( activationDone.HasValue ) Store( "ActivationDone", activationDone.Value );
+		if ( days.HasValue ) Store( "ExpiryDate", DateTime.UtcNow.AddDays( days.Value ).ToString( CultureInfo.InvariantCulture ) );
+		License license = Engine().GetLicense();
+		DateTime expires;
+		Assert.Equal( expected, license.GetLicenseState() );
+		Assert.Equal( expectedSubscription, license.GetSubscriptionState( out expires ) );
+	}
+
+	[Fact]
+	public void SettingsViewAppliesTheRealTimeSetting()
+	{
+		ScanEngine2 engine = Engine();
+		bool before = engine.GetSettings().IsRealTimeEnabled();
+		int changes = 0;
+		EventHandler counted = delegate { changes++; };
+		engine.GetSettings().AddChanged( counted );
+		engine.ShowSettings();
+		SettingsForm form = Application.OpenForms.OfType<SettingsForm>().Single();
+		form.Controls.OfType<CheckBox>().Single().Checked = !before;
+		form.Menu.MenuItems[0].PerformClick();
+		engine.GetSettings().RemoveChanged( counted );
+		Assert.Equal( new object[] { !before, 1, false }, new object[] { engine.GetSettings().IsRealTimeEnabled(), changes, form.Visible } );
+		Assert.Equal( !before && engine.GetScanner().IsInitialized(), engine.GetScanner().RealTimeScanningEnabled );
+	}
+
+	[Fact]
+	public void HotKeyAndBringToFrontShowTheMainWindow()
+	{
+		MessageWindow2 filter = new MessageWindow2( Engine() );
+		Microsoft.WindowsCE.Forms.Message other = Microsoft.WindowsCE.Forms.Message.Create( IntPtr.Zero, 0x3FF, IntPtr.Zero, IntPtr.Zero );
+		Assert.False( filter.ProcessMessage( ref other ) );
+		Assert.Empty( Application.OpenForms.OfType<MainForm>() );
+		foreach ( int msg in new[] { 786, 0x8001 } )
+		{
+			Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create( IntPtr.Zero, msg, IntPtr.Zero, IntPtr.Zero );
+			Assert.True( filter.ProcessMessage( ref m ) );
+			Assert.Single( Application.OpenForms.OfType<MainForm>() );
+		}
+		Application.OpenForms.OfType<MainForm>().Single().Close();
+	}
+
+	[Fact]
+	public void UpdaterResultRefreshesDefinitionsAndLicence()
+	{
+		ScanEngine2 engine = Engine();
+		int definitions = 0, licence = 0, menus = 0;
+		EventHandler d = delegate { definitions++; }, l = delegate { licence++; }, s = delegate { menus++; };
+		engine.GetDefinitions().VirusDefinitionsStatusChanged += d;
+		engine.GetLicense().AddChanged( l );
+		engine.AddStateChanged( s );
+		IntPtr main = Winuser.FindWindow( null, ScanEngine2.MainWindowName );
+		Assert.NotEqual( IntPtr.Zero, main );
+		Winuser.PostMessage( main, 0x401, 1, 0 );
+		Pump( () => menus > 0 );
+		engine.GetDefinitions().VirusDefinitionsStatusChanged -= d;
+		engine.GetLicense().RemoveChanged( l );
+		engine.RemoveStateChanged( s );
+		Assert.Equal( new[] { 1, 1 }, new[] { definitions, licence } );
+		Assert.True( menus >= 1 );
+	}
+
+	[Fact]
+	public void ExitEndsTheLoopAndClosesTheContext()
+	{
+		ScanEngine2 engine = Engine();
+		Timer exit = new Timer { Interval = 300 };
+		exit.Tick += delegate { exit.Stop(); engine.Exit(); };
+		exit.Start();
+		MessagePump.RunWithForm( new MainWindow() );
+		exit.Dispose();
+		Assert.False( engine.IsReady() );
+		Assert.Null( ScanEngine2.GetCurrent() );
+	}
+}
