@@ -38,6 +38,7 @@ EXPORT void CoreDevicePath(const char *ce, char *out, size_t n)
 	size_t i;
 	snprintf(out, n, "%s", ce ? ce : "");
 	for (i = 0; out[i]; i++) if (out[i] == '\\') out[i] = '/';
+	for (char *r = out, *w = out; ; r++) { if (!(*r == '/' && r[1] == '/')) *w++ = *r; if (!*r) break; }
 	struct stat st;
 	if (lstat(out, &st) == 0 || out[0] != '/') return;
 	char res[4096] = "", *save = NULL, tmp[4096];

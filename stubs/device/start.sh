@@ -65,19 +65,25 @@ install_device() {
 	for f in "$REPO"/build/native/lib*.so; do put "$f" "$ROOT/$INSTALL/$(basename "$f")"; done
 	f=$( (ls "$OUT/ixsavex/ixsavex.dll"; find "$REPO/build" -name ixsavex.dll) 2>/dev/null | head -1 || true)
 	[ -n "$f" ] && put "$f" "$ROOT/$INSTALL/ixsavex.dll"
-	# The engine's database ships once; later it is the engine's (updates replace it).
-	[ -f "$ROOT/$INSTALL/fsavppc.dat" ] || cp "$REPO/build/native/fsavppc.dat" "$ROOT/$INSTALL/fsavppc.dat"
+	# The engine's database: installed when missing or older than the shipped one (updates replace it later).
+	dbv() { awk '$1 == "version" { print $2; exit }' "$1" 2>/dev/null || true; }
+	[ "$(dbv "$ROOT/$INSTALL/fsavppc.dat")" -ge "$(dbv "$REPO/build/native/fsavppc.dat")" ] 2>/dev/null || \
+		cp --remove-destination "$REPO/build/native/fsavppc.dat" "$ROOT/$INSTALL/fsavppc.dat"
 	chown -R "$USERID:$USERID" "$ROOT/My Documents" "$ROOT/Windows" "$ROOT/Temp" "$ROOT/Program Files"
 }
 
 # Mount points for the system folders: $ROOT/<dir> is root-owned 711, each entry of the host's folder is bound on
 # its own mount point inside it (written to $HOST/mounts for the namespace).
 system_folders() {
-	local top e n m
+	local top e n m src
 	: >"$HOST/mounts"; chmod 600 "$HOST/mounts"
-	for top in /usr /etc /var /sys /dev; do
+	# /lib and /lib64 (symlinks into /usr on the host) become 711 folders too, so no symlink leads a scan into them.
+	for top in /usr /etc /var /sys /dev /lib /lib32 /lib64 /libx32; do
+		[ -e "$top" ] || continue
+		src=$(readlink -f "$top")
+		[ -L "$ROOT$top" ] && rm -f "$ROOT$top"
 		mkdir -p "$ROOT$top"; chown root:root "$ROOT$top"; chmod 711 "$ROOT$top"
-		for e in "$top"/* "$top"/.[!.]*; do
+		for e in "$src"/* "$src"/.[!.]*; do
 			[ -e "$e" ] || [ -L "$e" ] || continue
 			n=$(basename "$e"); m=$ROOT$top/$n
 			if [ -L "$e" ]; then [ -e "$m" ] && [ ! -L "$m" ] || ln -sfn "$(readlink "$e")" "$m"
@@ -86,7 +92,7 @@ system_folders() {
 			fi
 		done
 	done
-	for e in /bin /sbin /lib /lib32 /lib64 /libx32; do [ -L "$e" ] && ln -sfn "$(readlink "$e")" "$ROOT$e"; done
+	rm -f "$ROOT/bin" "$ROOT/sbin"
 	mkdir -p "$ROOT/tmp/.X11-unix" "$ROOT/proc" "$HOST/proc"
 	chmod 711 "$ROOT/tmp" "$ROOT/proc"
 	printf '%s\t%s\n' /tmp/.X11-unix "$ROOT/tmp/.X11-unix" >>"$HOST/mounts"
@@ -128,7 +134,7 @@ inside() {
 		touch "$HOST/Xauthority"; mount --bind "$XAUTHORITY" "$HOST/Xauthority"; xauth=(XAUTHORITY=/.host/Xauthority)
 	fi
 	exec chroot --userspec="$USERID:$USERID" --groups="$USERID" "$ROOT" /usr/bin/env -i -C "/$INSTALL" \
-		PATH=/usr/bin:/bin HOME=/.host/home TMPDIR=/.host/tmp USER=nobody LANG=C.UTF-8 DISPLAY="$DISPLAY" "${xauth[@]}" \
+		PATH=/usr/bin HOME=/.host/home TMPDIR=/.host/tmp USER=nobody LANG=C.UTF-8 DISPLAY="$DISPLAY" "${xauth[@]}" \
 		MONO_IOMAP=all MONO_REGISTRY_PATH=/.host/registry COREDLL_RUN=/.host/run DEVICE_INSTALL_DIR="$INSTALL_CE" \
 		DEVICE_SERIAL="$DEVICE_SERIAL" DEVICE_SUBSCRIBER="$DEVICE_SUBSCRIBER" DEVICE_MANUFACTURER="$DEVICE_MANUFACTURER" \
 		DEVICE_MODEL="$DEVICE_MODEL" DEVICE_REVISION="$DEVICE_REVISION" DEVICE_OS_VERSION="$DEVICE_OS_VERSION" \

@@ -9,6 +9,8 @@
  * fsavppc.dat, one item a line, '#' starts a comment:
  *   version <build>                         database build number
  *   signature <threat name> <hex bytes>     a file containing these bytes carries the threat
+ * Test signatures of the shipped database: Test.Signature.A is the text JALVIBEX-ENGINE-TEST-SIGNATURE-A,
+ * Test.Signature.B the text JALVIBEX-ENGINE-TEST-SIGNATURE-B.
  * Reported infections get engine ids kept in fsavppc.inf beside the database
  * ("<id>\t<threat names>\t<CE path>" lines), so an id stays valid across runs. */
 #define _GNU_SOURCE
@@ -152,16 +154,24 @@ static int scan_path(const char *unixpath, char *found, size_t fsz, uint32_t *hi
 	return result;
 }
 
+/* The device path as the CE path the engine reports (backslashes). */
+static char *ce_path(const char *unixpath, char *out, size_t n)
+{
+	snprintf(out, n, "%s", unixpath);
+	for (char *c = out; *c; c++) if (*c == '/') *c = '\\';
+	return out;
+}
+
 EXPORT int ScanEngineScanFile(const char *cepath, uint32_t *first, uint32_t *second)
 {
-	char p[4096], found[1024];
+	char p[4096], found[1024], ce[4096];
 	uint32_t hits;
 	*first = 0; *second = 0;
 	if (cancel_flag) return 1;
 	if (!started) return 2;
 	CoreDevicePath(cepath, p, sizeof p);
 	int r = scan_path(p, found, sizeof found, &hits, 1);
-	if (r == 0 && hits) { *first = infection_id(cepath, found); *second = hits; }
+	if (r == 0 && hits) { *first = infection_id(ce_path(p, ce, sizeof ce), found); *second = hits; }
 	return r;
 }
 
@@ -219,9 +229,7 @@ static void realtime_scan(const char *unixpath)
 	struct stat st;
 	if (lstat(unixpath, &st) != 0 || !S_ISREG(st.st_mode)) return;
 	if (scan_path(unixpath, found, sizeof found, &hits, 0) != 0 || !hits) return;
-	snprintf(ce, sizeof ce, "%s", unixpath);
-	for (char *c = ce; *c; c++) if (*c == '/') *c = '\\';
-	uint32_t id = infection_id(ce, found);
+	uint32_t id = infection_id(ce_path(unixpath, ce, sizeof ce), found);
 	PostMessage(window, WM_FLSHIELD_SCAN, (intptr_t)id, (intptr_t)hits);
 	PostMessage(window, WM_FLSHIELD_INFECT, (intptr_t)id, 0);
 }
