@@ -36,7 +36,7 @@ build() {
 		ref=$(ls "$OUT/$name/$name.exe" "$OUT/$name/$name.dll" 2>/dev/null | head -1 || true)
 		if [ -z "$ref" ] || [ -n "$(find "$REPO"/00[123]_* "$REPO/stubs/Microsoft.WindowsCE.Forms" "$REPO/stubs/ixsavex" -path '*/obj' -prune -o \
 				\( -name '*.cs' -o -name '*.resx' -o -name '*.csproj' -o -name '*.config' -o -name '*.txt' \) -newer "$ref" -print 2>/dev/null | head -1)" ]; then
-			(cd "$REPO" && dotnet build "$proj" -nologo -v q 2>&1 | grep -E ' error |rror\(s\)' | sort -u >&2) || true
+			(cd "$REPO" && dotnet build "$proj" -nologo -v q 2>&1 | grep -E ' error ' | sort -u >&2) || true
 		fi
 	done
 }
