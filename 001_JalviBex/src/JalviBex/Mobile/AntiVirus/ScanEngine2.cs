@@ -52,7 +52,6 @@ namespace JalviBex.Mobile.AntiVirus
 
 		public ScanEngine2(string[] args, DefaultSettings defaults)
 		{
-			current = this;
 			string path = GetRegistryPath();
 			this.settings = new Settings(path, defaults);
 			this.license = new License(path, this.settings);
@@ -67,10 +66,12 @@ namespace JalviBex.Mobile.AntiVirus
 			this.license.AddChanged(new EventHandler(this.OnLicenseChanged));
 			this.StartFeatures();
 			MessagePump.AddExitHandler(new EventHandler(this.OnShutdown));
+			current = this;
 		}
 
 		/// <summary>
-		/// The context of this process (the main window is made from it).
+		/// The context of this process once it is made, until it shuts down (the main window is made
+		/// from it).
 		/// </summary>
 		public static ScanEngine2 GetCurrent()
 		{
@@ -100,7 +101,11 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 			using (AboutForm terms = new AboutForm(null))
 			{
-				if (!terms.IsDisposed && terms.ShowDialog() != DialogResult.Yes)
+				if (terms.IsDisposed)
+				{
+					return true;
+				}
+				if (terms.ShowDialog() != DialogResult.Yes)
 				{
 					return false;
 				}
