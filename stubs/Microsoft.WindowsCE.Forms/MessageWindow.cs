@@ -133,7 +133,9 @@ namespace Microsoft.WindowsCE.Forms
 			lock (windows)
 				windows.Remove(hwnd);
 			RegisterWindow(hwnd, 0);
-			handle.DestroyHandle();
+			// Mono's DestroyWindow takes every NativeWindow for a control's and fails on this one; the
+			// handle is let go instead (the hidden window goes with the process).
+			handle.ReleaseHandle();
 			handle = null;
 		}
 	}
