@@ -194,7 +194,7 @@ namespace JalviBex.Mobile.AntiVirus
                         if (!cancelSilently)
                         {
                             scanEventArgs.SetStatus(ScanStatus.atFinished);
-                            handler("", scanEventArgs);
+                            handler("", new ScanEventArgs(scanEventArgs.GetStatus()));
                         }
                     }
                     else
@@ -362,9 +362,10 @@ namespace JalviBex.Mobile.AntiVirus
             if (cancelRequested)
                 return false;
             scanEventArgs.SetStatus(ScanStatus.atStarted);
+            // Each handler call gets its own args, since the handler may read them later on another thread.
             // The handler is told about each file before it is scanned, and it may cancel from
             // inside this call.
-            handler(path, scanEventArgs);
+            handler(path, new ScanEventArgs(scanEventArgs.GetStatus()));
             if (cancelRequested)
                 return false;
 
@@ -397,7 +398,7 @@ namespace JalviBex.Mobile.AntiVirus
 
             // No status is sent for a file when cancel arrived during its scan.
             if (!cancelRequested)
-                handler(path, scanEventArgs);
+                handler(path, new ScanEventArgs(scanEventArgs.GetStatus()));
 
             return !cancelRequested;
         }

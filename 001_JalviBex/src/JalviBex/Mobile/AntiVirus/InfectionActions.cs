@@ -37,8 +37,15 @@ namespace JalviBex.Mobile.AntiVirus
         }
 
         /// <summary>
+        /// Alerts wait here, oldest first, while another alert is open.
+        /// </summary>
+        private static ArrayList pendingAlerts = new ArrayList();
+        private static ScheduledScan runningAlert;
+
+        /// <summary>
         /// Opens the Notification view for an infection found by real-time scanning: the file and
-        /// the threat, Yes deletes the file, No keeps it in the register as it is.
+        /// the threat, Yes deletes the file, No keeps it in the register as it is. One alert is
+        /// open at a time; the next opens when it is answered.
         /// </summary>
         public static void ShowAlert(ScanEngine2 engine, uint id, string path, string threatName)
         {
@@ -49,15 +56,35 @@ namespace JalviBex.Mobile.AntiVirus
             alert.SetMessage(threatName);
             alert.SetKind(ActivityKind.Infected);
             alert.AddProgressChanged(new ProgressHandler(OnAlertAnswered));
-            alert.Start();
+            pendingAlerts.Add(alert);
+            pendingAlerts.Sort();
+            if (runningAlert == null)
+                StartNextAlert();
         }
 
+        private static void StartNextAlert()
+        {
+            if (pendingAlerts.Count == 0) return;
+            runningAlert = (ScheduledScan)pendingAlerts[0];
+            pendingAlerts.RemoveAt(0);
+            runningAlert.Start();
+        }
+
+        /// <summary>
+        /// A file that cannot be deleted stays in the register, as with the list's Delete.
+        /// </summary>
         private static void OnAlertAnswered(object sender, ProgressEventArgs e)
         {
             ScheduledScan alert = (ScheduledScan)sender;
-            alert.SetIsRunning(false);
-            if ((DialogResult)e.GetProgress() == DialogResult.Yes)
-                DeleteFile(alert.GetEngine(), alert.GetItemId());
+            alert.Stop();
+            runningAlert = null;
+            try
+            {
+                if ((DialogResult)e.GetProgress() == DialogResult.Yes)
+                    DeleteFile(alert.GetEngine(), alert.GetItemId());
+            }
+            catch { }
+            StartNextAlert();
         }
     }
 }
