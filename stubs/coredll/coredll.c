@@ -89,7 +89,13 @@ static void deadline(struct timespec *ts, DWORD ms)
 	if (ts->tv_nsec >= 1000000000) { ts->tv_sec++; ts->tv_nsec -= 1000000000; }
 }
 
-static int alive(int pid) { return pid > 0 && (kill(pid, 0) == 0 || errno == EPERM); }
+/* A program of the device is alive; an ended child (zombie) of this process is reaped and counts as ended. */
+static int alive(int pid)
+{
+	int e = errno, r = pid > 0 && waitpid(pid, NULL, WNOHANG) != pid && (kill(pid, 0) == 0 || errno == EPERM);
+	errno = e;
+	return r;
+}
 
 /* ---------- message queue ---------- */
 
