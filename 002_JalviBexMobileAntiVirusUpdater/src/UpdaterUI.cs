@@ -32,8 +32,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             view = form;
             window = new UpdateWindow(this, form, commandLine["target"], ScanEngine2.UpdaterWindowName);
             session = new UpdateSession(window);
-            // The message window lives as long as the process: it ends when the screen closes.
-            Application.Run(form);
+            try {
+                Application.Run(form);
+            } finally {
+                window.Dispose();
+            }
         }
 
         public UpdateSession Session() {
