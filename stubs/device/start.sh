@@ -3,7 +3,7 @@
 # device's folders (\My Documents, \Windows, \Temp, \Program Files\<product>\ with the installed programs, their
 # dlls, the native stand-ins and the engine's fsavppc.dat), entered with a mount namespace and chroot as uid 65534
 # under Xvfb, MONO_IOMAP=all for the backslash paths. What Mono and X need is bind-mounted below root-owned 711
-# folders (/usr, /etc, /var, /sys, /dev, /tmp, /proc): reachable by path, not listable, so a scan of \ covers only
+# folders (/usr, /lib, /lib64, /etc, /var, /sys, /dev, /tmp, /proc): reachable by path, not listable, so a scan of \ covers only
 # the device's files. Mono's registry and HOME live in the device (/.host, 711) and are shared by both programs.
 #   start.sh JalviBex [args]          build if needed, install, start the main program (foreground)
 #   start.sh JalviBexUpdater [args]   the same for the updater
@@ -75,8 +75,8 @@ install_device() {
 # Mount points for the system folders: $ROOT/<dir> is root-owned 711, each entry of the host's folder is bound on
 # its own mount point inside it (written to $HOST/mounts for the namespace).
 system_folders() {
-	local top e n m src
-	: >"$HOST/mounts"; chmod 600 "$HOST/mounts"
+	local top e n m src list=$HOST/mounts.$$
+	: >"$list"; chmod 600 "$list"
 	# /lib and /lib64 (symlinks into /usr on the host) become 711 folders too, so no symlink leads a scan into them.
 	for top in /usr /etc /var /sys /dev /lib /lib32 /lib64 /libx32; do
 		[ -e "$top" ] || continue
@@ -87,18 +87,19 @@ system_folders() {
 			[ -e "$e" ] || [ -L "$e" ] || continue
 			n=$(basename "$e"); m=$ROOT$top/$n
 			if [ -L "$e" ]; then [ -e "$m" ] && [ ! -L "$m" ] || ln -sfn "$(readlink "$e")" "$m"
-			elif [ -d "$e" ]; then mkdir -p "$m"; printf '%s\t%s\n' "$e" "$m" >>"$HOST/mounts"
-			else [ -e "$m" ] || touch "$m"; printf '%s\t%s\n' "$e" "$m" >>"$HOST/mounts"
+			elif [ -d "$e" ]; then mkdir -p "$m"; printf '%s\t%s\n' "$e" "$m" >>"$list"
+			else [ -e "$m" ] || touch "$m"; printf '%s\t%s\n' "$e" "$m" >>"$list"
 			fi
 		done
 	done
 	rm -f "$ROOT/bin" "$ROOT/sbin"
 	mkdir -p "$ROOT/tmp/.X11-unix" "$ROOT/proc" "$HOST/proc"
 	chmod 711 "$ROOT/tmp" "$ROOT/proc"
-	printf '%s\t%s\n' /tmp/.X11-unix "$ROOT/tmp/.X11-unix" >>"$HOST/mounts"
+	printf '%s\t%s\n' /tmp/.X11-unix "$ROOT/tmp/.X11-unix" >>"$list"
 	for e in /proc/*; do
 		n=$(basename "$e"); [[ $n =~ ^[0-9]+$ ]] || ln -sfn "/.host/proc/$n" "$ROOT/proc/$n"
 	done
+	mv "$list" "$HOST/mounts"
 }
 
 display() {
