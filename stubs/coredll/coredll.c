@@ -159,7 +159,7 @@ static int is_local_window(intptr_t h)
 	for (int i = 0; i < local_count; i++) if (local_windows[i] == h) return 1;
 	return 0;
 }
-static int for_message_window(qmsg *e) { return is_local_window(e->m.hwnd); }
+static int for_message_window(qmsg *e) { return e->sent || is_local_window(e->m.hwnd); }
 
 static intptr_t call_deliver(intptr_t h, uint32_t msg, intptr_t w, intptr_t l)
 {
@@ -267,6 +267,7 @@ EXPORT void StandInRegisterWindow(intptr_t hwnd, int add)
 	char f[700];
 	ensure_ipc();
 	pthread_mutex_lock(&qlock);
+	if (add && !pump_known) { pump_thread = pthread_self(); pump_known = 1; }
 	if (add && local_count < 256 && !is_local_window(hwnd)) local_windows[local_count++] = hwnd;
 	for (int i = 0; !add && i < local_count; i++)
 		if (local_windows[i] == hwnd) local_windows[i] = local_windows[--local_count];
@@ -275,8 +276,8 @@ EXPORT void StandInRegisterWindow(intptr_t hwnd, int add)
 	else if (window_owner(hwnd, NULL, 0) == getpid()) { window_file(hwnd, f, sizeof f); unlink(f); }
 }
 
-/* Delivers queued messages of message windows when the program's own loop has not asked for
- * messages for a while (a modal dialog or Application.Run is running instead). */
+/* Delivers queued messages of message windows (and sent messages, whose senders wait) when the
+ * program's own loop has not asked for messages for a while (a modal dialog or Application.Run). */
 EXPORT int StandInDispatchPending(void)
 {
 	int n = 0;
