@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 using Device;
@@ -87,11 +88,13 @@ public class SubscriptionTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData( Status.NotActivated, null, "F.Main.NotActivated", "F.Main.MI.Subscribe", false )]
-	[InlineData( Status.Expired, -3, "F.Main.Expired", "F.Main.MI.Subscribe", true )]
-	[InlineData( Status.Subscribed, 100, "F.Main.Valid", "F.Main.MI.CancelSubscription", true )]
-	[InlineData( Status.Valid, 100, "F.Main.ValidUntilDate", "F.Main.MI.Subscribe", true )]
-	public void SubscriptionRowAndMenuFollowTheLicenceState( Status state, int? days, string subtitle, string menuText, bool menuEnabled )
+	[InlineData( Status.NotActivated, null, "F.Main.NotActivated", 3, "F.Main.MI.Subscribe", false )]
+	[InlineData( Status.Expired, -3, "F.Main.Expired", 3, "F.Main.MI.Subscribe", true )]
+	[InlineData( Status.Subscribed, 100, "F.Main.Valid", 0, "F.Main.MI.CancelSubscription", true )]
+	[InlineData( Status.Valid, 100, "F.Main.ValidUntilDate", 0, "F.Main.MI.Subscribe", true )]
+	[InlineData( Status.Valid, 5, "F.Main.ValidUntilDate", 1, "F.Main.MI.Subscribe", true )]
+	[InlineData( Status.Valid, -1, "F.Main.ValidUntilDate", 2, "F.Main.MI.Subscribe", true )]
+	public void SubscriptionRowAndMenuFollowTheLicenceState( Status state, int? days, string subtitle, int image, string menuText, bool menuEnabled )
 	{
 		Store( state, days.HasValue ? DateTime.Now.AddDays( days.Value ) : (DateTime?) null );
 		using ( MainForm form = new MainForm( engine ) )
@@ -101,6 +104,8 @@ public class SubscriptionTests : IDisposable
 			FileListView rows = form.Controls.OfType<FileListView>().Single();
 			Assert.Equal( "F.Main.Subscription", ( (FileListItem) rows.Items[2] ).Name );
 			Assert.Equal( subtitle, ( (FileListItem) rows.Items[2] ).Subtitle );
+			Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage(), Icons.GetDisabledImage() }[image],
+				typeof( FileListItem ).GetField( "bitmap", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( rows.Items[2] ) );
 			MenuItem subscribe = form.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Single( m => m.Text.StartsWith( "F.Main.MI." ) && m.Text.Contains( "Subscri" ) );
 			Assert.Equal( menuText, subscribe.Text );
 			Assert.Equal( menuEnabled, subscribe.Enabled );
