@@ -1,19 +1,54 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
+using Device;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 
-// The scanning core (jobs M4, M6, M11, M15): infection register, its actions, activity log, alert kinds.
+// The scanning core (jobs M4, M6, M11, M15): infection register, its actions, activity log, alert kinds, and
+// ScannerWindow on the program's context with the fssce and coredll stand-ins.
 public class ScanTests : IDisposable
 {
 	readonly string folder = Path.Combine( Path.GetTempPath(), "scan" + Guid.NewGuid().ToString( "N" ) );
 
 	public ScanTests() { Directory.CreateDirectory( folder ); }
 
-	public void Dispose() { Directory.Delete( folder, true ); }
+	public void Dispose()
+	{
+		Directory.Delete( folder, true );
+		if ( ScanEngine2.GetCurrent() == null ) return;
+		File.Delete( AppPaths.GetInstallFolder() + "\\infected.dat" );
+		ScanEngine2.GetCurrent().GetInfections().Reload();
+	}
+
+	// The engine's test signatures A and B (hex as in the stand-in's database).
+	static readonly string[] Signatures = { "4a414c56494245582d454e47494e452d544553542d5349474e41545552452d41", "4a414c56494245582d454e47494e452d544553542d5349474e41545552452d42" };
+
+	static string Text( string hex ) { return Encoding.ASCII.GetString( Enumerable.Range( 0, hex.Length / 2 ).Select( i => Convert.ToByte( hex.Substring( i * 2, 2 ), 16 ) ).ToArray() ); }
+
+	// The program's context with the engine started on a database that holds the test signatures.
+	ScanEngine2 Engine()
+	{
+		Resources.ResourceManager = new System.Resources.ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( ScanEngine2 ).Assembly );
+		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
+		ScanEngine2 engine = ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() );
+		string db = Path.Combine( folder, "update.dat" );
+		File.WriteAllText( db, "version 7\nsignature Test.Signature.A " + Signatures[0] + "\nsignature Test.Signature.B " + Signatures[1] + "\n" );
+		Assert.True( engine.GetScanner().UpdateDatabase( db, AppPaths.GetInstallFolder(), folder ) );
+		return engine;
+	}
+
+	string Put( string name, string text )
+	{
+		File.WriteAllText( Path.Combine( folder, name ), text );
+		return Path.Combine( folder, name );
+	}
+
+	static string[] LogLines() { return File.ReadAllLines( AppPaths.GetInstallFolder() + "\\activity.log" ); }
 
 	// A register on the device as an earlier run left it: one infected file per name, ids 1.., oldest first.
 	InfectionRegister Register( params string[] names )
@@ -131,5 +166,126 @@ public class ScanTests : IDisposable
 		Assert.Equal( new object[] { MessageBoxButtons.YesNo, MessageBoxIcon.Hand }, Alert( ActivityKind.CleanedOnReboot, false ) );
 		Assert.Equal( new object[] { MessageBoxButtons.OK, MessageBoxIcon.Asterisk }, Alert( ActivityKind.None, false ) );
 		Assert.Equal( new object[] { MessageBoxButtons.OK, MessageBoxIcon.Exclamation }, Alert( ActivityKind.RealTimeScanned, true ) );
+	}
+
+	[Fact]
+	public void ScanAddsHitsWithTheEnginesPathAndThreatAndReportsFilesItCannotRead()
+	{
+		ScanEngine2 engine = Engine();
+		Put( "clean.txt", "nothing" );
+		Put( "bad.txt", "x " + Text( Signatures[0] ) + " y" );
+		string gone = Put( "gone.txt", "read before the engine gets it" );
+		var seen = new System.Collections.Generic.Dictionary<string, ScanStatus>();
+		Assert.True( engine.GetScanner().Scan( folder, false, ( sender, e ) =>
+		{
+			ScanStatus status = ( (ScanEventArgs) e ).GetStatus();
+			if ( status == ScanStatus.atStarted && ( (string) sender ).EndsWith( "gone.txt" ) ) File.Delete( gone );
+			if ( status != ScanStatus.atStarted ) seen[Path.GetFileName( ( (string) sender ).Replace( '\\', '/' ) )] = status;
+		} ) );
+		Assert.Equal( ScanStatus.F_File, seen["clean.txt"] );
+		Assert.Equal( ScanStatus.F, seen["bad.txt"] );
+		Assert.Equal( ScanStatus.F_UnableToScan, seen["gone.txt"] );
+		Assert.True( engine.GetScanner().IsScanPerformed() );
+		uint id; string path; FileAction action; bool recent, infected; string[] threats;
+		InfectionRegister register = engine.GetInfections();
+		register.GetEntry( register.GetCount() - 1, out id, out path, out action, out recent, true, out threats, out infected );
+		Assert.EndsWith( "bad.txt", path.Replace( '\\', '/' ) );
+		Assert.Equal( new[] { "Test.Signature.A" }, threats );
+		Assert.True( infected && recent && engine.GetSettings().HasNewInfections() );
+	}
+
+	[Fact]
+	public void CancelEndsTheScanWithAFinishedStatusUnlessSilent()
+	{
+		ScanEngine2 engine = Engine();
+		Put( "a.txt", "a" );
+		Put( "b.txt", "b" );
+		foreach ( bool silent in new[] { false, true } )
+		{
+			var statuses = new System.Collections.Generic.List<ScanStatus>();
+			Assert.True( engine.GetScanner().Scan( folder, false, ( sender, e ) =>
+			{
+				statuses.Add( ( (ScanEventArgs) e ).GetStatus() );
+				engine.GetScanner().CancelScan( silent );
+			} ) );
+			Assert.Equal( silent ? new[] { ScanStatus.atStarted } : new[] { ScanStatus.atStarted, ScanStatus.atFinished }, statuses.ToArray() );
+		}
+	}
+
+	[Fact]
+	public void EngineResultFourIsLoggedAndLeavesTheWindowUsable()
+	{
+		ScanEngine2 engine = Engine();
+		Assert.False( engine.GetScanner().UpdateDatabase( Put( "broken.dat", "not a database" ), AppPaths.GetInstallFolder(), folder ) );
+		string db = AppPaths.GetInstallFolder() + "\\fsavppc.dat";
+		File.Move( db, db + ".away" );
+		try { Assert.False( new ScannerWindow( engine ).IsInitialized() ); }
+		finally { File.Move( db + ".away", db ); }
+		string[] lines = LogLines();
+		Assert.EndsWith( "\tDatabaseUpdateNotApplied", lines[lines.Length - 2] );
+		Assert.EndsWith( "\tEngineNotStarted", lines[lines.Length - 1] );
+	}
+
+	[Fact]
+	public void BatchActionsActOnEveryId()
+	{
+		ScanEngine2 engine = Engine();
+		string[] files = { Put( "v1.txt", Text( Signatures[0] ) ), Put( "v2.txt", Text( Signatures[1] ) ) };
+		Assert.True( engine.GetScanner().Scan( folder, false, delegate { } ) );
+		ArrayList ids = engine.GetInfections().GetAllIds();
+		foreach ( uint id in ids ) engine.GetInfections().Quarantine( id );
+		Assert.False( files.Any( File.Exists ) );
+		InfectionActions.ReleaseFiles( engine, ids );
+		Assert.True( files.All( File.Exists ) );
+		InfectionActions.DeleteFiles( engine, ids );
+		Assert.False( files.Any( File.Exists ) );
+		Assert.Equal( 0, engine.GetInfections().GetCount() );
+	}
+
+	[Fact]
+	public void ManualScanStopClearsTheNewInfectionsFlagOnlyWithAnEmptyRegister()
+	{
+		ScanEngine2 engine = Engine();
+		Put( "v.txt", Text( Signatures[0] ) );
+		Assert.True( engine.GetScanner().Scan( folder, false, delegate { } ) );
+		new ManualScanFeature( engine ).Stop();
+		Assert.True( engine.GetSettings().HasNewInfections() );
+		InfectionActions.DeleteFiles( engine, engine.GetInfections().GetAllIds() );
+		new ManualScanFeature( engine ).Stop();
+		Assert.False( engine.GetSettings().HasNewInfections() );
+	}
+
+	[Fact]
+	public void RealTimeInfectionIsRegisteredLoggedAndAlertedAndYesDeletesTheFile()
+	{
+		ScanEngine2 engine = Engine();
+		Environment.SetEnvironmentVariable( "FSSCE_WATCH", folder );
+		engine.GetScanner().RealTimeScanningEnabled = false;
+		engine.GetScanner().RealTimeScanningEnabled = true;
+		System.Threading.Thread.Sleep( 500 );
+		string file = Path.Combine( folder, "arrived.txt" );
+		string answered = null;
+		Timer answer = new Timer { Interval = 100 };
+		answer.Tick += delegate
+		{
+			AlertForm alert = Application.OpenForms.OfType<AlertForm>().FirstOrDefault();
+			if ( alert != null && answered == null )
+				answered = string.Join( " ", new[] { "message", "caption", "icon", "buttons" }.Select( f => typeof( AlertForm ).GetField( f, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( alert ).ToString() ) );
+			foreach ( Form box in Application.OpenForms.Cast<Form>().Where( f => !( f is BaseForm ) ).ToArray() )
+				foreach ( Button yes in box.Controls.OfType<Button>().Where( b => b.Text.Replace( "&", "" ) == "Yes" ).ToArray() )
+					yes.PerformClick();
+		};
+		answer.Start();
+		File.WriteAllText( file, Text( Signatures[1] ) );
+		for ( int i = 0; i < 250 && File.Exists( file ); i++ ) { MessagePump.PumpMessages(); Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+		answer.Dispose();
+		engine.GetScanner().RealTimeScanningEnabled = false;
+		Environment.SetEnvironmentVariable( "FSSCE_WATCH", null );
+		Assert.False( File.Exists( file ) );
+		Assert.Matches( "arrived.txt Test.Signature.B Warning YesNo$", answered );
+		Assert.Equal( 0, engine.GetInfections().GetCount() );
+		string[] lines = LogLines();
+		Assert.Contains( lines, l => l.Contains( "\tRealTimeScanned" ) );
+		Assert.Contains( lines, l => l.Contains( "\tRealTimeInfectionFound\t" ) && l.Contains( "Test.Signature.B" ) );
 	}
 }
