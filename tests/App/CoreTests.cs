@@ -181,6 +181,29 @@ public class CoreTests : IDisposable
 		Assert.True( menus >= 1 );
 	}
 
+	// The updater's window as the main program finds it by name; keeps the answer it gets.
+	class UpdaterWindow : Microsoft.WindowsCE.Forms.MessageWindow
+	{
+		public int Reply = -1;
+		public UpdaterWindow() { Winuser.SetWindowText( Hwnd, ScanEngine2.UpdaterWindowName ); }
+		protected override void WndProc( ref Microsoft.WindowsCE.Forms.Message m ) { if ( m.Msg == 0x408 ) Reply = (int) m.WParam; }
+	}
+
+	[Fact]
+	public void DownloadedDatabaseIsInstalledAndAnswered()
+	{
+		ScanEngine2 engine = Engine();
+		string installed = AppPaths.GetInstallFolder() + "\\fsavppc.dat", update = AppPaths.GetInstallFolder() + "\\fsavppc.upd";
+		File.WriteAllText( update, File.Exists( installed ) ? File.ReadAllText( installed ) : "version 1\nsignature Test.Core 434f52452d54455354\n" );
+		using ( UpdaterWindow updater = new UpdaterWindow() )
+		{
+			Winuser.PostMessage( Winuser.FindWindow( null, ScanEngine2.MainWindowName ), 0x404, 0, 0 );
+			Pump( () => updater.Reply >= 0 );
+			Assert.Equal( 1, updater.Reply );
+		}
+		Assert.True( engine.GetScanner().IsInitialized() );
+	}
+
 	[Fact]
 	public void ExitEndsTheLoopAndClosesTheContext()
 	{

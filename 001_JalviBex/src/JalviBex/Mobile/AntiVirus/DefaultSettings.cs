@@ -19,11 +19,12 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// The folder the scan engine may use for its work files.
+		/// The folder the scan engine writes a new database into before it replaces the old one:
+		/// beside the database, so the replacement is one rename on the same file system.
 		/// </summary>
 		public string GetEngineTempFolder()
 		{
-			return "\\Temp";
+			return GetEngineDatabaseFolder();
 		}
 	}
 }
