@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Device;
+using JalviBex.Common.PInvokeLibrary;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 
@@ -287,5 +288,22 @@ public class ScanTests : IDisposable
 		string[] lines = LogLines();
 		Assert.Contains( lines, l => l.Contains( "\tRealTimeScanned" ) );
 		Assert.Contains( lines, l => l.Contains( "\tRealTimeInfectionFound\t" ) && l.Contains( "Test.Signature.B" ) );
+	}
+
+	[Fact]
+	public void EngineMessagesAreLoggedAndTheLiveUpdateTickReloadsTheRegister()
+	{
+		ScanEngine2 engine = Engine();
+		string file = Put( "v.txt", Text( Signatures[0] ) );
+		Assert.True( engine.GetScanner().Scan( folder, false, delegate { } ) );
+		File.Delete( file );
+		IntPtr window = engine.GetScanner().Hwnd;
+		Winuser.PostMessage( window, 7279, (IntPtr) 5, IntPtr.Zero );
+		Winuser.PostMessage( window, 7280, IntPtr.Zero, IntPtr.Zero );
+		Winuser.PostMessage( window, 7281, IntPtr.Zero, IntPtr.Zero );
+		for ( int i = 0; i < 150 && engine.GetInfections().GetCount() > 0; i++ ) { MessagePump.PumpMessages(); Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+		Assert.Equal( 0, engine.GetInfections().GetCount() );
+		string[] lines = LogLines().Skip( LogLines().Length - 3 ).Select( l => l.Substring( l.IndexOf( '\t', l.IndexOf( '\t' ) + 1 ) + 1 ) ).ToArray();
+		Assert.Equal( new[] { "RealTimeInvalidated\t5", "LiveUpdateStoppedIdle", "InfectionsChanged" }, lines );
 	}
 }
