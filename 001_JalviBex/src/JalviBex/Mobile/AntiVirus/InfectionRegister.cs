@@ -87,6 +87,10 @@ namespace JalviBex.Mobile.AntiVirus
             }
         }
 
+        /// <summary>
+        /// The user has seen the entry (its details view). The recent flag is kept per entry, so
+        /// every infection index (-1 = all) clears it.
+        /// </summary>
         public void MarkViewed(uint id, int infection)
         {
             lock (syncRoot)
