@@ -3,7 +3,8 @@
 // program hands it a purchase or a cancellation, and the service answers a moment later through
 // OperationCompleted. This billing service answers unpaid: after a purchase WasLastOperationSuccessful() is
 // false. Only a test's own call to SetPaid(true) makes it answer paid. It has no window of its own; it writes
-// each request and answer to standard error.
+// each request and answer to standard error. Its identity answers are fixed: interface version 1, platform
+// "CE300", no preparation before activation, and cancellation offered.
 using System;
 using System.Windows.Forms;
 using JalviBex.Mobile.AntiVirus.SubscriptionPlugin;

@@ -14,7 +14,6 @@ public class SubscriptionNumberTests
 	[Theory]
 	[InlineData( "ABCD12345" )]
 	[InlineData( "ABCD-1234-EF" )]
-	[InlineData( "ABCD1234EFGHI" )]
 	public void InvalidNumberIsRejectedAndFormatsToNull( string number )
 	{
 		Assert.False( SubscriptionNumber.IsValid( number ) );

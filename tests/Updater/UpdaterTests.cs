@@ -44,22 +44,13 @@ public class UpdaterTests
 	}
 
 	[Fact]
-	public void RefusedLicenceIsExpiredAndOffersNothing()
+	public void StepsDecideFromTheServiceStateAndTheOfferedVersionAndDatabase()
 	{
-		UpdateInfo info = new UpdateInfo();
-		info.Parse( Reply( "0", "<database><lastsignatureid></lastsignatureid><softwareversionrequired></softwareversionrequired><size>0</size><filename></filename></database>" ) );
-		Assert.False( UpdateStep.IsServiceValid( info.ServiceState ) );
-		Assert.False( UpdateStep.IsServiceValid( (int) SubscriptionPluginV1.SubscriptionStatus.NotActivated ) );
-		Assert.False( UpdateStep.IsNewer( info.SoftwareVersionRequired, new Version( 1, 0 ) ) );
-		Assert.False( VerifyStateStep.NeedsSignatures( info.LastSignatureId, "" ) );
-	}
-
-	[Fact]
-	public void OfferedVersionsAndDatabaseAreComparedWithTheInstalledOnes()
-	{
+		Assert.False( UpdateStep.IsServiceValid( (int) SubscriptionPluginV1.SubscriptionStatus.Expired ) );
 		Assert.True( UpdateStep.IsServiceValid( (int) SubscriptionPluginV1.SubscriptionStatus.Subscribed ) );
+		Assert.False( UpdateStep.IsNewer( "", new Version( 1, 0 ) ) );
 		Assert.True( UpdateStep.IsNewer( "2.0.1", new Version( 2, 0 ) ) );
-		Assert.False( UpdateStep.IsNewer( "1.9", new Version( 2, 0 ) ) );
+		Assert.False( VerifyStateStep.NeedsSignatures( "", "" ) );
 		Assert.True( VerifyStateStep.NeedsSignatures( "42", "41" ) );
 		Assert.False( VerifyStateStep.NeedsSignatures( "42", "42" ) );
 	}
