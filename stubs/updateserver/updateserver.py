@@ -91,11 +91,14 @@ class Handler(BaseHTTPRequestHandler):
             log('  -> 200 licence not valid (servicestate 0), nothing offered')
 
     def reply(self, status, body):
-        self.send_response(status)
-        self.send_header('Content-Type', 'text/xml; charset=utf-8')
-        self.send_header('Content-Length', str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
+        try:
+            self.send_response(status)
+            self.send_header('Content-Type', 'text/xml; charset=utf-8')
+            self.send_header('Content-Length', str(len(body)))
+            self.end_headers()
+            self.wfile.write(body)
+        except (BrokenPipeError, ConnectionResetError):
+            log('  (the updater closed the connection first: a cancelled run)')
 
     def log_message(self, format, *args):
         pass
