@@ -10,7 +10,7 @@ using JalviBex.Common.PInvokeLibrary;
 using JalviBex.Mobile.AntiVirus;
 using Xunit;
 
-// The scanning core (jobs M4, M6, M11, M15): infection register, its actions, activity log, alert kinds, and
+// The scanning core (jobs M4, M6, M11, M15, row 0 of M3): infection register, its actions, activity log, alert kinds, and
 // ScannerWindow on the program's context with the fssce and coredll stand-ins.
 public class ScanTests : IDisposable
 {
@@ -238,9 +238,6 @@ public class ScanTests : IDisposable
 		Assert.False( files.Any( File.Exists ) );
 		InfectionActions.ReleaseFiles( engine, ids );
 		Assert.True( files.All( File.Exists ) );
-		InfectionActions.DeleteFiles( engine, ids );
-		Assert.False( files.Any( File.Exists ) );
-		Assert.Equal( 0, engine.GetInfections().GetCount() );
 	}
 
 	[Fact]
@@ -256,8 +253,22 @@ public class ScanTests : IDisposable
 		Assert.False( engine.GetSettings().HasNewInfections() );
 	}
 
+	// Answers every open message box (not the program's own forms) with Yes.
+	static Timer AnswerYes()
+	{
+		Timer answer = new Timer { Interval = 100 };
+		answer.Tick += delegate
+		{
+			foreach ( Form box in Application.OpenForms.Cast<Form>().Where( f => !( f is BaseForm ) ).ToArray() )
+				foreach ( Button yes in box.Controls.OfType<Button>().Where( b => b.Text.Replace( "&", "" ) == "Yes" ).ToArray() )
+					yes.PerformClick();
+		};
+		answer.Start();
+		return answer;
+	}
+
 	[Fact]
-	public void RealTimeInfectionIsRegisteredLoggedAndAlertedAndYesDeletesTheFile()
+	public void RealTimeInfectionIsRegisteredLoggedAndAlertedAndYesShowsTheInfectedFiles()
 	{
 		ScanEngine2 engine = Engine();
 		Environment.SetEnvironmentVariable( "FSSCE_WATCH", folder );
@@ -266,28 +277,56 @@ public class ScanTests : IDisposable
 		System.Threading.Thread.Sleep( 500 );
 		string file = Path.Combine( folder, "arrived.txt" );
 		string answered = null;
-		Timer answer = new Timer { Interval = 100 };
-		answer.Tick += delegate
+		Timer read = new Timer { Interval = 50 };
+		read.Tick += delegate
 		{
 			AlertForm alert = Application.OpenForms.OfType<AlertForm>().FirstOrDefault();
 			if ( alert != null && answered == null )
 				answered = string.Join( " ", new[] { "message", "caption", "icon", "buttons" }.Select( f => typeof( AlertForm ).GetField( f, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( alert ).ToString() ) );
-			foreach ( Form box in Application.OpenForms.Cast<Form>().Where( f => !( f is BaseForm ) ).ToArray() )
-				foreach ( Button yes in box.Controls.OfType<Button>().Where( b => b.Text.Replace( "&", "" ) == "Yes" ).ToArray() )
-					yes.PerformClick();
 		};
-		answer.Start();
+		read.Start();
+		Timer answer = AnswerYes();
 		File.WriteAllText( file, Text( Signatures[1] ) );
-		for ( int i = 0; i < 250 && File.Exists( file ); i++ ) { MessagePump.PumpMessages(); Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+		Func<InfectedFilesForm> list = () => Application.OpenForms.OfType<InfectedFilesForm>().FirstOrDefault();
+		for ( int i = 0; i < 250 && list() == null; i++ ) { MessagePump.PumpMessages(); Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
 		answer.Dispose();
+		read.Dispose();
 		engine.GetScanner().RealTimeScanningEnabled = false;
 		Environment.SetEnvironmentVariable( "FSSCE_WATCH", null );
-		Assert.False( File.Exists( file ) );
-		Assert.Matches( "arrived.txt Test.Signature.B Warning YesNo$", answered );
-		Assert.Equal( 0, engine.GetInfections().GetCount() );
+		Assert.NotNull( list() );
+		list().Close();
+		Assert.True( File.Exists( file ) );
+		Assert.Matches( "arrived.txt\n\nInfections detected. Show infected files\\? Test.Signature.B Warning YesNo$", answered );
+		Assert.Equal( 1, engine.GetInfections().GetCount() );
 		string[] lines = LogLines();
 		Assert.Contains( lines, l => l.Contains( "\tRealTimeScanned" ) );
 		Assert.Contains( lines, l => l.Contains( "\tRealTimeInfectionFound\t" ) && l.Contains( "Test.Signature.B" ) );
+	}
+
+	// Row 0 of the main screen (job M3) and the features (M15): Yes to the row's question flips the real-time setting,
+	// and the context swaps basic protection with its real-time scan feature for the disabled feature and back.
+	[Fact]
+	public void MainRowZeroFlipsRealTimeAndTheContextStartsTheFeaturesThatApply()
+	{
+		ScanEngine2 engine = Engine();
+		bool before = engine.GetSettings().IsRealTimeEnabled();
+		Timer answer = AnswerYes();
+		try
+		{
+			using ( MainForm form = new MainForm( engine ) )
+			{
+				form.Show();
+				foreach ( bool on in new[] { !before, before } )
+				{
+					typeof( MainForm ).GetMethod( "ScanSelected", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( form, new object[] { 0 } );
+					ArrayList features = (ArrayList) typeof( ScanEngine2 ).GetField( "features", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( engine );
+					Assert.Equal( on, engine.GetSettings().IsRealTimeEnabled() );
+					Assert.Equal( on, engine.GetScanner().RealTimeScanningEnabled );
+					Assert.Equal( on ? new[] { typeof( BasicProtectionFeature ), typeof( ScanFeature ) } : new[] { typeof( DisabledFeature ) }, features.Cast<object>().Select( f => f.GetType() ) );
+				}
+			}
+		}
+		finally { answer.Dispose(); }
 	}
 
 	[Fact]

@@ -43,16 +43,18 @@ namespace JalviBex.Mobile.AntiVirus
         private static ScheduledScan runningAlert;
 
         /// <summary>
-        /// Opens the Notification view for an infection found by real-time scanning: the file and
-        /// the threat, Yes deletes the file, No keeps it in the register as it is. One alert is
-        /// open at a time; the next opens when it is answered.
+        /// Opens the Notification view for an infection found by real-time scanning: the file, the
+        /// threat and the question the program asks after a scan that found infections; Yes opens
+        /// the infected files list (where the file can be deleted, quarantined or released), No
+        /// keeps it in the register as it is. One alert is open at a time; the next opens when it
+        /// is answered.
         /// </summary>
         public static void ShowAlert(ScanEngine2 engine, uint id, string path, string threatName)
         {
             ScheduledScan alert = new ScheduledScan(DateTime.Now, true);
             alert.SetEngine(engine);
             alert.SetItemId(id);
-            alert.SetCaption(path);
+            alert.SetCaption(path + "\n\n" + Device.Resources.GetString("M.InfectionsDetected"));
             alert.SetMessage(threatName);
             alert.SetKind(ActivityKind.Infected);
             alert.AddProgressChanged(new ProgressHandler(OnAlertAnswered));
@@ -70,20 +72,13 @@ namespace JalviBex.Mobile.AntiVirus
             runningAlert.Start();
         }
 
-        /// <summary>
-        /// A file that cannot be deleted stays in the register, as with the list's Delete.
-        /// </summary>
         private static void OnAlertAnswered(object sender, ProgressEventArgs e)
         {
             ScheduledScan alert = (ScheduledScan)sender;
             alert.Stop();
             runningAlert = null;
-            try
-            {
-                if ((DialogResult)e.GetProgress() == DialogResult.Yes)
-                    DeleteFile(alert.GetEngine(), alert.GetItemId());
-            }
-            catch { }
+            if ((DialogResult)e.GetProgress() == DialogResult.Yes)
+                alert.GetEngine().ShowInfectedFiles();
             StartNextAlert();
         }
     }
