@@ -724,6 +724,9 @@ static uint32_t attributes(const char *path, struct stat *st)
 {
 	uint32_t a = S_ISDIR(st->st_mode) ? 0x10 : 0x20;
 	if (access(path, W_OK) != 0) a |= 0x01;
+	/* ROM files: the phone's \Windows holds its ROM image, which cannot be written; files there with
+	 * no write bit stand for them and report FILE_ATTRIBUTE_INROM | READONLY, as the phone does. */
+	if (S_ISREG(st->st_mode) && !(st->st_mode & 0222) && strstr(path, "/Windows/")) a |= 0x41;
 	return a;
 }
 

@@ -214,6 +214,19 @@ public class ScanTests : IDisposable
 	}
 
 	[Fact]
+	public void RomFilesBelowWindowsAreNotScanned()
+	{
+		ScanEngine2 engine = Engine();
+		Directory.CreateDirectory( Path.Combine( folder, "Windows" ) );
+		File.SetAttributes( Put( "Windows/rom.dll", Text( Signatures[0] ) ), FileAttributes.ReadOnly );
+		Put( "Windows/ram.dll", "ram" );
+		var seen = new System.Collections.Generic.List<string>();
+		Assert.True( engine.GetScanner().Scan( folder, true, ( sender, e ) => seen.Add( Path.GetFileName( ( (string) sender ).Replace( '\\', '/' ) ) ) ) );
+		Assert.Contains( "ram.dll", seen );
+		Assert.DoesNotContain( "rom.dll", seen );
+	}
+
+	[Fact]
 	public void EngineResultFourIsLoggedAndLeavesTheWindowUsable()
 	{
 		ScanEngine2 engine = Engine();
@@ -228,7 +241,7 @@ public class ScanTests : IDisposable
 	}
 
 	[Fact]
-	public void BatchActionsActOnEveryId()
+	public void BatchReleasePutsEveryQuarantinedFileBack()
 	{
 		ScanEngine2 engine = Engine();
 		string[] files = { Put( "v1.txt", Text( Signatures[0] ) ), Put( "v2.txt", Text( Signatures[1] ) ) };
