@@ -176,16 +176,15 @@ public class ScanTests : IDisposable
 		Put( "clean.txt", "nothing" );
 		Put( "bad.txt", "x " + Text( Signatures[0] ) + " y" );
 		string gone = Put( "gone.txt", "read before the engine gets it" );
-		var seen = new System.Collections.Generic.Dictionary<string, ScanStatus>();
+		var calls = new System.Collections.Generic.List<Tuple<string, ScanEventArgs>>();
 		Assert.True( engine.GetScanner().Scan( folder, false, ( sender, e ) =>
 		{
-			ScanStatus status = ( (ScanEventArgs) e ).GetStatus();
-			if ( status == ScanStatus.atStarted && ( (string) sender ).EndsWith( "gone.txt" ) ) File.Delete( gone );
-			if ( status != ScanStatus.atStarted ) seen[Path.GetFileName( ( (string) sender ).Replace( '\\', '/' ) )] = status;
+			if ( ( (ScanEventArgs) e ).GetStatus() == ScanStatus.atStarted && ( (string) sender ).EndsWith( "gone.txt" ) ) File.Delete( gone );
+			calls.Add( Tuple.Create( Path.GetFileName( ( (string) sender ).Replace( '\\', '/' ) ), (ScanEventArgs) e ) );
 		} ) );
-		Assert.Equal( ScanStatus.F_File, seen["clean.txt"] );
-		Assert.Equal( ScanStatus.F, seen["bad.txt"] );
-		Assert.Equal( ScanStatus.F_UnableToScan, seen["gone.txt"] );
+		// Read after the scan, as the progress form does on the UI thread: each file once, each call with its own status.
+		Assert.Equal( new[] { "bad.txt F", "bad.txt atStarted", "clean.txt F_File", "clean.txt atStarted", "gone.txt F_UnableToScan", "gone.txt atStarted", "update.dat F_File", "update.dat atStarted" },
+			calls.Select( c => c.Item1 + " " + c.Item2.GetStatus() ).OrderBy( c => c, StringComparer.Ordinal ) );
 		Assert.True( engine.GetScanner().IsScanPerformed() );
 		uint id; string path; FileAction action; bool recent, infected; string[] threats;
 		InfectionRegister register = engine.GetInfections();
