@@ -181,12 +181,25 @@ public class CoreTests : IDisposable
 		Assert.True( menus >= 1 );
 	}
 
-	// The updater's window as the main program finds it by name; keeps the answer it gets.
+	// The updater's window as the main program finds it by name; keeps the answer it gets and whether it was shown.
 	class UpdaterWindow : Microsoft.WindowsCE.Forms.MessageWindow
 	{
 		public int Reply = -1;
+		public bool Shown;
 		public UpdaterWindow() { Winuser.SetWindowText( Hwnd, ScanEngine2.UpdaterWindowName ); }
-		protected override void WndProc( ref Microsoft.WindowsCE.Forms.Message m ) { if ( m.Msg == 0x408 ) Reply = (int) m.WParam; }
+		protected override void WndProc( ref Microsoft.WindowsCE.Forms.Message m ) { if ( m.Msg == 0x408 ) Reply = (int) m.WParam; Shown |= m.Msg == 0x409; }
+	}
+
+	[Fact]
+	public void ActivateWhileTheUpdaterRunsShowsItInsteadOfStartingAnother()
+	{
+		File.WriteAllText( AppPaths.GetUpdaterFileName(), "" );
+		using ( UpdaterWindow updater = new UpdaterWindow() )
+		{
+			Engine().Activate( true );
+			Pump( () => updater.Shown );
+			Assert.True( updater.Shown );
+		}
 	}
 
 	[Fact]
