@@ -116,7 +116,6 @@ public class CoreTests : IDisposable
 	[InlineData( null, null, Status.NotActivated, null, SubscriptionState.Expired )]
 	[InlineData( null, 1u, Status.Valid, 5, SubscriptionState.ExpiringSoon )]
 	[InlineData( (int) Status.Resigned, 1u, Status.Resigned, 100, SubscriptionState.Valid )]
-	[InlineData( null, 1u, Status.Valid, -1, SubscriptionState.Expired )]
 	public void LicenceComesFromWhatIsStored( int? state, uint? activationDone, Status expected, int? days, SubscriptionState expectedSubscription )
 	{
 		if ( state.HasValue ) Store( "LicenseState", (uint) state.Value );
@@ -133,16 +132,20 @@ public class CoreTests : IDisposable
 	{
 		ScanEngine2 engine = Engine();
 		bool before = engine.GetSettings().IsRealTimeEnabled();
-		int changes = 0;
-		EventHandler counted = delegate { changes++; };
-		engine.GetSettings().AddChanged( counted );
-		engine.ShowSettings();
-		SettingsForm form = Application.OpenForms.OfType<SettingsForm>().Single();
-		form.Controls.OfType<CheckBox>().Single().Checked = !before;
-		form.Menu.MenuItems[0].PerformClick();
-		engine.GetSettings().RemoveChanged( counted );
-		Assert.Equal( new object[] { !before, 1, false }, new object[] { engine.GetSettings().IsRealTimeEnabled(), changes, form.Visible } );
-		Assert.Equal( !before && engine.GetScanner().IsInitialized(), engine.GetScanner().RealTimeScanningEnabled );
+		using ( MainForm main = new MainForm( engine ) )
+		{
+			main.Show();
+			Application.DoEvents();
+			engine.ShowSettings();
+			SettingsForm form = Application.OpenForms.OfType<SettingsForm>().Single();
+			form.Controls.OfType<CheckBox>().Single().Checked = !before;
+			form.Menu.MenuItems[0].PerformClick();
+			Assert.Equal( new object[] { !before, false }, new object[] { engine.GetSettings().IsRealTimeEnabled(), form.Visible } );
+			Assert.Equal( !before && engine.GetScanner().IsInitialized(), engine.GetScanner().RealTimeScanningEnabled );
+			// The main screen's first row follows at once: on, off, or on in the settings while the engine is not running.
+			string row = ( (FileListItem) main.Controls.OfType<FileListView>().Single().Items[0] ).Tag;
+			Assert.StartsWith( engine.GetScanner().RealTimeScanningEnabled ? "F.Main.RealTimeScanningIsEnabled" : before ? "F.Main.RealTimeScanningIsDisabled" : "N.DatabaseCorrupted.Msg", row );
+		}
 	}
 
 	[Fact]

@@ -153,6 +153,8 @@ public class FormsTests : IDisposable
 		{
 			Assert.NotNull( Find<Label>( form, l => l.Text == Text( "F.About.SubscriptionNumber" ) + "\n" + shown ) );
 			Assert.Equal( Text( "F.About.Hyperlink" ), Rows( form )[0].Name );
+			// The painted version line is the program's own version (1.0.0 in its project file) as major.minor and build.
+			Assert.Equal( string.Format( Text( "F.About.Version" ), "1.0", 0 ), typeof( AboutForm ).GetField( "m_titleText", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( form ) );
 		}
 	}
 
