@@ -1,3 +1,5 @@
+using Device;
+
 namespace JalviBex.Mobile.AntiVirus.Updater {
     /// <summary>
     /// Check: asks the licence server whether this device may activate or take the updates.
@@ -10,6 +12,10 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             Query(window.Host.IsActivation() ? "activate" : "license");
             UpdateInfo info = window.Info;
             window.Expired = !IsServiceValid(info.ServiceState);
+            if (!window.Expired) {
+                // The main program's licence reads the subscription's end from here.
+                RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ExpiryDate", info.SubscriptionExpires);
+            }
             if (!window.Expired && window.Host.IsActivation()) {
                 window.SettingsChanged = true;
             }

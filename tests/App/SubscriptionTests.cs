@@ -35,12 +35,14 @@ public class SubscriptionTests : IDisposable
 
 	public void Dispose() { Store( null, null ); }
 
-	// The licence state and expiry date as the program keeps them (null removes the value).
+	// The licence and expiry date as the program and the updater keep them: an activation run's ActivationDone, a
+	// cancellation's LicenseState (null removes the values).
 	static void Store( Status? state, DateTime? expires )
 	{
 		using ( Microsoft.Win32.RegistryKey key = RegistryStore.RootKey.CreateSubKey( ScanEngine2.GetRegistryPath() ) )
 		{
-			if ( state.HasValue ) key.SetValue( "LicenseState", (int) state.Value ); else key.DeleteValue( "LicenseState", false );
+			if ( state == Status.Valid ) key.SetValue( "ActivationDone", 1 ); else key.DeleteValue( "ActivationDone", false );
+			if ( state == Status.Resigned ) key.SetValue( "LicenseState", (int) state.Value ); else key.DeleteValue( "LicenseState", false );
 			if ( expires.HasValue ) key.SetValue( "ExpiryDate", expires.Value.ToUniversalTime().ToString( CultureInfo.InvariantCulture ) );
 			else key.DeleteValue( "ExpiryDate", false );
 		}
@@ -62,7 +64,7 @@ public class SubscriptionTests : IDisposable
 	[Fact]
 	public void PurchaseThroughTheInstalledPlugInEndsUnpaidAndLeavesTheLicence()
 	{
-		Store( Status.Expired, DateTime.Now.AddDays( -3 ) );
+		Store( Status.Valid, DateTime.Now.AddDays( -3 ) );
 		int changes = 0;
 		EventHandler counted = delegate { changes++; };
 		engine.GetLicense().AddChanged( counted );
@@ -71,14 +73,14 @@ public class SubscriptionTests : IDisposable
 			engine.ShowSubscription();
 			Pump( () => false, 1500 );
 			Assert.Equal( 0, changes );
-			Assert.Equal( Status.Expired, engine.GetLicense().GetLicenseState() );
-			// The unpaid purchase has ended: a paid answer to the next one reaches the licence, which stays expired
+			Assert.Equal( Status.Valid, engine.GetLicense().GetLicenseState() );
+			// The unpaid purchase has ended: a paid answer to the next one reaches the licence, which stays as it is
 			// until an activation run.
 			SetPaid( true );
 			engine.ShowSubscription();
 			Pump( () => changes > 0, 5000 );
 			Assert.Equal( 1, changes );
-			Assert.Equal( Status.Expired, engine.GetLicense().GetLicenseState() );
+			Assert.Equal( Status.Valid, engine.GetLicense().GetLicenseState() );
 		}
 		finally
 		{
@@ -89,8 +91,6 @@ public class SubscriptionTests : IDisposable
 
 	[Theory]
 	[InlineData( Status.NotActivated, null, "F.Main.NotActivated", 3, "F.Main.MI.Subscribe", false )]
-	[InlineData( Status.Expired, -3, "F.Main.Expired", 3, "F.Main.MI.Subscribe", true )]
-	[InlineData( Status.Subscribed, 100, "F.Main.Valid", 0, "F.Main.MI.CancelSubscription", true )]
 	[InlineData( Status.Valid, 100, "F.Main.ValidUntilDate", 0, "F.Main.MI.Subscribe", true )]
 	[InlineData( Status.Valid, 5, "F.Main.ValidUntilDate", 1, "F.Main.MI.Subscribe", true )]
 	[InlineData( Status.Valid, -1, "F.Main.ValidUntilDate", 2, "F.Main.MI.Subscribe", true )]

@@ -26,15 +26,15 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// A state the program stored itself comes first; else an activation done by the updater
-		/// counts as valid; else the product is not activated.
+		/// A cancellation the program stored itself comes first; else an activation done by the
+		/// updater counts as valid; else the product is not activated.
 		/// </summary>
 		public LicenseState GetLicenseState()
 		{
 			uint value = 0;
-			if (GetStoredValue(StateValue, ref value))
+			if (GetStoredValue(StateValue, ref value) && value == (uint)LicenseState.Resigned)
 			{
-				return (LicenseState)value;
+				return LicenseState.Resigned;
 			}
 			if (GetStoredValue(ActivationDoneValue, ref value) && value == 1)
 			{
