@@ -371,12 +371,12 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						if(this.settingsChanged)
 						{
 							// Each registry write is flushed straight away so the value persists.
-							RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ActivationDone", 1);							
+							RegistryStore.SetValue(RegistryStore.RootKey, "Software\\F-Secure\\Anti-Virus", "ActivationDone", 1);							
 							RegistryStore.Flush(RegistryStore.RootKey);
 						}
 
 						// Save update time
-						RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "LastUpdateDate", ( System.DateTime.Now.ToUniversalTime() ).ToString(System.Globalization.CultureInfo.InvariantCulture));
+						RegistryStore.SetValue(RegistryStore.RootKey, "Software\\F-Secure\\Anti-Virus", "LastUpdateDate", ( System.DateTime.Now.ToUniversalTime() ).ToString(System.Globalization.CultureInfo.InvariantCulture));
 						RegistryStore.Flush(RegistryStore.RootKey);
 					} else
 					{
