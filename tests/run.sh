@@ -14,6 +14,7 @@ export DEVICE_PROGRAM_FILES="$OUT/ProgramFiles"
 rm -rf "$DEVICE_PROGRAM_FILES"; mkdir -p "$DEVICE_PROGRAM_FILES"
 # Each run keeps its own Mono registry, so runs side by side do not see each other's values.
 export MONO_REGISTRY_PATH="$OUT/registry"
+export COREDLL_RUN="$OUT/run"
 rm -rf "$MONO_REGISTRY_PATH"
 rm -f "$XML"
 cd "$OUT" && MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" \

@@ -137,7 +137,7 @@ public class FormsTests : IDisposable
 		form.Menu.MenuItems[1].MenuItems[1].PerformClick();   // Delete
 		Application.DoEvents();
 		Assert.True( form.IsDisposed );
-		// The emptied list keeps its row count in step (it was cleared behind the control's back before).
+		// The emptied list keeps its row count in step.
 		Assert.Equal( new[] { 0, 0 }, new[] { list.Items.Count, list.ItemCount } );
 	}
 

@@ -19,7 +19,6 @@ namespace Device
 		private const int LOGPIXELSY = 90;
 
 		private IntPtr	m_OffscreenDC;
-		private IntPtr	m_DeviceDC;
 		private int		m_Width;
 		private int		m_Height;
 		private bool	m_Disposed;
@@ -52,7 +51,6 @@ namespace Device
 		//	Off-screen buffer of the given size, compatible with the device context hdc
 		public GdiTextRenderer(IntPtr hdc, int width, int height) : this()
 		{
-			m_DeviceDC = hdc;
 			m_OffscreenDC = Winuser.CreateCompatibleDC(hdc);
 			m_OldBitmap = Wingdi.SelectObject(m_OffscreenDC, Wingdi.CreateCompatibleBitmap(hdc, width, height));
 			m_IsSetup = true;
@@ -140,7 +138,7 @@ namespace Device
 		//	Set off-screeen device spec
 		public void SetClipSize(int width, int height)
 		{
-			IntPtr bitmap = Wingdi.CreateCompatibleBitmap(m_DeviceDC, width, height);
+			IntPtr bitmap = Wingdi.CreateCompatibleBitmap(m_OffscreenDC, width, height);
 			Wingdi.DeleteObject(Wingdi.SelectObject(m_OffscreenDC, bitmap));
 			m_Width = width;
 			m_Height = height;

@@ -11,7 +11,7 @@ namespace JalviBex.Mobile.AntiVirus
     private static readonly Bitmap jalvibexLogo = new Bitmap( 176, 32 );
 
     /// <summary>
-    /// Logo at the left of the title bar: 176 logical units wide (the separator JalviBexLogo.Draw
+    /// Logo at the left of the title bar: 176 logical units wide (the separator DisplayHelper.DrawTitle
     /// draws below it), tall enough for the 11 point title drawn 12 units from the top.
     /// </summary>
     public static Image JalviBexLogo
