@@ -116,7 +116,7 @@ display() {
 	echo ":$n"
 }
 
-# The update and licence server (stubs/updateserver, lane H5) on 127.0.0.1, started once in the background.
+# The update and licence server (stubs/updateserver) on 127.0.0.1, started once in the background.
 update_server() {
 	local cfg=$REPO/002_JalviBexMobileAntiVirusUpdater/App.config port
 	[ -f "$REPO/stubs/updateserver/updateserver.py" ] && [ -f "$cfg" ] || return 0
