@@ -104,6 +104,20 @@ public class FormsTests : IDisposable
 	}
 
 	[Fact]
+	public void TapOnTheInfectionsRowOpensTheInfectedFilesList()
+	{
+		engine.ShowMainWindow();
+		MainForm main = Application.OpenForms.OfType<MainForm>().Single();
+		FileListView rows = Find<FileListView>( main, v => true );
+		// A tap is a press on the row, then the Click it raises.
+		MethodInfo press = typeof( Control ).GetMethod( "OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance );
+		press.Invoke( rows, new object[] { new MouseEventArgs( MouseButtons.Left, 1, 10, 3 * rows.ItemHeight + rows.ItemHeight / 2, 0 ) } );
+		Assert.Equal( 3, rows.SelectedIndex );
+		typeof( Control ).GetMethod( "OnClick", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( rows, new object[] { EventArgs.Empty } );
+		Assert.Single( Application.OpenForms.OfType<InfectedFilesForm>() );
+	}
+
+	[Fact]
 	public void InfectedFilesListNewestFirstAndSelectAllDeleteLeavesTheEmptyLabel()
 	{
 		Infections( "a.doc:Q:0", "b.exe:R:1" );

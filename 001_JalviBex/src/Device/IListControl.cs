@@ -368,6 +368,18 @@ namespace Device
 			return index;
 		}
 		/// <summary>
+		/// A press selects the row under it before the Click that the tap raises runs.
+		/// </summary>
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			int index = IndexAt(e.Y);
+			if (index != -1)
+			{
+				SelectItem(index);
+			}
+			base.OnMouseDown(e);
+		}
+		/// <summary>
 		/// Clamps the index into range and redraws only the old and new rows in the buffer.
 		/// </summary>
 		public void SetSelectedIndex(int index)

@@ -20,7 +20,8 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// A null caption shows the application title.
+		/// A null caption shows the application title. The control that had the focus gets it back
+		/// when the box closes, as on the device.
 		/// </summary>
 		public DialogResult ShowMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
 		{
@@ -28,7 +29,20 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				caption = Resources.GetString("ApplicationTitle");
 			}
-			return MessageBox.Show(text, caption, buttons, icon, defaultButton);
+			Control focused = null;
+			foreach (BaseForm form in openForms.Values)
+			{
+				if (form.ContainsFocus)
+				{
+					focused = form.ActiveControl;
+				}
+			}
+			DialogResult result = MessageBox.Show(text, caption, buttons, icon, defaultButton);
+			if (focused != null)
+			{
+				focused.Focus();
+			}
+			return result;
 		}
 
 		public void Open(FeatureId id, object[] args)
