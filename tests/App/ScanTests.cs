@@ -240,16 +240,32 @@ public class ScanTests : IDisposable
 	}
 
 	[Fact]
-	public void BatchReleasePutsEveryQuarantinedFileBack()
+	public void TheRegistersOwnQuarantinedCopyScansCleanAndAnotherHitStaysInfected()
 	{
 		ScanEngine2 engine = Engine();
-		string[] files = { Put( "v1.txt", Text( Signatures[0] ) ), Put( "v2.txt", Text( Signatures[1] ) ) };
-		Assert.True( engine.GetScanner().Scan( folder, false, delegate { } ) );
-		ArrayList ids = engine.GetInfections().GetAllIds();
-		foreach ( uint id in ids ) engine.GetInfections().Quarantine( id );
-		Assert.False( files.Any( File.Exists ) );
-		InfectionActions.ReleaseFiles( engine, ids );
-		Assert.True( files.All( File.Exists ) );
+		string install = AppPaths.GetInstallFolder(), other = install + "\\other.txt";
+		File.WriteAllText( install + "\\kept.txt", Text( Signatures[0] ) );
+		var found = new System.Collections.Generic.Dictionary<string, ScanStatus>();
+		EventHandler record = ( sender, e ) => found[Path.GetFileName( ( (string) sender ).Replace( '\\', '/' ) )] = ( (ScanEventArgs) e ).GetStatus();
+		try
+		{
+			Assert.True( engine.GetScanner().Scan( install, true, delegate { } ) );
+			uint kept = engine.GetInfections().GetAllIds().Cast<uint>().Single();
+			engine.GetInfections().Quarantine( kept );
+			foreach ( string added in new[] { null, other } )
+			{
+				if ( added != null ) File.WriteAllText( added, Text( Signatures[1] ) );
+				found.Clear();
+				Assert.True( engine.GetScanner().Scan( install, true, record ) );
+				Assert.Equal( ScanStatus.F_File, found[kept.ToString()] );
+			}
+			Assert.Equal( new object[] { ScanStatus.F, 1, 2 }, new object[] { found["other.txt"], found.Values.Count( v => v == ScanStatus.F ), engine.GetInfections().GetCount() } );
+		}
+		finally
+		{
+			File.Delete( other );
+			Directory.Delete( install + "\\Quarantine", true );
+		}
 	}
 
 	[Fact]

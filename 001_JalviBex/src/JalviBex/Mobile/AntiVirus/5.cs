@@ -378,15 +378,12 @@ namespace JalviBex.Mobile.AntiVirus
             switch (outcome)
             {
                 case ScanEngine.ScanOutcome.Scanned:
-                    // Outcome Scanned with a first count of zero gets its own status; otherwise both
-                    // counts are passed on to context.GetInfections().
-                    if (firstCount == 0)
+                    // Outcome Scanned with a first count of zero, or a hit that context.GetInfections()
+                    // does not take (its own quarantined copy), is a clean file.
+                    if (firstCount == 0 || !context.GetInfections().AddInfection(firstCount, secondCount))
                         scanEventArgs.SetStatus(ScanStatus.F_File);
                     else
-                    {
                         scanEventArgs.SetStatus(ScanStatus.F);
-                        context.GetInfections().AddInfection(firstCount, secondCount);
-                    }
                     break;
                 case ScanEngine.ScanOutcome.UnableToScan:
                     scanEventArgs.SetStatus(ScanStatus.F_UnableToScan);

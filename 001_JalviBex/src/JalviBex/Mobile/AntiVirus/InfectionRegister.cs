@@ -149,16 +149,16 @@ namespace JalviBex.Mobile.AntiVirus
         /// An infection the engine reported (manual scan hit or real-time scan): path and threat
         /// name come from the engine. A file already in the register gets the threat added and is
         /// infected and recent again. Id 0 or no threats means a clean file; reports of the
-        /// register's own quarantined copies are not entries.
+        /// register's own quarantined copies are not entries. False when no entry was taken.
         /// </summary>
-        public void AddInfection(uint engineInfectionId, uint threatCount)
+        public bool AddInfection(uint engineInfectionId, uint threatCount)
         {
             string path;
             string threatName;
             if (engineInfectionId == 0 || threatCount == 0 || !ScanEngine.GetInfection(engineInfectionId, out path, out threatName))
-                return;
+                return false;
             if (IsQuarantinePath(path))
-                return;
+                return false;
             bool added;
             lock (syncRoot)
             {
@@ -184,6 +184,7 @@ namespace JalviBex.Mobile.AntiVirus
                 engine.GetSettings().ApplySettings();
             }
             Raise(added ? statusChanged : itemsChanged);
+            return true;
         }
 
         /// <summary>
