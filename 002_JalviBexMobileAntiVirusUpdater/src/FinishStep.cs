@@ -5,7 +5,7 @@ using Device;
 namespace JalviBex.Mobile.AntiVirus.Updater {
     /// <summary>
     /// Install: hands the downloaded database to the main program (0x404), waits for its answer
-    /// (0x408) and records the installed database's id.
+    /// (0x408) and records the installed database's id and the update date.
     /// </summary>
     public class FinishStep : UpdateStep {
         private const int DatabaseReadyMessage = 0x404;
@@ -26,6 +26,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
                 throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"), "24"));
             }
             RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "SignatureId", window.Info.LastSignatureId);
+            RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "LastUpdateDate", DateTime.Now.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture));
             RegistryStore.Flush(RegistryStore.RootKey);
             window.SettingsChanged = true;
         }

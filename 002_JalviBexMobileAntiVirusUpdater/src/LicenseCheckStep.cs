@@ -11,14 +11,17 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         public override void Run() {
             Query(window.Host.IsActivation() ? "activate" : "license");
             UpdateInfo info = window.Info;
-            window.Expired = !IsServiceValid(info.ServiceState);
+            window.Expired = !StoreServiceState(info.ServiceState);
             if (!window.Expired) {
-                // The main program's licence reads the subscription's end from here.
+                // The main program's licence reads the subscription's end and number from here.
                 RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ExpiryDate", info.SubscriptionExpires);
+                RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "SubscriptionNumber", info.LicenseKey);
             }
             if (!window.Expired && window.Host.IsActivation()) {
+                RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ActivationDone", 1);
                 window.SettingsChanged = true;
             }
+            RegistryStore.Flush(RegistryStore.RootKey);
             if (info.DeviceChanged == 1) {
                 // The subscription moved to this device.
                 window.SettingsChanged = true;

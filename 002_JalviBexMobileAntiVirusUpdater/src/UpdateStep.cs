@@ -43,9 +43,19 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         }
 
         /// <summary>
+        /// Stores the service state of a licence reply, which the main program's licence reads, and
+        /// tells whether the server lets the device update.
+        /// </summary>
+        protected static bool StoreServiceState(int serviceState) {
+            RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ServiceState", serviceState);
+            RegistryStore.Flush(RegistryStore.RootKey);
+            return IsServiceValid(serviceState);
+        }
+
+        /// <summary>
         /// Service states under which the server lets the device update.
         /// </summary>
-        public static bool IsServiceValid(int serviceState) {
+        private static bool IsServiceValid(int serviceState) {
             SubscriptionPluginV1.SubscriptionStatus state = (SubscriptionPluginV1.SubscriptionStatus) serviceState;
             return state == SubscriptionPluginV1.SubscriptionStatus.Valid
                 || state == SubscriptionPluginV1.SubscriptionStatus.Trial
@@ -55,7 +65,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         /// <summary>
         /// True when the server names a version above the installed one; an empty version names none.
         /// </summary>
-        public static bool IsNewer(string offeredVersion, Version installed) {
+        protected static bool IsNewer(string offeredVersion, Version installed) {
             if (offeredVersion == "") {
                 return false;
             }

@@ -12,7 +12,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             window.Connect();
             Query("check");
             UpdateInfo info = window.Info;
-            window.Expired = !IsServiceValid(info.ServiceState);
+            window.Expired = !StoreServiceState(info.ServiceState);
             window.NewClientAvailable = IsNewer(info.SoftwareVersion, InstalledVersion);
             window.InstallClient = IsNewer(info.SoftwareVersionRequired, InstalledVersion);
             window.DownloadSignatures = NeedsSignatures(info.LastSignatureId, InstalledSignatureId);
@@ -21,7 +21,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         /// <summary>
         /// The server's database is fetched when it names one that is not the installed one.
         /// </summary>
-        public static bool NeedsSignatures(string offeredSignatureId, string installedSignatureId) {
+        private static bool NeedsSignatures(string offeredSignatureId, string installedSignatureId) {
             return offeredSignatureId != "" && offeredSignatureId != installedSignatureId;
         }
     }

@@ -8,7 +8,8 @@ SubscriptionStatus order) and offers no software and no database. Downloads are 
 It listens on 127.0.0.1 at the port of the updater's own setting UpdateServerUrl
 (002_JalviBexMobileAntiVirusUpdater/App.config, shipped as JalviBexUpdater.exe.config).
 Every request is logged to stdout; stubs/device/start.sh starts it when it is not running
-(log in build/updateserver.log).
+(log in build/updateserver.log);
+the updater's tests start it the same way.
 
     python3 stubs/updateserver/updateserver.py [--config <App.config>] [--delay <seconds>]
 

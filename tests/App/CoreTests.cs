@@ -20,7 +20,7 @@ public class CoreTests : IDisposable
 		public override string GetString( string name ) { return name; }
 	}
 
-	static readonly string[] Values = { "Reboot", "TermsAccepted", "LicenseState", "ActivationDone", "ExpiryDate", "LastUpdateDate", "RealTimeScanning" };
+	static readonly string[] Values = { "Reboot", "TermsAccepted", "LicenseState", "ActivationDone", "ServiceState", "ExpiryDate", "LastUpdateDate", "RealTimeScanning" };
 
 	public CoreTests()
 	{
@@ -85,7 +85,7 @@ public class CoreTests : IDisposable
 	[InlineData( true, true, "F.Main.MI.ScanAll", true, "F.Main.MI.Update" )]
 	public void MenuFollowsLicenceAndUpdater( bool activated, bool updaterInstalled, string mainKey, bool mainEnabled, string scanKey )
 	{
-		if ( activated ) Store( "ActivationDone", 1u );
+		if ( activated ) { Store( "ActivationDone", 1u ); Store( "ServiceState", (uint) Status.Valid ); }
 		if ( updaterInstalled ) File.WriteAllText( AppPaths.GetUpdaterFileName(), "" );
 		ScanEngine2 engine = Engine();
 		using ( MainForm form = new MainForm( engine ) )
@@ -112,14 +112,17 @@ public class CoreTests : IDisposable
 		Assert.Equal( days.HasValue && !engine.GetScanner().IsInitialized() ? DefinitionStatus.Obsolete : expected, status );
 	}
 
+	// The program's cancellation, the updater's granted activation and the server's last state, and the expiry date.
 	[Theory]
-	[InlineData( null, null, Status.NotActivated, null, SubscriptionState.Expired )]
-	[InlineData( null, 1u, Status.Valid, 5, SubscriptionState.ExpiringSoon )]
-	[InlineData( (int) Status.Resigned, 1u, Status.Resigned, 100, SubscriptionState.Valid )]
-	public void LicenceComesFromWhatIsStored( int? state, uint? activationDone, Status expected, int? days, SubscriptionState expectedSubscription )
+	[InlineData( false, false, Status.Subscribed, 100, Status.NotActivated, SubscriptionState.Valid )]
+	[InlineData( false, true, Status.Undefined, 100, Status.NotActivated, SubscriptionState.Valid )]
+	[InlineData( false, true, Status.Expired, 100, Status.Expired, SubscriptionState.Expired )]
+	[InlineData( true, true, Status.Subscribed, null, Status.Resigned, SubscriptionState.Expired )]
+	public void LicenceComesFromWhatIsStored( bool cancelled, bool activated, Status server, int? days, Status expected, SubscriptionState expectedSubscription )
 	{
-		if ( state.HasValue ) Store( "LicenseState", (uint) state.Value );
-		if ( activationDone.HasValue ) Store( "ActivationDone", activationDone.Value );
+		if ( cancelled ) Store( "LicenseState", (uint) Status.Resigned );
+		if ( activated ) Store( "ActivationDone", 1u );
+		Store( "ServiceState", (uint) server );
 		if ( days.HasValue ) Store( "ExpiryDate", DateTime.UtcNow.AddDays( days.Value ).ToString( CultureInfo.InvariantCulture ) );
 		License license = Engine().GetLicense();
 		DateTime expires;

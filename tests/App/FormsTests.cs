@@ -29,7 +29,7 @@ public class FormsTests : IDisposable
 
 	public void Dispose()
 	{
-		foreach ( string name in new[] { "ActivationDone", "SubscriptionNumber" } )
+		foreach ( string name in new[] { "ActivationDone", "ServiceState", "SubscriptionNumber" } )
 			RegistryStore.DeleteValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name );
 		File.Delete( AppPaths.GetInstallFolder() + "\\infected.dat" );
 		if ( Directory.Exists( AppPaths.GetInstallFolder() + "\\Quarantine" ) ) Directory.Delete( AppPaths.GetInstallFolder() + "\\Quarantine", true );
@@ -161,7 +161,7 @@ public class FormsTests : IDisposable
 	[InlineData( true, "ABCDEFGH", "ABCDEFGH" )]
 	public void AboutShowsTheSubscriptionNumberInGroupsOfFourOrADash( bool activated, string number, string shown )
 	{
-		if ( activated ) RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ActivationDone", 1u );
+		if ( activated ) foreach ( string name in new[] { "ActivationDone", "ServiceState" } ) RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, 1u );
 		engine.GetSettings().SetSubscriptionNumber( number );
 		using ( AboutForm form = new AboutForm( engine ) )
 		{

@@ -35,16 +35,16 @@ public class SubscriptionTests : IDisposable
 
 	public void Dispose() { Store( null, null ); }
 
-	// The licence and expiry date as the program and the updater keep them: an activation run's ActivationDone, a
-	// cancellation's LicenseState (null removes the values).
+	// The licence and expiry date as the program and the updater keep them: a granted activation run's ActivationDone
+	// and the server's ServiceState, a cancellation's LicenseState (null removes the values).
 	static void Store( Status? state, DateTime? expires )
 	{
 		using ( Microsoft.Win32.RegistryKey key = RegistryStore.RootKey.CreateSubKey( ScanEngine2.GetRegistryPath() ) )
 		{
-			if ( state == Status.Valid ) key.SetValue( "ActivationDone", 1 ); else key.DeleteValue( "ActivationDone", false );
-			if ( state == Status.Resigned ) key.SetValue( "LicenseState", (int) state.Value ); else key.DeleteValue( "LicenseState", false );
+			foreach ( string name in new[] { "ActivationDone", "ServiceState", "LicenseState", "ExpiryDate" } ) key.DeleteValue( name, false );
+			if ( state == Status.Resigned ) key.SetValue( "LicenseState", (int) state.Value );
+			else if ( state.HasValue && state != Status.NotActivated ) { key.SetValue( "ActivationDone", 1 ); key.SetValue( "ServiceState", (int) state.Value ); }
 			if ( expires.HasValue ) key.SetValue( "ExpiryDate", expires.Value.ToUniversalTime().ToString( CultureInfo.InvariantCulture ) );
-			else key.DeleteValue( "ExpiryDate", false );
 		}
 	}
 
@@ -94,21 +94,47 @@ public class SubscriptionTests : IDisposable
 	[InlineData( Status.Valid, 100, "F.Main.ValidUntilDate", 0, "F.Main.MI.Subscribe", true )]
 	[InlineData( Status.Valid, 5, "F.Main.ValidUntilDate", 1, "F.Main.MI.Subscribe", true )]
 	[InlineData( Status.Valid, -1, "F.Main.ValidUntilDate", 2, "F.Main.MI.Subscribe", true )]
+	[InlineData( Status.Expired, 100, "F.Main.Expired", 3, "F.Main.MI.Subscribe", true )]
 	public void SubscriptionRowAndMenuFollowTheLicenceState( Status state, int? days, string subtitle, int image, string menuText, bool menuEnabled )
 	{
 		Store( state, days.HasValue ? DateTime.Now.AddDays( days.Value ) : (DateTime?) null );
 		using ( MainForm form = new MainForm( engine ) )
 		{
-			form.Show();
-			Application.DoEvents();
-			FileListView rows = form.Controls.OfType<FileListView>().Single();
-			Assert.Equal( "F.Main.Subscription", ( (FileListItem) rows.Items[2] ).Name );
-			Assert.Equal( subtitle, ( (FileListItem) rows.Items[2] ).Subtitle );
-			Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage(), Icons.GetDisabledImage() }[image],
-				typeof( FileListItem ).GetField( "bitmap", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( rows.Items[2] ) );
-			MenuItem subscribe = form.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Single( m => m.Text.StartsWith( "F.Main.MI." ) && m.Text.Contains( "Subscri" ) );
+			MenuItem subscribe = SubscriptionRow( form, subtitle, image );
 			Assert.Equal( menuText, subscribe.Text );
 			Assert.Equal( menuEnabled, subscribe.Enabled );
+		}
+	}
+
+	// Checks the main screen's subscription row and returns its menu item.
+	static MenuItem SubscriptionRow( MainForm form, string subtitle, int image )
+	{
+		form.Show();
+		Application.DoEvents();
+		FileListView rows = form.Controls.OfType<FileListView>().Single();
+		Assert.Equal( "F.Main.Subscription", ( (FileListItem) rows.Items[2] ).Name );
+		Assert.Equal( subtitle, ( (FileListItem) rows.Items[2] ).Subtitle );
+		Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage(), Icons.GetDisabledImage() }[image],
+			typeof( FileListItem ).GetField( "bitmap", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( rows.Items[2] ) );
+		return form.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Single( m => m.Text.StartsWith( "F.Main.MI." ) && m.Text.Contains( "Subscri" ) );
+	}
+
+	[Fact]
+	public void ASubscribedLicenceOffersCancellationAndAPaidCancellationEndsResigned()
+	{
+		Store( Status.Subscribed, null );
+		using ( MainForm form = new MainForm( engine ) )
+		{
+			MenuItem cancel = SubscriptionRow( form, "F.Main.Valid", 0 );
+			Assert.Equal( "F.Main.MI.CancelSubscription", cancel.Text );
+			SetPaid( true );
+			try
+			{
+				cancel.PerformClick();
+				Pump( () => engine.GetLicense().GetLicenseState() == Status.Resigned, 5000 );
+			}
+			finally { SetPaid( false ); }
+			Assert.Equal( Status.Resigned, engine.GetLicense().GetLicenseState() );
 		}
 	}
 }

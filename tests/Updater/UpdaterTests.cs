@@ -1,5 +1,10 @@
 using System;
+using System.Diagnostics;
+using System.Net.Sockets;
 using System.Resources;
+using System.Threading;
+using Device;
+using JalviBex.Mobile.AntiVirus;
 using JalviBex.Mobile.AntiVirus.SubscriptionPlugin;
 using JalviBex.Mobile.AntiVirus.Updater;
 using Xunit;
@@ -43,15 +48,53 @@ public class UpdaterTests
 		Assert.Contains( "23", e.Message );
 	}
 
-	[Fact]
-	public void StepsDecideFromTheServiceStateAndTheOfferedVersionAndDatabase()
+	// An activation run as the main program starts it, without the update screen.
+	class Activation : IUpdateHost
 	{
-		Assert.False( UpdateStep.IsServiceValid( (int) SubscriptionPluginV1.SubscriptionStatus.Expired ) );
-		Assert.True( UpdateStep.IsServiceValid( (int) SubscriptionPluginV1.SubscriptionStatus.Subscribed ) );
-		Assert.False( UpdateStep.IsNewer( "", new Version( 1, 0 ) ) );
-		Assert.True( UpdateStep.IsNewer( "2.0.1", new Version( 2, 0 ) ) );
-		Assert.False( VerifyStateStep.NeedsSignatures( "", "" ) );
-		Assert.True( VerifyStateStep.NeedsSignatures( "42", "41" ) );
-		Assert.False( VerifyStateStep.NeedsSignatures( "42", "42" ) );
+		public bool IsInteractive() { return false; }
+		public bool IsActivation() { return true; }
+		public void OnShowRequested() { }
+	}
+
+	// The licence server stand-in on the updater's UpdateServerUrl (the tests carry the updater's settings); one that
+	// already listens there serves as well.
+	static Process StartServer()
+	{
+		string config = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+		Process server = Process.Start( new ProcessStartInfo( "python3", "updateserver.py --config \"" + config + "\"" ) { UseShellExecute = false, RedirectStandardOutput = true } );
+		Uri url = new Uri( UpdateStep.ServerUrl );
+		for ( int i = 0; i < 50; i++ )
+		{
+			try { using ( new TcpClient( url.Host, url.Port ) ) return server; }
+			catch ( SocketException ) { Thread.Sleep( 100 ); }
+		}
+		return server;
+	}
+
+	[Fact]
+	public void ActivationStepsAgainstTheRefusingServerStoreTheRefusalAndNoActivation()
+	{
+		Device.Resources.ResourceManager = new ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( Device.MessagePump ).Assembly );
+		Environment.SetEnvironmentVariable( "DEVICE_SERIAL", "35-209900-176148-1" );
+		string path = ScanEngine2.GetRegistryPath();
+		foreach ( string name in new[] { "ServiceState", "ActivationDone", "ExpiryDate" } ) RegistryStore.DeleteValue( RegistryStore.RootKey, path, name );
+		Process server = StartServer();
+		try
+		{
+			using ( UpdateWindow window = new UpdateWindow( new Activation(), null, null, "UpdaterTests" ) )
+			{
+				new VerifyStateStep( window ).Run();
+				Assert.Equal( new[] { true, false, false, false }, new[] { window.Expired, window.NewClientAvailable, window.InstallClient, window.DownloadSignatures } );
+				new LicenseCheckStep( window ).Run();
+				Assert.True( window.Expired );
+			}
+		}
+		finally { if ( !server.HasExited ) server.Kill(); }
+		uint state = 9, activated = 0;
+		Assert.True( RegistryStore.GetValue( RegistryStore.RootKey, path, "ServiceState", ref state ) );
+		Assert.Equal( (uint) SubscriptionPluginV1.SubscriptionStatus.Expired, state );
+		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, path, "ActivationDone", ref activated ) );
+		Assert.Null( RegistryStore.GetString( RegistryStore.RootKey, path, "ExpiryDate" ) );
+		Assert.Equal( SubscriptionPluginV1.SubscriptionStatus.NotActivated, new License( path, null ).GetLicenseState() );
 	}
 }

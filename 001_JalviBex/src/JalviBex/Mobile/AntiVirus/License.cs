@@ -3,15 +3,16 @@ using System;
 namespace JalviBex.Mobile.AntiVirus
 {
 	/// <summary>
-	/// The licence as the program stores it and the updater's runs report it. Only a completed
-	/// activation run of the updater (its ActivationDone value) makes the licence valid; nothing
-	/// else grants one.
+	/// The licence as the program stores it and the updater's runs report it: the service state of
+	/// the licence server's last reply, once an activation run of the updater (its ActivationDone
+	/// value) was granted; nothing else grants one.
 	/// </summary>
 	public class License : StoredState
 	{
 		private const string StateValue = "LicenseState";
 		private const string ActivationDoneValue = "ActivationDone";
 		private const string ExpiryValue = "ExpiryDate";
+		private const string ServiceStateValue = "ServiceState";
 
 		/// <summary>
 		/// A subscription ending within this many days is shown as expiring soon.
@@ -26,8 +27,9 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// A cancellation the program stored itself comes first; else an activation done by the
-		/// updater counts as valid; else the product is not activated.
+		/// A cancellation the program stored itself comes first; else, on an activated device, the
+		/// state the server last gave (Expired, Valid, Trial or Subscribed); else the product is not
+		/// activated.
 		/// </summary>
 		public LicenseState GetLicenseState()
 		{
@@ -36,9 +38,16 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				return LicenseState.Resigned;
 			}
-			if (GetStoredValue(ActivationDoneValue, ref value) && value == 1)
+			if (GetStoredValue(ActivationDoneValue, ref value) && value == 1 && GetStoredValue(ServiceStateValue, ref value))
 			{
-				return LicenseState.Valid;
+				switch ((LicenseState)value)
+				{
+					case LicenseState.Expired:
+					case LicenseState.Valid:
+					case LicenseState.Trial:
+					case LicenseState.Subscribed:
+						return (LicenseState)value;
+				}
 			}
 			return LicenseState.NotActivated;
 		}
