@@ -514,7 +514,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         }
 
         private void InitializeControls() {
-            // Sizes and positions go through PlatformWidth and PlatformLength so the layout scales
+            // Sizes and positions go through ScaleX and ScaleY so the layout scales
             // to the device's screen.
             finalActionLabel.Location = new Point(GraphicalUtilities.ScaleX(8), GraphicalUtilities.ScaleY(58));
             finalActionLabel.Size = new Size(GraphicalUtilities.ScaleX(156), GraphicalUtilities.ScaleY(18));

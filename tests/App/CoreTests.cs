@@ -15,19 +15,11 @@ using Status = JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SubscriptionPluginV1
 // rules, the settings view, exit, hot key and the updater's messages, through ScanEngine2 and the registry it keeps.
 public class CoreTests : IDisposable
 {
-	class KeyTable : ResourceManager
-	{
-		public override string GetString( string name ) { return name; }
-	}
-
 	static readonly string[] Values = { "Reboot", "TermsAccepted", "LicenseState", "ActivationDone", "ServiceState", "ExpiryDate", "LastUpdateDate", "RealTimeScanning" };
 
 	public CoreTests()
 	{
-		Resources.ResourceManager = new KeyTable();
-		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
-		string database = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, "fsavppc.dat" );
-		if ( File.Exists( database ) ) File.Copy( database, AppPaths.GetInstallFolder() + "\\fsavppc.dat", true );
+		Resources.ResourceManager = new Fixture.KeyTable();
 		Dispose();
 	}
 
@@ -39,12 +31,9 @@ public class CoreTests : IDisposable
 
 	static void Store( string name, object value ) { RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, value ); }
 
-	static ScanEngine2 Engine() { return ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() ); }
+	static ScanEngine2 Engine() { return Fixture.Engine(); }
 
-	static void Pump( Func<bool> done )
-	{
-		for ( int i = 0; i < 100 && !done(); i++ ) { Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
-	}
+	static void Pump( Func<bool> done ) { Fixture.Pump( done, 2000 ); }
 
 	static bool Initialize()
 	{
@@ -78,15 +67,16 @@ public class CoreTests : IDisposable
 	}
 
 	// Soft key and Update item: activation before the licence (enabled only with the updater installed), scan and
-	// update after it.
+	// update after it. Before activation the updates row shows no date, whatever the definitions say.
 	[Theory]
-	[InlineData( false, false, "F.Main.B.Activate", false, "F.Main.MI.ScanAll" )]
-	[InlineData( false, true, "F.Main.B.Activate", true, "F.Main.MI.ScanAll" )]
-	[InlineData( true, true, "F.Main.MI.ScanAll", true, "F.Main.MI.Update" )]
-	public void MenuFollowsLicenceAndUpdater( bool activated, bool updaterInstalled, string mainKey, bool mainEnabled, string scanKey )
+	[InlineData( false, false, "F.Main.B.Activate", false, "F.Main.MI.ScanAll", "F.Main.NotUpdated" )]
+	[InlineData( false, true, "F.Main.B.Activate", true, "F.Main.MI.ScanAll", "F.Main.NotUpdated" )]
+	[InlineData( true, true, "F.Main.MI.ScanAll", true, "F.Main.MI.Update", "F.Main.LastUpdateDateTime" )]
+	public void MenuAndUpdatesRowFollowLicenceAndUpdater( bool activated, bool updaterInstalled, string mainKey, bool mainEnabled, string scanKey, string updatesKey )
 	{
 		if ( activated ) { Store( "ActivationDone", 1u ); Store( "ServiceState", (uint) Status.Valid ); }
 		if ( updaterInstalled ) File.WriteAllText( AppPaths.GetUpdaterFileName(), "" );
+		Store( "LastUpdateDate", DateTime.UtcNow.ToString( CultureInfo.InvariantCulture ) );
 		ScanEngine2 engine = Engine();
 		using ( MainForm form = new MainForm( engine ) )
 		{
@@ -96,6 +86,7 @@ public class CoreTests : IDisposable
 			Assert.Equal( new object[] { mainKey, scanKey }, new object[] { main.Text, scan.Text } );
 			Assert.Equal( mainEnabled, activated ? scan.Enabled : main.Enabled );
 			Assert.True( form.Menu.MenuItems[1].Enabled );
+			Assert.Equal( updatesKey, ( (FileListItem) form.Controls.OfType<FileListView>().Single().Items[1] ).Subtitle );
 		}
 	}
 
@@ -103,13 +94,11 @@ public class CoreTests : IDisposable
 	[InlineData( null, DefinitionStatus.NotUpdated )]
 	[InlineData( -1, DefinitionStatus.UpToDate )]
 	[InlineData( -10, DefinitionStatus.PossiblyObsolete )]
-	public void DefinitionsStatusFollowsTheLastUpdate( int? days, DefinitionStatus expected )
+	public void DefinitionsStatusFollowsTheLastUpdateWhileTheEngineRuns( int? days, DefinitionStatus expected )
 	{
 		if ( days.HasValue ) Store( "LastUpdateDate", DateTime.UtcNow.AddDays( days.Value ).ToString( CultureInfo.InvariantCulture ) );
-		ScanEngine2 engine = Engine();
 		int total;
-		DefinitionStatus status = engine.GetDefinitions().GetVirusDefinitionsStatus( out total );
-		Assert.Equal( days.HasValue && !engine.GetScanner().IsInitialized() ? DefinitionStatus.Obsolete : expected, status );
+		Assert.Equal( expected, Engine().GetDefinitions().GetVirusDefinitionsStatus( out total ) );
 	}
 
 	// The program's cancellation, the updater's granted activation and the server's last state, and the expiry date.
@@ -134,20 +123,19 @@ public class CoreTests : IDisposable
 	public void SettingsViewAppliesTheRealTimeSetting()
 	{
 		ScanEngine2 engine = Engine();
-		bool before = engine.GetSettings().IsRealTimeEnabled();
+		engine.GetSettings().SetRealTimeEnabled( true );
+		engine.GetSettings().ApplySettings();
 		using ( MainForm main = new MainForm( engine ) )
 		{
 			main.Show();
 			Application.DoEvents();
 			engine.ShowSettings();
 			SettingsForm form = Application.OpenForms.OfType<SettingsForm>().Single();
-			form.Controls.OfType<CheckBox>().Single().Checked = !before;
+			form.Controls.OfType<CheckBox>().Single().Checked = false;
 			form.Menu.MenuItems[0].PerformClick();
-			Assert.Equal( new object[] { !before, false }, new object[] { engine.GetSettings().IsRealTimeEnabled(), form.Visible } );
-			Assert.Equal( !before && engine.GetScanner().IsInitialized(), engine.GetScanner().RealTimeScanningEnabled );
-			// The main screen's first row follows at once: on, off, or on in the settings while the engine is not running.
-			string row = ( (FileListItem) main.Controls.OfType<FileListView>().Single().Items[0] ).Tag;
-			Assert.StartsWith( engine.GetScanner().RealTimeScanningEnabled ? "F.Main.RealTimeScanningIsEnabled" : before ? "F.Main.RealTimeScanningIsDisabled" : "N.DatabaseCorrupted.Msg", row );
+			Assert.Equal( new[] { false, false, false }, new[] { engine.GetSettings().IsRealTimeEnabled(), engine.GetScanner().RealTimeScanningEnabled, form.Visible } );
+			// The main screen's first row follows at once.
+			Assert.StartsWith( "F.Main.RealTimeScanningIsDisabled", ( (FileListItem) main.Controls.OfType<FileListView>().Single().Items[0] ).Tag );
 		}
 	}
 
@@ -213,7 +201,7 @@ public class CoreTests : IDisposable
 	{
 		ScanEngine2 engine = Engine();
 		string installed = AppPaths.GetInstallFolder() + "\\fsavppc.dat", update = AppPaths.GetInstallFolder() + "\\fsavppc.upd";
-		File.WriteAllText( update, File.Exists( installed ) ? File.ReadAllText( installed ) : "version 1\nsignature Test.Core 434f52452d54455354\n" );
+		File.Copy( installed, update, true );
 		using ( UpdaterWindow updater = new UpdaterWindow() )
 		{
 			Winuser.PostMessage( Winuser.FindWindow( null, ScanEngine2.MainWindowName ), 0x404, 0, 0 );

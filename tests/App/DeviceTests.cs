@@ -45,33 +45,20 @@ public class DeviceTests : IDisposable
 		Assert.Equal( new[] { "5.2.1235", "352099001761481" }, new[] { info.OsVersion, info.DeviceId } );
 	}
 
-	// Encrypts 2995 bytes (two full chunks and a final one) with one phrase and decrypts them with another.
-	byte[] RoundTrip( string phrase, string decryptPhrase, bool decrypted )
+	[Fact]
+	public void FileEncryptedWithAPhraseDecryptsOnlyWithTheSamePhrase()
 	{
+		// 2995 bytes: two full chunks and a final one.
 		byte[] data = new byte[2995];
 		new Random( 7 ).NextBytes( data );
-		string plain = Path.Combine( folder, "plain" ), sealed_ = Path.Combine( folder, "sealed" ), back = Path.Combine( folder, "back" );
+		string plain = Path.Combine( folder, "plain" ), sealed_ = Path.Combine( folder, "sealed" ), back = Path.Combine( folder, "back" ), other = Path.Combine( folder, "other" );
 		File.WriteAllBytes( plain, data );
-		Assert.True( StreamEncryptor.EncryptFile( plain, sealed_, phrase ) );
+		Assert.True( StreamEncryptor.EncryptFile( plain, sealed_, "pass phr\u00e4se" ) );
 		Assert.NotEqual( data, File.ReadAllBytes( sealed_ ) );
-		Assert.Equal( decrypted, FileEncryptor.EncryptFile( sealed_, back, decryptPhrase ) );
-		return File.ReadAllBytes( back );
-	}
-
-	[Fact]
-	public void FileEncryptedWithAPhraseDecryptsWithTheSamePhrase()
-	{
-		byte[] data = new byte[2995];
-		new Random( 7 ).NextBytes( data );
-		Assert.Equal( data, RoundTrip( "pass phrase", "pass phrase", true ) );
-	}
-
-	[Fact]
-	public void FileEncryptedWithAPhraseDoesNotDecryptWithAnother()
-	{
-		byte[] data = new byte[2995];
-		new Random( 7 ).NextBytes( data );
-		Assert.NotEqual( data, RoundTrip( "pass phr\u00e4se", "pass phr\u00e4sf", false ) );
+		Assert.True( FileEncryptor.EncryptFile( sealed_, back, "pass phr\u00e4se" ) );
+		Assert.Equal( data, File.ReadAllBytes( back ) );
+		Assert.False( FileEncryptor.EncryptFile( sealed_, other, "pass phr\u00e4sf" ) );
+		Assert.NotEqual( data, File.ReadAllBytes( other ) );
 	}
 
 	class KeyList : FileListView

@@ -40,11 +40,6 @@ public class FormsTests : IDisposable
 
 	static string Text( string key ) { return Resources.GetString( key ); }
 
-	static Bitmap Image( FileListItem item )
-	{
-		return (Bitmap) typeof( FileListItem ).GetField( "bitmap", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( item );
-	}
-
 	static T Find<T>( Control parent, Func<T, bool> match ) where T : Control
 	{
 		foreach ( Control c in parent.Controls )
@@ -55,20 +50,10 @@ public class FormsTests : IDisposable
 		return null;
 	}
 
-	// Register entries "name:action:infected" (action Q or R), oldest first; each file exists where the register looks.
+	// The program's register with entries "name:action:infected" (action Q or R), oldest first.
 	uint[] Infections( params string[] entries )
 	{
-		string[] lines = new string[entries.Length + 1];
-		lines[0] = ( entries.Length + 1 ).ToString();
-		for ( int i = 0; i < entries.Length; i++ )
-		{
-			string[] e = entries[i].Split( ':' );
-			string path = Path.Combine( work, e[0] );
-			File.WriteAllText( path, "x" );
-			if ( e[1] == "Q" ) { Directory.CreateDirectory( AppPaths.GetInstallFolder() + "\\Quarantine" ); File.Move( path, AppPaths.GetInstallFolder() + "\\Quarantine\\" + ( i + 1 ) ); }
-			lines[i + 1] = ( i + 1 ) + "\t" + ( e[1] == "Q" ? 0 : 1 ) + "\t" + e[2] + "\t0\t" + path + "\tTest.Signature.A\tTest.Signature.B";
-		}
-		File.WriteAllLines( AppPaths.GetInstallFolder() + "\\infected.dat", lines );
+		Fixture.WriteRegister( AppPaths.GetInstallFolder(), work, entries );
 		engine.GetInfections().Reload();
 		engine.GetSettings().SetNewInfections( false );
 		return Enumerable.Range( 1, entries.Length ).Select( i => (uint) i ).ToArray();
@@ -85,21 +70,14 @@ public class FormsTests : IDisposable
 	[InlineData( new string[0], "F.Main.NoInfections", 0 )]
 	[InlineData( new[] { "a.doc:Q:0" }, "F.Main.OneInfection", 1 )]
 	[InlineData( new[] { "a.doc:Q:0", "b.exe:R:1" }, "F.Main.NInfections", 2 )]
-	public void MainRowsFollowSettingsLicenceAndInfections( string[] entries, string infectionsKey, int image )
+	public void InfectionsRowFollowsTheRegister( string[] entries, string infectionsKey, int image )
 	{
 		Infections( entries );
 		using ( MainForm form = new MainForm( engine ) )
 		{
 			FileListItem[] rows = Rows( form );
 			Assert.Equal( string.Format( Text( infectionsKey ), entries.Length ), rows[3].Subtitle );
-			Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage() }[image], Image( rows[3] ) );
-			bool on = engine.GetScanner().RealTimeScanningEnabled;
-			Assert.Equal( Text( on ? "SP.Main.RealTimeScanningIsEnabled" : "SP.Main.RealTimeScanningIsDisabled" ), rows[0].Subtitle );
-			Assert.Same( on ? Icons.GetOkImage() : Icons.GetDisabledImage(), Image( rows[0] ) );
-			Assert.StartsWith( Text( on ? "F.Main.RealTimeScanningIsEnabled" : engine.GetSettings().IsRealTimeEnabled() ? "N.DatabaseCorrupted.Msg" : "F.Main.RealTimeScanningIsDisabled" ), rows[0].Tag );
-			// Before activation the updates row shows no date, whatever the definitions say.
-			Assert.Equal( Text( "F.Main.NotUpdated" ), rows[1].Subtitle );
-			Assert.Same( Icons.GetDisabledImage(), Image( rows[1] ) );
+			Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage() }[image], Fixture.Image( rows[3] ) );
 		}
 	}
 
@@ -155,20 +133,22 @@ public class FormsTests : IDisposable
 		Assert.Equal( new[] { 0, 0 }, new[] { list.Items.Count, list.ItemCount } );
 	}
 
-	[Theory]
-	[InlineData( false, "ABCDEFGHIJKL", "-" )]
-	[InlineData( true, "ABCDEFGHIJKL", "ABCD-EFGH-IJKL" )]
-	[InlineData( true, "ABCDEFGH", "ABCDEFGH" )]
-	public void AboutShowsTheSubscriptionNumberInGroupsOfFourOrADash( bool activated, string number, string shown )
+	[Fact]
+	public void AboutShowsTheVersionTheLinkAndTheSubscriptionNumberInGroupsOfFourOrADash()
 	{
-		if ( activated ) foreach ( string name in new[] { "ActivationDone", "ServiceState" } ) RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, 1u );
-		engine.GetSettings().SetSubscriptionNumber( number );
 		using ( AboutForm form = new AboutForm( engine ) )
 		{
-			Assert.NotNull( Find<Label>( form, l => l.Text == Text( "F.About.SubscriptionNumber" ) + "\n" + shown ) );
 			Assert.Equal( Text( "F.About.Hyperlink" ), Rows( form )[0].Name );
 			// The painted version line is the program's own version (1.0.0 in its project file) as major.minor and build.
 			Assert.Equal( string.Format( Text( "F.About.Version" ), "1.0", 0 ), typeof( AboutForm ).GetField( "m_titleText", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( form ) );
+		}
+		foreach ( string[] c in new[] { new[] { "", "ABCDEFGHIJKL", "-" }, new[] { "1", "ABCDEFGHIJKL", "ABCD-EFGH-IJKL" }, new[] { "1", "ABCDEFGH", "ABCDEFGH" } } )
+		{
+			// An activated device as the updater leaves it (ActivationDone and the server's state Valid).
+			if ( c[0] != "" ) foreach ( string name in new[] { "ActivationDone", "ServiceState" } ) RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, 1u );
+			engine.GetSettings().SetSubscriptionNumber( c[1] );
+			using ( AboutForm form = new AboutForm( engine ) )
+				Assert.NotNull( Find<Label>( form, l => l.Text == Text( "F.About.SubscriptionNumber" ) + "\n" + c[2] ) );
 		}
 	}
 

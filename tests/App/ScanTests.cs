@@ -16,7 +16,11 @@ public class ScanTests : IDisposable
 {
 	readonly string folder = Path.Combine( Path.GetTempPath(), "scan" + Guid.NewGuid().ToString( "N" ) );
 
-	public ScanTests() { Directory.CreateDirectory( folder ); }
+	public ScanTests()
+	{
+		Directory.CreateDirectory( folder );
+		Resources.ResourceManager = new System.Resources.ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( ScanEngine2 ).Assembly );
+	}
 
 	public void Dispose()
 	{
@@ -26,22 +30,11 @@ public class ScanTests : IDisposable
 		ScanEngine2.GetCurrent().GetInfections().Reload();
 	}
 
-	// The engine's test signatures A and B (hex as in the stand-in's database).
-	static readonly string[] Signatures = { "4a414c56494245582d454e47494e452d544553542d5349474e41545552452d41", "4a414c56494245582d454e47494e452d544553542d5349474e41545552452d42" };
+	static readonly string[] Signatures = Fixture.Signatures;
 
 	static string Text( string hex ) { return Encoding.ASCII.GetString( Enumerable.Range( 0, hex.Length / 2 ).Select( i => Convert.ToByte( hex.Substring( i * 2, 2 ), 16 ) ).ToArray() ); }
 
-	// The program's context with the engine started on a database that holds the test signatures.
-	ScanEngine2 Engine()
-	{
-		Resources.ResourceManager = new System.Resources.ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( ScanEngine2 ).Assembly );
-		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
-		ScanEngine2 engine = ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() );
-		string db = Path.Combine( folder, "update.dat" );
-		File.WriteAllText( db, "version 7\nsignature Test.Signature.A " + Signatures[0] + "\nsignature Test.Signature.B " + Signatures[1] + "\n" );
-		Assert.True( engine.GetScanner().UpdateDatabase( db, AppPaths.GetInstallFolder(), folder ) );
-		return engine;
-	}
+	static ScanEngine2 Engine() { return Fixture.Engine(); }
 
 	string Put( string name, string text )
 	{
@@ -54,15 +47,7 @@ public class ScanTests : IDisposable
 	// A register on the device as an earlier run left it: one infected file per name, ids 1.., oldest first.
 	InfectionRegister Register( params string[] names )
 	{
-		using ( StreamWriter w = new StreamWriter( Path.Combine( folder, "infected.dat" ) ) )
-		{
-			w.WriteLine( names.Length + 1 );
-			for ( int i = 0; i < names.Length; i++ )
-			{
-				File.WriteAllText( Path.Combine( folder, names[i] ), "x" );
-				w.WriteLine( ( i + 1 ) + "\t1\t1\t1\t" + Path.Combine( folder, names[i] ) + "\tTest.Threat\tOther.Threat" );
-			}
-		}
+		Fixture.WriteRegister( folder, folder, names.Select( n => n + ":R:1" ).ToArray() );
 		return new InfectionRegister( null, folder );
 	}
 
@@ -73,13 +58,13 @@ public class ScanTests : IDisposable
 		uint id; string path; FileAction action; bool recent, infected, resolved; string[] threats;
 		register.GetEntry( 1, out id, out path, out action, out recent, true, out threats, out infected );
 		Assert.Equal( new object[] { 2u, "b.txt", FileAction.Released, true, true }, new object[] { id, Path.GetFileName( path ), action, recent, infected } );
-		Assert.Equal( new[] { "Test.Threat", "Other.Threat" }, threats );
+		Assert.Equal( new[] { "Test.Signature.A", "Test.Signature.B" }, threats );
 		register.GetEntry( 2, out id, out path, out action, out recent, false, out threats, out infected );
 		Assert.Null( path );
 		Assert.False( register.GetEntryById( 9, -1, out path, out action, out resolved, true, out threats ) );
 		Assert.Null( path );
 		Assert.True( register.GetEntryById( 1, 1, out path, out action, out resolved, true, out threats ) );
-		Assert.Equal( new[] { "Other.Threat" }, threats );
+		Assert.Equal( new[] { "Test.Signature.B" }, threats );
 		Assert.Equal( 2, register.GetPendingCount() );
 	}
 
@@ -183,7 +168,7 @@ public class ScanTests : IDisposable
 			calls.Add( Tuple.Create( Path.GetFileName( ( (string) sender ).Replace( '\\', '/' ) ), (ScanEventArgs) e ) );
 		} ) );
 		// Read after the scan, as the progress form does on the UI thread: each file once, each call with its own status.
-		Assert.Equal( new[] { "bad.txt F", "bad.txt atStarted", "clean.txt F_File", "clean.txt atStarted", "gone.txt F_UnableToScan", "gone.txt atStarted", "update.dat F_File", "update.dat atStarted" },
+		Assert.Equal( new[] { "bad.txt F", "bad.txt atStarted", "clean.txt F_File", "clean.txt atStarted", "gone.txt F_UnableToScan", "gone.txt atStarted" },
 			calls.Select( c => c.Item1 + " " + c.Item2.GetStatus() ).OrderBy( c => c, StringComparer.Ordinal ) );
 		Assert.True( engine.GetScanner().IsScanPerformed() );
 		uint id; string path; FileAction action; bool recent, infected; string[] threats;
@@ -316,7 +301,7 @@ public class ScanTests : IDisposable
 		Timer answer = AnswerYes();
 		File.WriteAllText( file, Text( Signatures[1] ) );
 		Func<InfectedFilesForm> list = () => Application.OpenForms.OfType<InfectedFilesForm>().FirstOrDefault();
-		for ( int i = 0; i < 250 && list() == null; i++ ) { MessagePump.PumpMessages(); Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+		Fixture.Pump( () => list() != null, 5000 );
 		answer.Dispose();
 		read.Dispose();
 		engine.GetScanner().RealTimeScanningEnabled = false;
@@ -337,20 +322,23 @@ public class ScanTests : IDisposable
 	public void MainRowZeroFlipsRealTimeAndTheContextStartsTheFeaturesThatApply()
 	{
 		ScanEngine2 engine = Engine();
-		bool before = engine.GetSettings().IsRealTimeEnabled();
+		engine.GetSettings().SetRealTimeEnabled( true );
+		engine.GetSettings().ApplySettings();
 		Timer answer = AnswerYes();
 		try
 		{
 			using ( MainForm form = new MainForm( engine ) )
 			{
 				form.Show();
-				foreach ( bool on in new[] { !before, before } )
+				foreach ( bool on in new[] { false, true } )
 				{
 					typeof( MainForm ).GetMethod( "ScanSelected", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( form, new object[] { 0 } );
 					ArrayList features = (ArrayList) typeof( ScanEngine2 ).GetField( "features", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( engine );
-					Assert.Equal( on, engine.GetSettings().IsRealTimeEnabled() );
-					Assert.Equal( on, engine.GetScanner().RealTimeScanningEnabled );
+					Assert.Equal( new[] { on, on }, new[] { engine.GetSettings().IsRealTimeEnabled(), engine.GetScanner().RealTimeScanningEnabled } );
 					Assert.Equal( on ? new[] { typeof( BasicProtectionFeature ), typeof( ScanFeature ) } : new[] { typeof( DisabledFeature ) }, features.Cast<object>().Select( f => f.GetType() ) );
+					FileListItem row = (FileListItem) form.Controls.OfType<FileListView>().Single().Items[0];
+					Assert.Equal( Resources.GetString( on ? "SP.Main.RealTimeScanningIsEnabled" : "SP.Main.RealTimeScanningIsDisabled" ), row.Subtitle );
+					Assert.Same( on ? Icons.GetOkImage() : Icons.GetDisabledImage(), Fixture.Image( row ) );
 				}
 			}
 		}
@@ -368,7 +356,7 @@ public class ScanTests : IDisposable
 		Winuser.PostMessage( window, 7279, (IntPtr) 5, IntPtr.Zero );
 		Winuser.PostMessage( window, 7280, IntPtr.Zero, IntPtr.Zero );
 		Winuser.PostMessage( window, 7281, IntPtr.Zero, IntPtr.Zero );
-		for ( int i = 0; i < 150 && engine.GetInfections().GetCount() > 0; i++ ) { MessagePump.PumpMessages(); Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
+		Fixture.Pump( () => engine.GetInfections().GetCount() == 0, 3000 );
 		Assert.Equal( 0, engine.GetInfections().GetCount() );
 		string[] lines = LogLines().Skip( LogLines().Length - 3 ).Select( l => l.Substring( l.IndexOf( '\t', l.IndexOf( '\t' ) + 1 ) + 1 ) ).ToArray();
 		Assert.Equal( new[] { "RealTimeInvalidated\t5", "LiveUpdateStoppedIdle", "InfectionsChanged" }, lines );

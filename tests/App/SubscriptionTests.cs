@@ -16,16 +16,11 @@ using Status = JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SubscriptionPluginV1
 // the subscription row and menu follow the stored licence state.
 public class SubscriptionTests : IDisposable
 {
-	class KeyTable : ResourceManager
-	{
-		public override string GetString( string name ) { return name; }
-	}
-
 	readonly ScanEngine2 engine;
 
 	public SubscriptionTests()
 	{
-		Resources.ResourceManager = new KeyTable();
+		Resources.ResourceManager = new Fixture.KeyTable();
 		// The operator installs its plug-in in the program's plug-in folder, as on the device.
 		Directory.CreateDirectory( FileNameProvider.PluginFolderPath );
 		File.Copy( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, FileNameProvider.PluginFileName ),
@@ -48,12 +43,6 @@ public class SubscriptionTests : IDisposable
 		}
 	}
 
-	static void Pump( Func<bool> done, int milliseconds )
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while ( !done() && watch.ElapsedMilliseconds < milliseconds ) { Application.DoEvents(); System.Threading.Thread.Sleep( 20 ); }
-	}
-
 	// The billing stand-in's switch; only this test's own call sets it.
 	static void SetPaid( bool paid )
 	{
@@ -71,14 +60,14 @@ public class SubscriptionTests : IDisposable
 		try
 		{
 			engine.ShowSubscription();
-			Pump( () => false, 1500 );
+			Fixture.Pump( () => false, 1500 );
 			Assert.Equal( 0, changes );
 			Assert.Equal( Status.Valid, engine.GetLicense().GetLicenseState() );
 			// The unpaid purchase has ended: a paid answer to the next one reaches the licence, which stays as it is
 			// until an activation run.
 			SetPaid( true );
 			engine.ShowSubscription();
-			Pump( () => changes > 0, 5000 );
+			Fixture.Pump( () => changes > 0, 5000 );
 			Assert.Equal( 1, changes );
 			Assert.Equal( Status.Valid, engine.GetLicense().GetLicenseState() );
 		}
@@ -114,8 +103,7 @@ public class SubscriptionTests : IDisposable
 		FileListView rows = form.Controls.OfType<FileListView>().Single();
 		Assert.Equal( "F.Main.Subscription", ( (FileListItem) rows.Items[2] ).Name );
 		Assert.Equal( subtitle, ( (FileListItem) rows.Items[2] ).Subtitle );
-		Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage(), Icons.GetDisabledImage() }[image],
-			typeof( FileListItem ).GetField( "bitmap", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( rows.Items[2] ) );
+		Assert.Same( new[] { Icons.GetOkImage(), Icons.GetWarningImage(), Icons.GetErrorImage(), Icons.GetDisabledImage() }[image], Fixture.Image( (FileListItem) rows.Items[2] ) );
 		return form.Menu.MenuItems[1].MenuItems.Cast<MenuItem>().Single( m => m.Text.StartsWith( "F.Main.MI." ) && m.Text.Contains( "Subscri" ) );
 	}
 
@@ -131,7 +119,7 @@ public class SubscriptionTests : IDisposable
 			try
 			{
 				cancel.PerformClick();
-				Pump( () => engine.GetLicense().GetLicenseState() == Status.Resigned, 5000 );
+				Fixture.Pump( () => engine.GetLicense().GetLicenseState() == Status.Resigned, 5000 );
 			}
 			finally { SetPaid( false ); }
 			Assert.Equal( Status.Resigned, engine.GetLicense().GetLicenseState() );

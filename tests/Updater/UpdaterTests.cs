@@ -91,10 +91,13 @@ public class UpdaterTests
 		}
 		finally { if ( !server.HasExited ) server.Kill(); }
 		uint state = 9, activated = 0;
-		Assert.True( RegistryStore.GetValue( RegistryStore.RootKey, path, "ServiceState", ref state ) );
+		bool stored = RegistryStore.GetValue( RegistryStore.RootKey, path, "ServiceState", ref state );
+		SubscriptionPluginV1.SubscriptionStatus licence = new License( path, null ).GetLicenseState();
+		RegistryStore.DeleteValue( RegistryStore.RootKey, path, "ServiceState" );
+		Assert.True( stored );
 		Assert.Equal( (uint) SubscriptionPluginV1.SubscriptionStatus.Expired, state );
 		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, path, "ActivationDone", ref activated ) );
 		Assert.Null( RegistryStore.GetString( RegistryStore.RootKey, path, "ExpiryDate" ) );
-		Assert.Equal( SubscriptionPluginV1.SubscriptionStatus.NotActivated, new License( path, null ).GetLicenseState() );
+		Assert.Equal( SubscriptionPluginV1.SubscriptionStatus.NotActivated, licence );
 	}
 }

@@ -248,8 +248,8 @@ namespace JalviBex.Mobile.AntiVirus
             switch (m.Msg)
             {
                 case WM_FLSHIELD_SCAN:
-                    // Both parameters carry counts. Through ToInt32 the conversion to uint keeps
-                    // the bit pattern.
+                    // The engine's infection id and its threat count. Through ToInt32 the conversion
+                    // to uint keeps the bit pattern.
                     FlShieldNumFiles = (uint)m.WParam.ToInt32();
                     FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
                     context.GetInfections().AddInfection(FlShieldNumFiles, FlShieldNumInfectedFiles);

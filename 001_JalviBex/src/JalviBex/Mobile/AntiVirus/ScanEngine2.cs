@@ -32,7 +32,6 @@ namespace JalviBex.Mobile.AntiVirus
 		private const int WM_SETTINGS_CHANGED = 0x407;
 		private const int WM_UPDATER_REPLY = 0x408;
 		private const int WM_UPDATER_SHOW = 0x409;
-		private const int WM_HOTKEY = 786;
 
 		private static ScanEngine2 current;
 
@@ -184,10 +183,6 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		public bool HandleHotKey(ref Microsoft.WindowsCE.Forms.Message m)
 		{
-			if (m.Msg != WM_HOTKEY)
-			{
-				return false;
-			}
 			this.ShowMainWindow();
 			return true;
 		}

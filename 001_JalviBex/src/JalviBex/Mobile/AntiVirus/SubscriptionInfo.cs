@@ -52,15 +52,14 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 
 		/// <summary>
-		/// Starts the plug-in's cancellation. A plug-in that cannot cancel gets the purchase instead,
-		/// which is what the menu then offers (Subscribe).
+		/// Starts the plug-in's cancellation.
 		/// </summary>
 		public static void StartCancel(ScanEngine2 engine)
 		{
 			SubscriptionInfo subscription = GetInstance();
 			if (subscription != null)
 			{
-				subscription.Start(engine, subscription.plugin.CanCancelSubscription() ? Operation.Cancellation : Operation.Purchase);
+				subscription.Start(engine, Operation.Cancellation);
 			}
 		}
 
