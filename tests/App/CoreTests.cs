@@ -20,6 +20,7 @@ public class CoreTests : IDisposable
 	public CoreTests()
 	{
 		Resources.ResourceManager = new Fixture.KeyTable();
+		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
 		Dispose();
 	}
 
