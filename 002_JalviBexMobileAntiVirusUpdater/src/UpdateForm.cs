@@ -65,9 +65,9 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         }
 
         public IntPtr GetWindowHandle() {
-            // Capture is set around the call so this form is foreground while the handle is read.
+            // Capture is set around the call so GetCapture returns this form's handle.
             Capture = true;
-            windowHandle = JalviBexImports.GetForegroundWindow();
+            windowHandle = JalviBex.Common.PInvokeLibrary.Winuser.GetCapture();
             Capture = false;
             return windowHandle;
         }

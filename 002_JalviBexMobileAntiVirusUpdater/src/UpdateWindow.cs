@@ -524,6 +524,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				this.targetWindow = NativeWindow.FindWindow(null, value);
 				uint processId = 0;
 				NativeWindow.GetWindowThreadProcessId(this.targetWindow, ref processId);			
+				if (this.processHandle != IntPtr.Zero) NativeFactory.CloseHandle(this.processHandle);
 				this.processHandle = NativeFactory.OpenProcess(0, false, processId);			
 			}
 			get

@@ -48,8 +48,8 @@ public class DeviceTests : IDisposable
 	[Fact]
 	public void FileEncryptedWithAPhraseDecryptsOnlyWithTheSamePhrase()
 	{
-		// 2995 bytes: two full chunks and a final one.
-		byte[] data = new byte[2995];
+		// 3000 bytes: three full chunks, the last of which ends the stream.
+		byte[] data = new byte[3000];
 		new Random( 7 ).NextBytes( data );
 		string plain = Path.Combine( folder, "plain" ), sealed_ = Path.Combine( folder, "sealed" ), back = Path.Combine( folder, "back" ), other = Path.Combine( folder, "other" );
 		File.WriteAllBytes( plain, data );
@@ -64,6 +64,67 @@ public class DeviceTests : IDisposable
 	class KeyList : FileListView
 	{
 		public void Press( Keys key ) { OnKeyDown( new KeyEventArgs( key ) ); }
+		public void PaintNow() { OnPaint( null ); }
+	}
+
+	static ArrayList Items( params string[] names )
+	{
+		ArrayList items = new ArrayList();
+		foreach ( string name in names )
+		{
+			FileListItem item = new FileListItem();
+			item.Name = name;
+			items.Add( item );
+		}
+		return items;
+	}
+
+	[Fact]
+	public void ALongNameIsDrawnShortenedEvenNarrowerThanTheEllipsisAndTheItemKeepsIt()
+	{
+		string name = new string( 'n', 60 ) + ".txt";
+		using ( KeyList list = new KeyList() )
+		{
+			list.Bounds = new System.Drawing.Rectangle( 0, 0, 176, 100 );
+			list.Items = Items( name );
+			list.PaintNow();
+			list.Refresh();
+			list.PaintNow();
+			list.Bounds = new System.Drawing.Rectangle( 0, 0, 12, 100 );
+			list.PaintNow();
+			Assert.Equal( name, ( (FileListItem) list.Items[0] ).Name );
+		}
+	}
+
+	[Fact]
+	public void ANewListOfTheSameCountRepaintsEveryRow()
+	{
+		using ( KeyList list = new KeyList() )
+		{
+			ArrayList painted = new ArrayList();
+			list.ItemPaint += delegate( object sender, IListControl.ItemPaintEventArgs e ) { painted.Add( ( (FileListItem) list.Items[e.Index] ).Name ); };
+			list.Bounds = new System.Drawing.Rectangle( 0, 0, 176, 100 );
+			list.Items = Items( "a", "b" );
+			list.PaintNow();
+			painted.Clear();
+			list.Items = Items( "c", "d" );
+			list.PaintNow();
+			Assert.Equal( new[] { "c", "d" }, painted.ToArray() );
+		}
+	}
+
+	[Fact]
+	public void NumberedRowsFilledOnDemandAreRequestedAndPainted()
+	{
+		using ( KeyList list = new KeyList() )
+		{
+			list.DisplayMode = FileListView.ListViewMode.Numbered;
+			list.ItemRequested += delegate( int index, out FileListItem item ) { item = new FileListItem(); item.Name = "row" + index; item.Rank = index; };
+			list.Bounds = new System.Drawing.Rectangle( 0, 0, 176, 100 );
+			list.Items = new ArrayList( new FileListItem[2] );
+			list.PaintNow();
+			Assert.Equal( new[] { "row0", "row1" }, new[] { ( (FileListItem) list.Items[0] ).Name, ( (FileListItem) list.Items[1] ).Name } );
+		}
 	}
 
 	[Fact]
@@ -74,14 +135,7 @@ public class DeviceTests : IDisposable
 			int reached = 0;
 			list.TopReached += delegate { reached++; };
 			list.Bounds = new System.Drawing.Rectangle( 0, 0, 176, 100 );
-			ArrayList items = new ArrayList();
-			for ( int i = 0; i < 3; i++ )
-			{
-				FileListItem item = new FileListItem();
-				item.Name = "file" + i;
-				items.Add( item );
-			}
-			list.Items = items;
+			list.Items = Items( "file0", "file1", "file2" );
 			list.SetSelectedIndex( 1 );
 			list.Press( Keys.Up );
 			Assert.Equal( new[] { 0, 0 }, new[] { list.SelectedIndex, reached } );

@@ -215,4 +215,22 @@ public class FormsTests : IDisposable
 		Assert.NotNull( Find<Label>( details, l => l.Text == string.Format( Text( "F.NotScannedFileDetails.Xkb" ), 1.5f.ToString( "N2" ) ) ) );
 		form.Dispose();
 	}
+
+	[Fact]
+	public void AScanThatDoesNotRunClosesItsFormOnTheUiThread()
+	{
+		FieldInfo started = engine.GetScanner().GetType().GetField( "engineStarted", BindingFlags.NonPublic | BindingFlags.Instance );
+		object wasStarted = started.GetValue( engine.GetScanner() );
+		started.SetValue( engine.GetScanner(), false );
+		try
+		{
+			ScanProgressForm form = new ScanProgressForm( engine );
+			int thread = -1;
+			form.Disposed += delegate { thread = Thread.CurrentThread.ManagedThreadId; };
+			form.Show();
+			Fixture.Pump( () => thread != -1, 10000 );
+			Assert.Equal( Thread.CurrentThread.ManagedThreadId, thread );
+		}
+		finally { started.SetValue( engine.GetScanner(), wasStarted ); }
+	}
 }

@@ -9,9 +9,9 @@ namespace CryptoApi
 		public const int ProviderRsaFull = 1;
 		public const uint VerifyContextFlag = 0xF0000000;
 		public const uint ContextKeysetFlag = 0x00000008;
-		public const uint NewKeysetFlag = 0x00000010;
-		public const uint ExportableFlag = 0x00000020;
-		public const uint UserProtectedFlag = 0x00000040;
+		public const uint NewKeysetFlag = 0x00000008;
+		public const uint ExportableFlag = 0x00000001;
+		public const uint UserProtectedFlag = 0x00000002;
 		private const uint AlgClassHash = 0x00008000;
 		private const uint AlgClassDataEncrypt = 0x00006000;
 		private const uint AlgTypeAny = 0x00000000;

@@ -58,6 +58,10 @@ namespace Device
 		}
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				showTimer.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 		protected override void OnLoad(EventArgs e)

@@ -444,6 +444,7 @@ namespace Device
 				Tapi.LINECALLPARAMS platformEnum = new Tapi.LINECALLPARAMS();
 				platformEnum.A = (uint)Marshal.SizeOf(typeof(Tapi.LINECALLPARAMS));
 				if (error == 0) error = Tapi.lineOpen(systemRoot, 0u, ref platform1, platformFlags, 0u, 0u, 1u, 0u, ref platformEnum);
+				if (error != 0) return false;
 
 				if (error == 0) 
 				{
@@ -532,7 +533,8 @@ namespace Device
 
 		public IntPtr GetIconHandle(string filename, bool large)
 		{
-			string ext = Path.GetExtension(filename);
+			// Large and small icons of one extension are cached apart.
+			string ext = Path.GetExtension(filename) + (large ? "" : ":small");
 
 			if (!cache.Contains(ext))
 			{
@@ -593,6 +595,7 @@ namespace Device
 		{
 			Font boldFont = new Font("Tahoma", 8, FontStyle.Bold);
 			DrawLabelWithFont(g, rect, header, color, boldFont);
+			boldFont.Dispose();
 		}
 
 		public static void DrawLabelWithFont(Graphics g, Rectangle rect, string header, Color color, Font font)
@@ -612,6 +615,8 @@ namespace Device
 			g.DrawLine(framePen, p5.X, p5.Y, p6.X, p6.Y);
 			Brush textBrush = new SolidBrush(color);
 			g.DrawString(header, font, textBrush, (float)rect.Left + 4 + 4, (float)rect.Top);
+			textBrush.Dispose();
+			framePen.Dispose();
 		}
 
 		public static void DrawCenteredLabel(string sText, Font oFont, Control oForm, DrawMode nMode, int nTop)
@@ -629,7 +634,10 @@ namespace Device
 			case DrawMode.Centered:
 				int width = (int)g.MeasureString(sText, oFont).Width;
 				int left = (oForm.Width - width) / 2;
-				g.DrawString(sText, oFont, new SolidBrush(Color.Black), left, nTop);
+				using (Brush textBrush = new SolidBrush(Color.Black))
+				{
+					g.DrawString(sText, oFont, textBrush, left, nTop);
+				}
 				break;
 			}
 		}
@@ -637,7 +645,7 @@ namespace Device
 		public static void DrawIcon(Icon icon, int left, int top, Graphics g)
 		{
 			ImageList imgList = new ImageList();
-			imgList.ImageSize = new System.Drawing.Size(icon.Height, icon.Width);
+			imgList.ImageSize = new System.Drawing.Size(icon.Width, icon.Height);
 			imgList.Images.Add(icon);
 			Image img = imgList.Images[0];
 
@@ -647,6 +655,9 @@ namespace Device
 
 			System.Drawing.Rectangle ImageRect = new System.Drawing.Rectangle(left, top, img.Width, img.Height);
 			g.DrawImage(img, ImageRect, 0, 0, img.Width, img.Height, System.Drawing.GraphicsUnit.Pixel, ImgAttributes);
+			ImgAttributes.Dispose();
+			img.Dispose();
+			imgList.Dispose();
 		}
 
 		public static int ScaleX(int cd)

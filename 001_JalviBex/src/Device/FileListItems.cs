@@ -23,9 +23,11 @@ namespace Device
 			set
 			{
 				items = value;
-				// Assigning a new list also resets ItemCount and recomputes the layout.
+				// Assigning a new list also resets ItemCount, recomputes the layout and repaints
+				// every row.
 				this.ItemCount = items.Count;
 				OnResize(EventArgs.Empty);
+				this.Refresh();
 			}
 		}
 

@@ -50,7 +50,7 @@ namespace Device
 
 		/// <summary>
 		/// regularFont and boldFont, not base.Font, are what rows are drawn with. The Font setter
-		/// replaces both.
+		/// replaces both with the list's own copies.
 		/// </summary>
 		private Font regularFont = new Font("Nina", 10F, FontStyle.Regular);
 
@@ -62,11 +62,14 @@ namespace Device
 		{
 			get
 			{
-				return base.Font;
+				return regularFont;
 			}
 			set
 			{
-				regularFont = value;
+				Font font = new Font(value.Name, value.Size, value.Style);
+				regularFont.Dispose();
+				boldFont.Dispose();
+				regularFont = font;
 				boldFont = new Font(regularFont.Name, regularFont.Size, FontStyle.Bold);
 				this.Refresh();
 			}
@@ -222,7 +225,7 @@ namespace Device
             {
                 top = e.Bounds.Top + e.Bounds.Height / 2 - iconSize / 2;
             }
-            if (item.Handle != IntPtr.Zero)
+            if (item.Handle != IntPtr.Zero && (displayMode == ListViewMode.Iconic || displayMode == ListViewMode.Detailed))
             {
                 e.Renderer.DrawBitmapAt(item.Handle, this.IconLeft, top);
                 return;
@@ -248,23 +251,24 @@ namespace Device
             }
             Color textColor = this.GetTextColor(e);
             Color backColor = this.GetBackColor(e);
-            Size size = e.Renderer.MeasureText(item.Name, font);
+            string name = item.Name;
+            Size size = e.Renderer.MeasureText(name, font);
             if (size.Width > this.TextWidth)
             {
-                // Appends "..." and then removes the character before it until the name fits. For
-                // example, "Report.txt..." becomes "Report.tx...". The shortened name is stored
-                // back in the item.
-                item.Name = item.Name + "...";
-                size = e.Renderer.MeasureText(item.Name, font);
-                while (size.Width > this.TextWidth)
+                // Appends "..." and then removes the character before it until the name fits or
+                // only "..." is left. For example, "Report.txt..." becomes "Report.tx...". Only the
+                // drawn name is shortened; the item keeps its whole name.
+                name = name + "...";
+                size = e.Renderer.MeasureText(name, font);
+                while (size.Width > this.TextWidth && name.Length > 3)
                 {
-                    item.Name = item.Name.Remove(item.Name.Length - 4, 1);
-                    size = e.Renderer.MeasureText(item.Name, font);
+                    name = name.Remove(name.Length - 4, 1);
+                    size = e.Renderer.MeasureText(name, font);
                 }
             }
             if (alignment == TextAlignment.Center)
             {
-                int textWidth = e.Renderer.MeasureText(item.Name, font).Width;
+                int textWidth = e.Renderer.MeasureText(name, font).Width;
                 // Example: a bounds width of 200 and text width of 120 give a margin of 40, so the
                 // text spans 40 to 160.
                 int margin = (e.Bounds.Width - textWidth) / 2;
@@ -274,7 +278,7 @@ namespace Device
             {
                 area = new Rectangle(this.TextLeft, e.Bounds.Top + LabelPainter.ScaleY(3), this.TextWidth, size.Height);
             }
-            e.Renderer.DrawText(item.Name, font, textColor, backColor, area);
+            e.Renderer.DrawText(name, font, textColor, backColor, area);
             if (displayMode == ListViewMode.Detailed)
             {
                 // The subtitle goes on the lower half of a Detailed row.
@@ -326,9 +330,13 @@ namespace Device
 
         private int NumberWidth()
         {
-            // Needs a non-empty list with its last item loaded. Width comes from the digit count
-            // of Rank + 1; for example, Rank 99 gives "100" and measures "00.".
+            // Needs a non-empty list; a last item not loaded yet is requested. Width comes from the
+            // digit count of Rank + 1; for example, Rank 99 gives "100" and measures "00.".
             FileListItem last = (FileListItem)base.Items[base.Items.Count - 1];
+            if (last == null)
+            {
+                this.RequestItem(base.Items.Count - 1, out last);
+            }
             string number = System.Convert.ToString(last.Rank + 1);
             char[] digits = number.ToCharArray();
 			string padding = string.Empty;

@@ -194,7 +194,10 @@ namespace Device
 			if (index != selectedIndex)
 			{
 				SetSelectedIndex(index);
-				this.OnSelectionChanged();
+				if (selectedIndex != lastSelected)
+				{
+					this.OnSelectionChanged();
+				}
 			}
 		}
 

@@ -51,6 +51,7 @@ namespace JalviBex.Common
       // Convenience overload that fixes the caption font at Tahoma 8 bold.
       Font font = new Font("Tahoma", 8, FontStyle.Bold);
       DrawFrameWithCaption(graphics, rectangle, caption, color, font);
+      font.Dispose();
     }  //end DrawFrameWithCaption
 
     /// <summary>
@@ -92,6 +93,8 @@ namespace JalviBex.Common
 			// The caption is drawn 8 px in from the left edge, which matches the gap left in the
 			// top line.
 			graphics.DrawString(caption, font, brush, rectangle.Left+4+4, rectangle.Top);
+			brush.Dispose();
+			blackPen.Dispose();
     }  //end DrawFrameWithCaption
 
 		#region DrawString public methods
@@ -135,7 +138,10 @@ namespace JalviBex.Common
 					// negative X and is clipped on both sides.
 					int iXPosition = (control.Width - iStringWidth) / 2;
 					// draw text
-					graphics.DrawString(text, font, new SolidBrush(Color.Black), iXPosition, positionY);
+					using (Brush brush = new SolidBrush(Color.Black))
+					{
+						graphics.DrawString(text, font, brush, iXPosition, positionY);
+					}
 					break;
 				}
 			}
@@ -153,9 +159,7 @@ namespace JalviBex.Common
 		{
 			// Create an image from the icon
 			ImageList imageList = new ImageList();
-			// ImageList size is given as (height, width); a square icon is needed for the two to
-			// match.
-			imageList.ImageSize = new Size(icon.Height, icon.Width);
+			imageList.ImageSize = new Size(icon.Width, icon.Height);
 			imageList.Images.Add(icon);
 			Image image = imageList.Images[0];
 
@@ -169,6 +173,9 @@ namespace JalviBex.Common
 			Rectangle destRect = new Rectangle(iconLeftPosition, iconTopPosition, image.Width, image.Height);
 			// The whole source image is drawn at its own size, with no scaling.
 			graphics.DrawImage(image, destRect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, imageAttributes);
+			imageAttributes.Dispose();
+			image.Dispose();
+			imageList.Dispose();
 		}
 		#endregion // Public methods
 

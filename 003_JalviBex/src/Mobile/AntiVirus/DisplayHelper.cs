@@ -54,6 +54,7 @@ namespace JalviBex.Mobile.AntiVirus
                       GraphicalUtilities.ScaleX( 8 ),
                       GraphicalUtilities.ScaleY( 12 ) );
       }
+      brush.Dispose();
     }
 
   }

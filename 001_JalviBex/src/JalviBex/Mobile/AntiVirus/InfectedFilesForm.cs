@@ -207,16 +207,16 @@ namespace JalviBex.Mobile.AntiVirus
 			    case 0:
 				    break;
        			// The status handler is removed around the batch delete so the view is not
-       			// reloaded once per file. A single reload follows instead. If the delete throws,
-       			// the re-add is skipped, so status events stop reaching this form.
+       			// reloaded once per file. A single reload follows instead. The handler is added
+       			// back even if the delete throws.
        			default:
 				    try
 				    {
 				        this.__mainUI.GetInfections().RemoveStatusChanged(this.mainStatusChangedHandler);
 				        InfectionActions.DeleteFiles(this.__mainUI, virusIDs);
-				        this.__mainUI.GetInfections().AddStatusChanged(this.mainStatusChangedHandler);
 				    }
 				    catch {}
+				    this.__mainUI.GetInfections().AddStatusChanged(this.mainStatusChangedHandler);
 				    
 				    this.ReloadView(sender, e);
 				    break;

@@ -81,7 +81,9 @@ namespace JalviBex.Mobile.AntiVirus {
 			// panel.
 			clientRect.Width -= 1;
 			clientRect.Height -= 1;
-			LabelPainter.DrawLabelWithFont( e.Graphics, clientRect, Resources.GetString( "F.Scan.Statistics" ), Color.Black, new Font( "Nina", (float)10, FontStyle.Bold ) );
+			using( Font font = new Font( "Nina", (float)10, FontStyle.Bold ) ) {
+				LabelPainter.DrawLabelWithFont( e.Graphics, clientRect, Resources.GetString( "F.Scan.Statistics" ), Color.Black, font );
+			}
 		}
 		private void OnFormPaint( object sender, PaintEventArgs e ) {
 			DisplayHelper.DrawTitle( e.Graphics, this.title );
@@ -131,10 +133,9 @@ namespace JalviBex.Mobile.AntiVirus {
 			thread.Start();
 		}
 		private void RunScan() {
-			// A false result means the scan did not run, and the form disposes itself from the
-			// worker thread.
+			// A false result means the scan did not run, and the form is disposed on the UI thread.
 			if( !this.engine.GetScanner().Scan( "\\", true, new EventHandler( this.OnScanProgress ) ) ) {
-				base.Dispose();
+				this.dispatcher.Post( delegate { base.Dispose(); } );
 				return;
 			}
 			if( !this.disposed ) {
