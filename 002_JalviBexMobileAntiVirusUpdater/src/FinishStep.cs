@@ -25,8 +25,8 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             if (!window.ReplyReceived || window.ReplyValue != 1) {
                 throw new Exception(string.Format(Resources.GetString("M.Error.InternalError"), "24"));
             }
-            RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "SignatureId", window.Info.LastSignatureId);
-            RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "LastUpdateDate", DateTime.Now.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture));
+            RegistryStore.SetValue(RegistryStore.RootKey, HostContext.GetRegistryPath(), "SignatureId", window.Info.LastSignatureId);
+            RegistryStore.SetValue(RegistryStore.RootKey, HostContext.GetRegistryPath(), "LastUpdateDate", DateTime.Now.ToUniversalTime().ToString(System.Globalization.CultureInfo.InvariantCulture));
             RegistryStore.Flush(RegistryStore.RootKey);
             window.SettingsChanged = true;
         }

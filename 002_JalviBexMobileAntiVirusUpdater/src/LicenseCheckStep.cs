@@ -14,11 +14,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
             window.Expired = !StoreServiceState(info.ServiceState);
             if (!window.Expired) {
                 // The main program's licence reads the subscription's end and number from here.
-                RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ExpiryDate", info.SubscriptionExpires);
-                RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "SubscriptionNumber", info.LicenseKey);
+                RegistryStore.SetValue(RegistryStore.RootKey, HostContext.GetRegistryPath(), "ExpiryDate", info.SubscriptionExpires);
+                RegistryStore.SetValue(RegistryStore.RootKey, HostContext.GetRegistryPath(), "SubscriptionNumber", info.LicenseKey);
             }
             if (!window.Expired && window.Host.IsActivation()) {
-                RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ActivationDone", 1);
+                RegistryStore.SetValue(RegistryStore.RootKey, HostContext.GetRegistryPath(), "ActivationDone", 1);
                 window.SettingsChanged = true;
             }
             RegistryStore.Flush(RegistryStore.RootKey);

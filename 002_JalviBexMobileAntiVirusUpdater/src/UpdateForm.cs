@@ -376,7 +376,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
                         // The reboot flag is written and flushed to the registry before the reboot
                         // call, since the reboot does not return and unflushed data could be lost.
                         RegistryStore.SetValue(
-                                RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot", 1);
+                                RegistryStore.RootKey, HostContext.GetRegistryPath(), "Reboot", 1);
 
                         RegistryStore.Flush(RegistryStore.RootKey);
 

@@ -39,7 +39,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         /// Id of the installed signature database, "" before the first update.
         /// </summary>
         public static string InstalledSignatureId {
-            get { return RegistryStore.GetString(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "SignatureId") ?? ""; }
+            get { return RegistryStore.GetString(RegistryStore.RootKey, HostContext.GetRegistryPath(), "SignatureId") ?? ""; }
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
         /// tells whether the server lets the device update.
         /// </summary>
         protected static bool StoreServiceState(int serviceState) {
-            RegistryStore.SetValue(RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "ServiceState", serviceState);
+            RegistryStore.SetValue(RegistryStore.RootKey, HostContext.GetRegistryPath(), "ServiceState", serviceState);
             RegistryStore.Flush(RegistryStore.RootKey);
             return IsServiceValid(serviceState);
         }

@@ -30,7 +30,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater {
 
             UpdateForm form = new UpdateForm(this);
             view = form;
-            window = new UpdateWindow(this, form, commandLine["target"], ScanEngine2.UpdaterWindowName);
+            window = new UpdateWindow(this, form, commandLine["target"], HostContext.UpdaterWindowName);
             session = new UpdateSession(window);
             try {
                 Application.Run(form);

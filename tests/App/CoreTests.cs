@@ -12,7 +12,7 @@ using Xunit;
 using Status = JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SubscriptionPluginV1.SubscriptionStatus;
 
 // The program core (jobs M1, M2, M9, M10, M14 and the main program's side of M12): Program's start, the main screen's
-// rules, the settings view, exit, hot key and the updater's messages, through ScanEngine2 and the registry it keeps.
+// rules, the settings view, exit, hot key and the updater's messages, through HostContext and the registry it keeps.
 public class CoreTests : IDisposable
 {
 	static readonly string[] Values = { "Reboot", "TermsAccepted", "LicenseState", "ActivationDone", "ServiceState", "ExpiryDate", "LastUpdateDate", "RealTimeScanning" };
@@ -26,19 +26,19 @@ public class CoreTests : IDisposable
 
 	public void Dispose()
 	{
-		foreach ( string name in Values ) RegistryStore.DeleteValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name );
+		foreach ( string name in Values ) RegistryStore.DeleteValue( RegistryStore.RootKey, HostContext.GetRegistryPath(), name );
 		File.Delete( AppPaths.GetUpdaterFileName() );
 	}
 
-	static void Store( string name, object value ) { RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, value ); }
+	static void Store( string name, object value ) { RegistryStore.SetValue( RegistryStore.RootKey, HostContext.GetRegistryPath(), name, value ); }
 
-	static ScanEngine2 Engine() { return Fixture.Engine(); }
+	static HostContext Engine() { return Fixture.Engine(); }
 
 	static void Pump( Func<bool> done ) { Fixture.Pump( done, 2000 ); }
 
 	static bool Initialize()
 	{
-		return (bool) typeof( MessageWindow2 ).Assembly.GetType( "JalviBex.Mobile.AntiVirus.Program" )
+		return (bool) typeof( HostMessageFilter ).Assembly.GetType( "JalviBex.Mobile.AntiVirus.Program" )
 			.GetMethod( "Initialize", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, new object[] { new string[0] } );
 	}
 
@@ -50,8 +50,8 @@ public class CoreTests : IDisposable
 		Assert.True( Initialize() );
 		Assert.Equal( "Scan all", Resources.GetString( "F.Main.MI.ScanAll" ) );
 		uint reboot = 0;
-		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot", ref reboot ) );
-		Assert.NotNull( ScanEngine2.GetCurrent() );
+		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, HostContext.GetRegistryPath(), "Reboot", ref reboot ) );
+		Assert.NotNull( HostContext.GetCurrent() );
 	}
 
 	[Fact]
@@ -61,10 +61,10 @@ public class CoreTests : IDisposable
 		Timer answer = new Timer { Interval = 200 };
 		answer.Tick += delegate { foreach ( AboutForm terms in Application.OpenForms.OfType<AboutForm>().ToArray() ) terms.DialogResult = DialogResult.No; };
 		answer.Start();
-		try { Assert.False( ScanEngine2.AcceptLicenseTerms() ); }
+		try { Assert.False( HostContext.AcceptLicenseTerms() ); }
 		finally { answer.Dispose(); File.Delete( AppPaths.GetInstallFolder() + "\\" + AppPaths.GetLicenseTermsFileName() ); }
 		uint accepted = 0;
-		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "TermsAccepted", ref accepted ) );
+		Assert.False( RegistryStore.GetValue( RegistryStore.RootKey, HostContext.GetRegistryPath(), "TermsAccepted", ref accepted ) );
 	}
 
 	// Soft key and Update item: activation before the licence (enabled only with the updater installed), scan and
@@ -78,7 +78,7 @@ public class CoreTests : IDisposable
 		if ( activated ) { Store( "ActivationDone", 1u ); Store( "ServiceState", (uint) Status.Valid ); }
 		if ( updaterInstalled ) File.WriteAllText( AppPaths.GetUpdaterFileName(), "" );
 		Store( "LastUpdateDate", DateTime.UtcNow.ToString( CultureInfo.InvariantCulture ) );
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		using ( MainForm form = new MainForm( engine ) )
 		{
 			form.Show();
@@ -123,7 +123,7 @@ public class CoreTests : IDisposable
 	[Fact]
 	public void SettingsViewAppliesTheRealTimeSetting()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		engine.GetSettings().SetRealTimeEnabled( true );
 		engine.GetSettings().ApplySettings();
 		using ( MainForm main = new MainForm( engine ) )
@@ -143,7 +143,7 @@ public class CoreTests : IDisposable
 	[Fact]
 	public void HotKeyAndBringToFrontShowTheMainWindow()
 	{
-		MessageWindow2 filter = new MessageWindow2( Engine() );
+		HostMessageFilter filter = new HostMessageFilter( Engine() );
 		Microsoft.WindowsCE.Forms.Message other = Microsoft.WindowsCE.Forms.Message.Create( IntPtr.Zero, 0x3FF, IntPtr.Zero, IntPtr.Zero );
 		Assert.False( filter.ProcessMessage( ref other ) );
 		Assert.Empty( Application.OpenForms.OfType<MainForm>() );
@@ -159,13 +159,13 @@ public class CoreTests : IDisposable
 	[Fact]
 	public void UpdaterResultRefreshesDefinitionsAndLicence()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		int definitions = 0, licence = 0, menus = 0;
 		EventHandler d = delegate { definitions++; }, l = delegate { licence++; }, s = delegate { menus++; };
 		engine.GetDefinitions().VirusDefinitionsStatusChanged += d;
 		engine.GetLicense().AddChanged( l );
 		engine.AddStateChanged( s );
-		IntPtr main = Winuser.FindWindow( null, ScanEngine2.MainWindowName );
+		IntPtr main = Winuser.FindWindow( null, HostContext.MainWindowName );
 		Assert.NotEqual( IntPtr.Zero, main );
 		Winuser.PostMessage( main, 0x401, 1, 0 );
 		Pump( () => menus > 0 );
@@ -181,7 +181,7 @@ public class CoreTests : IDisposable
 	{
 		public int Reply = -1;
 		public bool Shown;
-		public UpdaterWindow() { Winuser.SetWindowText( Hwnd, ScanEngine2.UpdaterWindowName ); }
+		public UpdaterWindow() { Winuser.SetWindowText( Hwnd, HostContext.UpdaterWindowName ); }
 		protected override void WndProc( ref Microsoft.WindowsCE.Forms.Message m ) { if ( m.Msg == 0x408 ) Reply = (int) m.WParam; Shown |= m.Msg == 0x409; }
 	}
 
@@ -200,12 +200,12 @@ public class CoreTests : IDisposable
 	[Fact]
 	public void DownloadedDatabaseIsInstalledAndAnswered()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		string installed = AppPaths.GetInstallFolder() + "\\fsavppc.dat", update = AppPaths.GetInstallFolder() + "\\fsavppc.upd";
 		File.Copy( installed, update, true );
 		using ( UpdaterWindow updater = new UpdaterWindow() )
 		{
-			Winuser.PostMessage( Winuser.FindWindow( null, ScanEngine2.MainWindowName ), 0x404, 0, 0 );
+			Winuser.PostMessage( Winuser.FindWindow( null, HostContext.MainWindowName ), 0x404, 0, 0 );
 			Pump( () => updater.Reply >= 0 );
 			Assert.Equal( 1, updater.Reply );
 		}
@@ -215,13 +215,13 @@ public class CoreTests : IDisposable
 	[Fact]
 	public void ExitEndsTheLoopAndClosesTheContext()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Timer exit = new Timer { Interval = 300 };
 		exit.Tick += delegate { exit.Stop(); engine.Exit(); };
 		exit.Start();
 		MessagePump.RunWithForm( new MainWindow() );
 		exit.Dispose();
 		Assert.False( engine.IsReady() );
-		Assert.Null( ScanEngine2.GetCurrent() );
+		Assert.Null( HostContext.GetCurrent() );
 	}
 }

@@ -34,10 +34,10 @@ static class Fixture
 	public static readonly string[] Signatures = { "4a414c56494245582d454e47494e452d544553542d5349474e41545552452d41", "4a414c56494245582d454e47494e452d544553542d5349474e41545552452d42" };
 
 	// The program's context with the engine running on a database that holds the test signatures.
-	public static ScanEngine2 Engine()
+	public static HostContext Engine()
 	{
 		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
-		ScanEngine2 engine = ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() );
+		HostContext engine = HostContext.GetCurrent() ?? new HostContext( new string[0], new DefaultSettings() );
 		string temp = Path.Combine( Path.GetTempPath(), "engine" ), db = Path.Combine( temp, "update.dat" );
 		Directory.CreateDirectory( temp );
 		File.WriteAllText( db, "version 7\nsignature Test.Signature.A " + Signatures[0] + "\nsignature Test.Signature.B " + Signatures[1] + "\n" );

@@ -17,20 +17,20 @@ using Xunit;
 public class FormsTests : IDisposable
 {
 	readonly string work = Path.Combine( Path.GetTempPath(), "forms" + Guid.NewGuid().ToString( "N" ) );
-	readonly ScanEngine2 engine;
+	readonly HostContext engine;
 
 	public FormsTests()
 	{
 		Resources.ResourceManager = new ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( MainForm ).Assembly );
 		Directory.CreateDirectory( work );
 		Directory.CreateDirectory( AppPaths.GetInstallFolder() );
-		engine = ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() );
+		engine = HostContext.GetCurrent() ?? new HostContext( new string[0], new DefaultSettings() );
 	}
 
 	public void Dispose()
 	{
 		foreach ( string name in new[] { "ActivationDone", "ServiceState", "SubscriptionNumber" } )
-			RegistryStore.DeleteValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name );
+			RegistryStore.DeleteValue( RegistryStore.RootKey, HostContext.GetRegistryPath(), name );
 		File.Delete( AppPaths.GetInstallFolder() + "\\infected.dat" );
 		if ( Directory.Exists( AppPaths.GetInstallFolder() + "\\Quarantine" ) ) Directory.Delete( AppPaths.GetInstallFolder() + "\\Quarantine", true );
 		engine.GetInfections().Reload();
@@ -145,7 +145,7 @@ public class FormsTests : IDisposable
 		foreach ( string[] c in new[] { new[] { "", "ABCDEFGHIJKL", "-" }, new[] { "1", "ABCDEFGHIJKL", "ABCD-EFGH-IJKL" }, new[] { "1", "ABCDEFGH", "ABCDEFGH" } } )
 		{
 			// An activated device as the updater leaves it (ActivationDone and the server's state Valid).
-			if ( c[0] != "" ) foreach ( string name in new[] { "ActivationDone", "ServiceState" } ) RegistryStore.SetValue( RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), name, 1u );
+			if ( c[0] != "" ) foreach ( string name in new[] { "ActivationDone", "ServiceState" } ) RegistryStore.SetValue( RegistryStore.RootKey, HostContext.GetRegistryPath(), name, 1u );
 			engine.GetSettings().SetSubscriptionNumber( c[1] );
 			using ( AboutForm form = new AboutForm( engine ) )
 				Assert.NotNull( Find<Label>( form, l => l.Text == Text( "F.About.SubscriptionNumber" ) + "\n" + c[2] ) );

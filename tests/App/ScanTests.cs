@@ -19,22 +19,22 @@ public class ScanTests : IDisposable
 	public ScanTests()
 	{
 		Directory.CreateDirectory( folder );
-		Resources.ResourceManager = new System.Resources.ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( ScanEngine2 ).Assembly );
+		Resources.ResourceManager = new System.Resources.ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( HostContext ).Assembly );
 	}
 
 	public void Dispose()
 	{
 		Directory.Delete( folder, true );
-		if ( ScanEngine2.GetCurrent() == null ) return;
+		if ( HostContext.GetCurrent() == null ) return;
 		File.Delete( AppPaths.GetInstallFolder() + "\\infected.dat" );
-		ScanEngine2.GetCurrent().GetInfections().Reload();
+		HostContext.GetCurrent().GetInfections().Reload();
 	}
 
 	static readonly string[] Signatures = Fixture.Signatures;
 
 	static string Text( string hex ) { return Encoding.ASCII.GetString( Enumerable.Range( 0, hex.Length / 2 ).Select( i => Convert.ToByte( hex.Substring( i * 2, 2 ), 16 ) ).ToArray() ); }
 
-	static ScanEngine2 Engine() { return Fixture.Engine(); }
+	static HostContext Engine() { return Fixture.Engine(); }
 
 	string Put( string name, string text )
 	{
@@ -157,7 +157,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void ScanAddsHitsWithTheEnginesPathAndThreatAndReportsFilesItCannotRead()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Put( "clean.txt", "nothing" );
 		Put( "bad.txt", "x " + Text( Signatures[0] ) + " y" );
 		string gone = Put( "gone.txt", "read before the engine gets it" );
@@ -182,7 +182,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void CancelEndsTheScanWithAFinishedStatusUnlessSilent()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Put( "a.txt", "a" );
 		Put( "b.txt", "b" );
 		foreach ( bool silent in new[] { false, true } )
@@ -200,7 +200,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void RomFilesBelowWindowsAreNotScanned()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Directory.CreateDirectory( Path.Combine( folder, "Windows" ) );
 		File.SetAttributes( Put( "Windows/rom.dll", Text( Signatures[0] ) ), FileAttributes.ReadOnly );
 		Put( "Windows/ram.dll", "ram" );
@@ -213,7 +213,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void EngineResultFourIsLoggedAndLeavesTheWindowUsable()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Assert.False( engine.GetScanner().UpdateDatabase( Put( "broken.dat", "not a database" ), AppPaths.GetInstallFolder(), folder ) );
 		string db = AppPaths.GetInstallFolder() + "\\fsavppc.dat";
 		File.Move( db, db + ".away" );
@@ -227,7 +227,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void TheRegistersOwnQuarantinedCopyScansCleanAndAnotherHitStaysInfected()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		string install = AppPaths.GetInstallFolder(), other = install + "\\other.txt";
 		File.WriteAllText( install + "\\kept.txt", Text( Signatures[0] ) );
 		var found = new System.Collections.Generic.Dictionary<string, ScanStatus>();
@@ -256,7 +256,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void ManualScanStopClearsTheNewInfectionsFlagOnlyWithAnEmptyRegister()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Put( "v.txt", Text( Signatures[0] ) );
 		Assert.True( engine.GetScanner().Scan( folder, false, delegate { } ) );
 		new ManualScanFeature( engine ).Stop();
@@ -283,7 +283,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void RealTimeInfectionIsRegisteredLoggedAndAlertedAndYesShowsTheInfectedFiles()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		Environment.SetEnvironmentVariable( "FSSCE_WATCH", folder );
 		engine.GetScanner().RealTimeScanningEnabled = false;
 		engine.GetScanner().RealTimeScanningEnabled = true;
@@ -321,7 +321,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void MainRowZeroFlipsRealTimeAndTheContextStartsTheFeaturesThatApply()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		engine.GetSettings().SetRealTimeEnabled( true );
 		engine.GetSettings().ApplySettings();
 		Timer answer = AnswerYes();
@@ -333,7 +333,7 @@ public class ScanTests : IDisposable
 				foreach ( bool on in new[] { false, true } )
 				{
 					typeof( MainForm ).GetMethod( "ScanSelected", BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( form, new object[] { 0 } );
-					ArrayList features = (ArrayList) typeof( ScanEngine2 ).GetField( "features", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( engine );
+					ArrayList features = (ArrayList) typeof( HostContext ).GetField( "features", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( engine );
 					Assert.Equal( new[] { on, on }, new[] { engine.GetSettings().IsRealTimeEnabled(), engine.GetScanner().RealTimeScanningEnabled } );
 					Assert.Equal( on ? new[] { typeof( BasicProtectionFeature ), typeof( ScanFeature ) } : new[] { typeof( DisabledFeature ) }, features.Cast<object>().Select( f => f.GetType() ) );
 					FileListItem row = (FileListItem) form.Controls.OfType<FileListView>().Single().Items[0];
@@ -348,7 +348,7 @@ public class ScanTests : IDisposable
 	[Fact]
 	public void EngineMessagesAreLoggedAndTheLiveUpdateTickReloadsTheRegister()
 	{
-		ScanEngine2 engine = Engine();
+		HostContext engine = Engine();
 		string file = Put( "v.txt", Text( Signatures[0] ) );
 		Assert.True( engine.GetScanner().Scan( folder, false, delegate { } ) );
 		File.Delete( file );

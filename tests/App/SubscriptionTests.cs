@@ -16,7 +16,7 @@ using Status = JalviBex.Mobile.AntiVirus.SubscriptionPlugin.SubscriptionPluginV1
 // the subscription row and menu follow the stored licence state.
 public class SubscriptionTests : IDisposable
 {
-	readonly ScanEngine2 engine;
+	readonly HostContext engine;
 
 	public SubscriptionTests()
 	{
@@ -25,7 +25,7 @@ public class SubscriptionTests : IDisposable
 		Directory.CreateDirectory( FileNameProvider.PluginFolderPath );
 		File.Copy( Path.Combine( AppDomain.CurrentDomain.BaseDirectory, FileNameProvider.PluginFileName ),
 			FileNameProvider.PluginFolderPath + "\\" + FileNameProvider.PluginFileName, true );
-		engine = ScanEngine2.GetCurrent() ?? new ScanEngine2( new string[0], new DefaultSettings() );
+		engine = HostContext.GetCurrent() ?? new HostContext( new string[0], new DefaultSettings() );
 	}
 
 	public void Dispose() { Store( null, null ); }
@@ -34,7 +34,7 @@ public class SubscriptionTests : IDisposable
 	// and the server's ServiceState, a cancellation's LicenseState (null removes the values).
 	static void Store( Status? state, DateTime? expires )
 	{
-		using ( Microsoft.Win32.RegistryKey key = RegistryStore.RootKey.CreateSubKey( ScanEngine2.GetRegistryPath() ) )
+		using ( Microsoft.Win32.RegistryKey key = RegistryStore.RootKey.CreateSubKey( HostContext.GetRegistryPath() ) )
 		{
 			foreach ( string name in new[] { "ActivationDone", "ServiceState", "LicenseState", "ExpiryDate" } ) key.DeleteValue( name, false );
 			if ( state == Status.Resigned ) key.SetValue( "LicenseState", (int) state.Value );

@@ -76,7 +76,7 @@ public class UpdaterTests
 	{
 		Device.Resources.ResourceManager = new ResourceManager( "JalviBex.Mobile.AntiVirus.Resource.Common.strings", typeof( Device.MessagePump ).Assembly );
 		Environment.SetEnvironmentVariable( "DEVICE_SERIAL", "35-209900-176148-1" );
-		string path = ScanEngine2.GetRegistryPath();
+		string path = HostContext.GetRegistryPath();
 		foreach ( string name in new[] { "ServiceState", "ActivationDone", "ExpiryDate" } ) RegistryStore.DeleteValue( RegistryStore.RootKey, path, name );
 		Process server = StartServer();
 		try

@@ -27,7 +27,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private string m_buildNumberLabelText;
 
 		private bool m_debugMode;
-		private ScanEngine2 mobileContext;
+		private HostContext mobileContext;
 
 		private FileListView m_linkLabel;
 
@@ -39,7 +39,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 		}
 
-    public AboutForm(ScanEngine2 mob)
+    public AboutForm(HostContext mob)
     {
 			mobileContext = mob;
       InitializeComponent();

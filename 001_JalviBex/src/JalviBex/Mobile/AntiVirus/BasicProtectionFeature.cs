@@ -12,7 +12,7 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     public class BasicProtectionFeature : FeatureBase
     {
-        public BasicProtectionFeature(ScanEngine2 engine) : base(engine) { }
+        public BasicProtectionFeature(HostContext engine) : base(engine) { }
 
         public override bool Start()
         {

@@ -13,7 +13,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private const int PossiblyObsoleteDays = 7;
 
-		private ScanEngine2 engine;
+		private HostContext engine;
 
 		public event EventHandler VirusDefinitionsStatusChanged
 		{
@@ -21,7 +21,7 @@ namespace JalviBex.Mobile.AntiVirus
 			remove { RemoveChanged(value); }
 		}
 
-		public Definitions(string path, ScanEngine2 engine) : base(path)
+		public Definitions(string path, HostContext engine) : base(path)
 		{
 			this.engine = engine;
 		}

@@ -11,7 +11,7 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     public class DisabledFeature : FeatureBase
     {
-        public DisabledFeature(ScanEngine2 engine) : base(engine) { }
+        public DisabledFeature(HostContext engine) : base(engine) { }
 
         public override bool Start()
         {

@@ -13,10 +13,10 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     public abstract class FeatureBase
     {
-        private ScanEngine2 engine;
+        private HostContext engine;
         private ArrayList features = new ArrayList();
 
-        protected FeatureBase(ScanEngine2 engine)
+        protected FeatureBase(HostContext engine)
         {
             this.engine = engine;
         }
@@ -57,7 +57,7 @@ namespace JalviBex.Mobile.AntiVirus
             Stop();
         }
 
-        protected ScanEngine2 GetEngine()
+        protected HostContext GetEngine()
         {
             return engine;
         }
@@ -74,7 +74,7 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     public class ScanFeature : FeatureBase
     {
-        public ScanFeature(ScanEngine2 engine) : base(engine) { }
+        public ScanFeature(HostContext engine) : base(engine) { }
 
         public override bool Start()
         {

@@ -14,7 +14,7 @@ namespace JalviBex.Mobile.AntiVirus
 	{
     private FileAction m_infectionStatus;
     private uint m_index;
-    private ScanEngine2 mobileContext;
+    private HostContext mobileContext;
 
 		private FileListView m_infectedFilesListScrollView;
 		private string m_filePath;
@@ -44,7 +44,7 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 		}
 
-    public InfectedFileDetailsForm(ScanEngine2 setContext, uint setIndex)
+    public InfectedFileDetailsForm(HostContext setContext, uint setIndex)
     {
       mobileContext = setContext;
       m_index = setIndex;

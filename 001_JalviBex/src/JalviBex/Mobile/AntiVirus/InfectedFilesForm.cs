@@ -48,7 +48,7 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 		#endregion
 
-		private ScanEngine2 __mainUI;
+		private HostContext __mainUI;
 		
 		private System.EventHandler selectedItemChangedHandler;
 		private System.EventHandler mainStatusChangedHandler;
@@ -61,7 +61,7 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		#region Constructor & Dispose
 
-		public InfectedFilesForm(ScanEngine2 __mainUI) : base()
+		public InfectedFilesForm(HostContext __mainUI) : base()
 		{
 			this.InitializeComponent();
 			this.SetMenuNames();

@@ -14,23 +14,23 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     public static class InfectionActions
     {
-        public static void DeleteFile(ScanEngine2 engine, uint id)
+        public static void DeleteFile(HostContext engine, uint id)
         {
             engine.GetInfections().Delete(id);
         }
 
-        public static void DeleteFiles(ScanEngine2 engine, ArrayList ids)
+        public static void DeleteFiles(HostContext engine, ArrayList ids)
         {
             foreach (uint id in ids)
                 DeleteFile(engine, id);
         }
 
-        public static void ReleaseFile(ScanEngine2 engine, uint id)
+        public static void ReleaseFile(HostContext engine, uint id)
         {
             engine.GetInfections().Release(id);
         }
 
-        public static void ReleaseFiles(ScanEngine2 engine, ArrayList ids)
+        public static void ReleaseFiles(HostContext engine, ArrayList ids)
         {
             foreach (uint id in ids)
                 ReleaseFile(engine, id);
@@ -49,7 +49,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// keeps it in the register as it is. One alert is open at a time; the next opens when it
         /// is answered.
         /// </summary>
-        public static void ShowAlert(ScanEngine2 engine, uint id, string path, string threatName)
+        public static void ShowAlert(HostContext engine, uint id, string path, string threatName)
         {
             ScheduledScan alert = new ScheduledScan(DateTime.Now, true);
             alert.SetEngine(engine);

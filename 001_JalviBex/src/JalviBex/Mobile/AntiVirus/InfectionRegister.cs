@@ -37,7 +37,7 @@ namespace JalviBex.Mobile.AntiVirus
             public ArrayList ThreatNames = new ArrayList();
         }
 
-        private ScanEngine2 engine;
+        private HostContext engine;
         private string fileName;
         private string quarantineFolder;
         private ArrayList entries = new ArrayList();
@@ -46,7 +46,7 @@ namespace JalviBex.Mobile.AntiVirus
         private EventHandler itemsChanged;
         private EventHandler statusChanged;
 
-        public InfectionRegister(ScanEngine2 engine, string dataFolder)
+        public InfectionRegister(HostContext engine, string dataFolder)
         {
             this.engine = engine;
             fileName = Path.Combine(dataFolder, "infected.dat");

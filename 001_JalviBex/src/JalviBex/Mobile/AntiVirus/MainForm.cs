@@ -48,7 +48,7 @@ namespace JalviBex.Mobile.AntiVirus
 
 		}
 		#endregion
-		private ScanEngine2 mainUI;
+		private HostContext mainUI;
 		
 		private FileListView infectedFilesSummary;
 		
@@ -67,7 +67,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// is subscription and 3 is infections. The Set*Variables methods and ScanSelected index by
 		/// these positions.
 		/// </summary>
-		public MainForm(ScanEngine2 mainUI) : base()
+		public MainForm(HostContext mainUI) : base()
 		{
 			this.InitializeComponent();
 			this.SetMenuNames();

@@ -6,9 +6,9 @@ namespace JalviBex.Mobile.AntiVirus
 	/// </summary>
 	public class MainWindow : MainForm
 	{
-		public MainWindow() : base(ScanEngine2.GetCurrent())
+		public MainWindow() : base(HostContext.GetCurrent())
 		{
-			ScanEngine2.GetCurrent().GetViews().Register(this);
+			HostContext.GetCurrent().GetViews().Register(this);
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace JalviBex.Mobile.AntiVirus
     {
         private bool started;
 
-        public ManualScanFeature(ScanEngine2 engine) : base(engine) { }
+        public ManualScanFeature(HostContext engine) : base(engine) { }
 
         public override bool Start()
         {

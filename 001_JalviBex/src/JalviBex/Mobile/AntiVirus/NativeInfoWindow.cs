@@ -12,9 +12,9 @@ namespace JalviBex.Mobile.AntiVirus
     /// </summary>
     public class NativeInfoWindow : MessageWindow, INativeInfo
     {
-        private ScanEngine2 context;
+        private HostContext context;
         private bool initialized = false;
-        public NativeInfoWindow(ScanEngine2 host)
+        public NativeInfoWindow(HostContext host)
         {
             context = host;
             int i = NativeScanApi.Register(Hwnd);

@@ -12,7 +12,7 @@ namespace JalviBex.Mobile.AntiVirus {
 	/// its shell icon.
 	/// </summary>
 	public class NotScannedFileDetailsForm : BaseForm {
-		private ScanEngine2 engine;
+		private HostContext engine;
 		private IconHandleCache iconCache;
 		private string filePath;
 		private MainMenu mainMenu;
@@ -29,7 +29,7 @@ namespace JalviBex.Mobile.AntiVirus {
 		private TextBox fileNameTextBox;
 		private Label accessedValueLabel;
 		public override FeatureId Kind { get { return FeatureId.NotScannedFileDetails; } }
-		public NotScannedFileDetailsForm( ScanEngine2 engine, string filePath ) {
+		public NotScannedFileDetailsForm( HostContext engine, string filePath ) {
 			this.engine = engine;
 			this.filePath = filePath;
 			this.InitializeComponent();

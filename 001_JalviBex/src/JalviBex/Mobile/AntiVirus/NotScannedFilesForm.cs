@@ -11,7 +11,7 @@ namespace JalviBex.Mobile.AntiVirus {
 	/// Lists the paths the scan could not read; picking one opens its details through the engine.
 	/// </summary>
 	public class NotScannedFilesForm : BaseForm {
-		private ScanEngine2 engine;
+		private HostContext engine;
 		private ArrayList files;
 		private FileListView listView;
 		private IconHandleCache iconCache;
@@ -19,7 +19,7 @@ namespace JalviBex.Mobile.AntiVirus {
 		private MenuItem doneMenuItem;
 		private MenuItem detailsMenuItem;
 		public override FeatureId Kind { get { return FeatureId.NotScannedFiles; } }
-		public NotScannedFilesForm( ScanEngine2 engine, ArrayList files ) {
+		public NotScannedFilesForm( HostContext engine, ArrayList files ) {
 			this.engine = engine;
 			this.files = files;
 			this.InitializeComponent();

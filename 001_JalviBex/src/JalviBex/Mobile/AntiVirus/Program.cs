@@ -84,21 +84,21 @@ namespace JalviBex.Mobile.AntiVirus
 			uint rebootFlag = 0;            
 			// A Reboot flag of 1 with the marker file gone means the reboot happened, so the flag
 			// is removed.
-			if (global::Device.RegistryStore.GetValue(global::Device.RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot", ref rebootFlag) && rebootFlag == 1 && !File.Exists(RebootMarkerFile))
+			if (global::Device.RegistryStore.GetValue(global::Device.RegistryStore.RootKey, HostContext.GetRegistryPath(), "Reboot", ref rebootFlag) && rebootFlag == 1 && !File.Exists(RebootMarkerFile))
 			{
-				global::Device.RegistryStore.DeleteValue(global::Device.RegistryStore.RootKey, ScanEngine2.GetRegistryPath(), "Reboot");
+				global::Device.RegistryStore.DeleteValue(global::Device.RegistryStore.RootKey, HostContext.GetRegistryPath(), "Reboot");
 				global::Device.RegistryStore.Flush(global::Device.RegistryStore.RootKey);
 			}
 			
 			// When this check fails Main starts no form, yet counts the start and does not retry.
-			if (!ScanEngine2.AcceptLicenseTerms())
+			if (!HostContext.AcceptLicenseTerms())
 			{
 				return false;
 			}
 
 			DefaultSettings defaultSettings = new DefaultSettings();
-			ScanEngine2 context = new ScanEngine2(args, defaultSettings);
-			global::Device.MessagePump.AddMessageFilter(new MessageWindow2(context));
+			HostContext context = new HostContext(args, defaultSettings);
+			global::Device.MessagePump.AddMessageFilter(new HostMessageFilter(context));
 			return true;
     }
 

@@ -23,7 +23,7 @@ namespace JalviBex.Mobile.AntiVirus {
 			Completed = 1,
 			Aborted = 2
 		}
-		private ScanEngine2 engine;
+		private HostContext engine;
 		private EventHandler scanEventHandler;
 		private ScanState state;
 		private MainMenu mainMenu;
@@ -46,7 +46,7 @@ namespace JalviBex.Mobile.AntiVirus {
 		private Bitmap statusImage = null;
 		private ArrayList notScannedFiles = new ArrayList();
 		private bool disposed = false;
-		public ScanProgressForm( ScanEngine2 engine ) {
+		public ScanProgressForm( HostContext engine ) {
 			this.engine = engine;
 			this.InitializeComponent();
 			this.ApplyTexts();

@@ -126,12 +126,12 @@ namespace JalviBex.Mobile.AntiVirus
 				this.icon = MessageBoxIcon.Asterisk;
 		}
 		
-		public ScanEngine2 GetEngine()
+		public HostContext GetEngine()
 		{
 			return this.md;
 		}
 		
-		public void SetEngine(ScanEngine2 md)
+		public void SetEngine(HostContext md)
 		{
 			this.md = md;
 		}
@@ -180,7 +180,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private System.DateTime detectionTime;
 		private bool reportable;
 		private uint virusId;
-		private ScanEngine2 md;
+		private HostContext md;
 		private string fileName;
 		private string threatName;
 		private ActivityKind actionState = ActivityKind.None;

@@ -10,7 +10,7 @@ namespace JalviBex.Mobile.AntiVirus
 	/// </summary>
 	public class SettingsForm : BaseForm
 	{
-		private ScanEngine2 engine;
+		private HostContext engine;
 		private MainMenu mainMenu;
 		private MenuItem doneMenuItem;
 		private MenuItem cancelMenuItem;
@@ -21,7 +21,7 @@ namespace JalviBex.Mobile.AntiVirus
 			get { return FeatureId.Settings; }
 		}
 
-		public SettingsForm(ScanEngine2 engine)
+		public SettingsForm(HostContext engine)
 		{
 			this.engine = engine;
 			this.realTimeCheckBox = new CheckBox();

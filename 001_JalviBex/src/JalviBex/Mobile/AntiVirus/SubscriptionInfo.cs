@@ -21,7 +21,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private static SubscriptionInfo instance;
 
 		private SubscriptionPluginV1 plugin;
-		private ScanEngine2 engine;
+		private HostContext engine;
 		private Operation pending = Operation.None;
 
 		private SubscriptionInfo(SubscriptionPluginV1 plugin)
@@ -42,7 +42,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <summary>
 		/// Starts the plug-in's purchase with the subscription number, licence state and expiry date.
 		/// </summary>
-		public static void StartPurchase(ScanEngine2 engine)
+		public static void StartPurchase(HostContext engine)
 		{
 			SubscriptionInfo subscription = GetInstance();
 			if (subscription != null)
@@ -54,7 +54,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <summary>
 		/// Starts the plug-in's cancellation.
 		/// </summary>
-		public static void StartCancel(ScanEngine2 engine)
+		public static void StartCancel(HostContext engine)
 		{
 			SubscriptionInfo subscription = GetInstance();
 			if (subscription != null)
@@ -92,7 +92,7 @@ namespace JalviBex.Mobile.AntiVirus
 			return instance;
 		}
 
-		private void Start(ScanEngine2 engine, Operation operation)
+		private void Start(HostContext engine, Operation operation)
 		{
 			// An operation already running is shown again rather than started twice.
 			if (this.pending != Operation.None)

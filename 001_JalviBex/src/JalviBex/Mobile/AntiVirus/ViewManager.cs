@@ -11,10 +11,10 @@ namespace JalviBex.Mobile.AntiVirus
 	/// </summary>
 	public class ViewManager
 	{
-		private ScanEngine2 engine;
+		private HostContext engine;
 		private Hashtable openForms = new Hashtable();
 
-		public ViewManager(ScanEngine2 engine)
+		public ViewManager(HostContext engine)
 		{
 			this.engine = engine;
 		}

@@ -33,7 +33,7 @@ namespace JalviBex.Mobile.AntiVirus
         private const int WM_FLSHIELD_INFECT = 7282;
 
         private System.Windows.Forms.Timer liveUpdateTimer;
-        private ScanEngine2 context;
+        private HostContext context;
         private bool engineStarted;
         private ScanEventArgs scanEventArgs;
         private bool scanInProgress;
@@ -57,7 +57,7 @@ namespace JalviBex.Mobile.AntiVirus
             }
         }
 
-        public ScannerWindow(ScanEngine2 host)
+        public ScannerWindow(HostContext host)
         {
             liveUpdateTimer = new System.Windows.Forms.Timer();
             engineStarted = false;

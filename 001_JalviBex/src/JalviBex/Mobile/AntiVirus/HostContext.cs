@@ -13,7 +13,7 @@ namespace JalviBex.Mobile.AntiVirus
 	/// infections, activity log, views, the engine's windows and the features), connects them
 	/// and runs the actions the forms ask for. One per process.
 	/// </summary>
-	public class ScanEngine2
+	public class HostContext
 	{
 		/// <summary>
 		/// Title of the window the updater finds and reports to.
@@ -33,7 +33,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private const int WM_UPDATER_REPLY = 0x408;
 		private const int WM_UPDATER_SHOW = 0x409;
 
-		private static ScanEngine2 current;
+		private static HostContext current;
 
 		private Settings settings;
 		private License license;
@@ -49,7 +49,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private bool exiting;
 		private EventHandler stateChanged;
 
-		public ScanEngine2(string[] args, DefaultSettings defaults)
+		public HostContext(string[] args, DefaultSettings defaults)
 		{
 			string path = GetRegistryPath();
 			this.settings = new Settings(path, defaults);
@@ -72,7 +72,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// The context of this process once it is made, until it shuts down (the main window is made
 		/// from it).
 		/// </summary>
-		public static ScanEngine2 GetCurrent()
+		public static HostContext GetCurrent()
 		{
 			return current;
 		}
@@ -323,9 +323,9 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private class UpdaterLink : MessageWindow
 		{
-			private ScanEngine2 engine;
+			private HostContext engine;
 
-			public UpdaterLink(ScanEngine2 engine)
+			public UpdaterLink(HostContext engine)
 			{
 				this.engine = engine;
 				Winuser.SetWindowText(this.Hwnd, MainWindowName);

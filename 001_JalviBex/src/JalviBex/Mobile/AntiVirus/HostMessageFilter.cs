@@ -6,11 +6,11 @@ namespace JalviBex.Mobile.AntiVirus
 	/// <summary>
 	/// Our message filtering and handling class.
 	/// </summary>
-	public class MessageWindow2 : MessageHooks.IMessageFilter
+	public class HostMessageFilter : MessageHooks.IMessageFilter
 	{
-        private ScanEngine2 mainDialog;
+        private HostContext mainDialog;
 		
-        public MessageWindow2(ScanEngine2 pd)
+        public HostMessageFilter(HostContext pd)
 		{
 		    this.mainDialog = pd;
 		}
