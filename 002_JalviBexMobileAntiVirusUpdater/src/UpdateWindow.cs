@@ -3,9 +3,7 @@ using System.Runtime.InteropServices;
 using Microsoft.WindowsCE.Forms;
 using Device;
 using StreamEncryption;
-using IStatusView = JalviBex.Mobile.AntiVirus.Updater.IUpdateView;
-using NativeWindow = JalviBex.Common.PInvokeLibrary.Winuser;
-using NativeFactory = JalviBex.Common.PInvokeLibrary.Winbase;
+using JalviBex.Common.PInvokeLibrary;
 
 namespace JalviBex.Mobile.AntiVirus.Updater
 {
@@ -18,7 +16,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		// Fields
 		private bool shuttingDown;
 		private bool settingsChanged;
-		private IStatusView statusView;
+		private IUpdateView statusView;
 		private IUpdateHost host;
 		private ProgressReporter progress;
 		private UpdateInfo info;
@@ -49,7 +47,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		}
 
 		// Methods
-		public UpdateWindow(IUpdateHost host, IStatusView statusView, string targetWindowName, string windowName)
+		public UpdateWindow(IUpdateHost host, IUpdateView statusView, string targetWindowName, string windowName)
 		{			
 			this.targetWindowName = null;			
 			this.progress = null;
@@ -67,20 +65,20 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			this.info = new UpdateInfo();
 		}
 
-		public void Post(int n)
+		public void Post(int message)
 		{
 			// Post returns at once. Send blocks until the target window has handled the message.
-			this.Dispatch(n, false, 0, 0);
+			this.Dispatch(message, false, 0, 0);
 		}
 
-		public void Post(int n, uint o, uint p)
+		public void Post(int message, uint wParam, uint lParam)
 		{
-			this.Dispatch(n, false, o, p);
+			this.Dispatch(message, false, wParam, lParam);
 		}
 
-		public void Send(int n)
+		public void Send(int message)
 		{
-			this.Dispatch(n, true, 0, 0);
+			this.Dispatch(message, true, 0, 0);
 		}
 
 		public void Connect()
@@ -89,18 +87,18 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			CellConnection.ConnectionInfo options = new CellConnection.ConnectionInfo();
 			// Size must hold the marshalled size of the structure, not a managed size.
 			options.Size = (uint) Marshal.SizeOf(options);
+			options.Params = 1;
 			options.Flags = 1;
-			options.Timeout = 1;
-			options.Options = 0x8000;
-			options.RequestedStatus = 0;
-			options.ResultStatus = 0;
-			options.ConnectionGuid = destination;
+			options.Priority = CellConnection.PriorityUserInteractive;
+			options.Exclusive = 0;
+			options.Disabled = 0;
+			options.DestinationNetwork = destination;
 			options.WindowHandle = IntPtr.Zero;
-			options.Cookie = 0;
-			options.CallbackHandle = IntPtr.Zero;
-			options.Priority = 0;
-			options.Kind = 0;
-			options.Subtype = 0;
+			options.Message = 0;
+			options.LParam = IntPtr.Zero;
+			options.MaxCost = 0;
+			options.MinReceiveBandwidth = 0;
+			options.MaxConnectionLatency = 0;
 
 			uint status = 0;
 			uint timeoutSeconds = 90;
@@ -113,7 +111,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 			// Only status 0x10 counts as connected. Any other status throws even when the call
 			// itself returned 0.
-			if (status == 0x10)
+			if (status == CellConnection.StatusConnected)
 			{
 				this.connected = true;
 			}
@@ -127,7 +125,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		private void Disconnect()
 		{
-			int result = CellConnection.ConnMgrReleaseConnection(this.connection, 0);
+			CellConnection.ConnMgrReleaseConnection(this.connection, 0);
 			return;
 		}
 
@@ -173,16 +171,16 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 		
 			// Is a new client available to offer
-			bool temp = false;
-			// temp means a newer client exists, installing is not yet decided, and the host is not
+			bool offerNewClient = false;
+			// offerNewClient means a newer client exists, installing is not yet decided, and the host is not
 			// interactive. The user is asked after the licence check.
 			if(!this.installClient && this.newClientAvailable && !this.Host.IsInteractive())
 			{
-				temp = true;
+				offerNewClient = true;
 			}
 
 			// Check if expired or exists
-			if((!this.installClient && !this.downloadSignatures && !this.host.IsActivation()) && !temp)
+			if((!this.installClient && !this.downloadSignatures && !this.host.IsActivation()) && !offerNewClient)
 			{
 				/* Check if expired */
 				if(this.Expired)
@@ -220,12 +218,12 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 
 			// Ask for confirmation for downloading new client
-			if(temp)
+			if(offerNewClient)
 			{			
 				// The size is shown in KB using integer division.
-				string text1 = String.Format( Resources.GetString("F.Update.NewSoftwareAvailable.Message"), (Convert.ToInt32(this.Info.SoftwareSize)/1024) ) + Resources.GetString("F.Update.NewSoftwareAvailable.Question");
+				string question = String.Format( Resources.GetString("F.Update.NewSoftwareAvailable.Message"), (Convert.ToInt32(this.Info.SoftwareSize)/1024) ) + Resources.GetString("F.Update.NewSoftwareAvailable.Question");
 				
-				if(this.Progress.Confirm(text1, Resources.GetString("M.ConfirmDownload"), false))
+				if(this.Progress.Confirm(question, Resources.GetString("M.ConfirmDownload"), false))
 				{					
 					this.installClient = true;
 				}
@@ -317,11 +315,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				this.cancelled = true;
 			} catch(Exception excp) { 
 				
-				int ewc = 0;
-				if(this.host.IsInteractive()) ewc = 1; // if called from icon, show errors!
+				int showErrors = 0;
+				if(this.host.IsInteractive()) showErrors = 1; // if called from icon, show errors!
 				
 				// wParam is 1 only for interactive hosts.
-				this.Post(0x403, (uint)ewc, 0);			
+				this.Post(0x403, (uint)showErrors, 0);			
 				this.Progress.SetStatusText(excp.Message);
 				this.failed = true;
 			} finally {
@@ -386,24 +384,24 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 						}
 					}
 
-					uint num1;
-					// num1 tells the target whether anything was downloaded or installed. wParam
+					uint updated;
+					// updated tells the target whether anything was downloaded or installed. wParam
 					// tells it whether this run was an activation.
 					if(this.downloadSignatures || this.installClient)
 					{
-						num1 = 1;
+						updated = 1;
 					} else
 					{
-						num1 = 0;
+						updated = 0;
 					}										
 
 					// Save updated time, force ui refresh
 					if(this.host.IsActivation())
 					{
-						this.Post(0x401,1,num1);						
+						this.Post(0x401,1,updated);						
 					} else
 					{
-						this.Post(0x401,0,num1);
+						this.Post(0x401,0,updated);
 					}
 					
 					/* Done */
@@ -425,7 +423,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			case 0x408:
 				// In this class only RunUpdate clears ReplyReceived, so a reply stays visible
 				// until the next run.
-				this.replyValue = (int) ((IntPtr) msgin.WParam);
+				this.replyValue = (int) msgin.WParam;
 				this.replyReceived = true;
 				break;
 			}
@@ -434,20 +432,20 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			base.WndProc(ref msgin);
 		}
 
-		private void Dispatch(int n, bool o, uint p, uint q)
+		private void Dispatch(int message, bool send, uint wParam, uint lParam)
 		{
 			/* If we are shuttind down, do not send messages or - We have not been initialized yet */
 			if(this.shuttingDown || this.TargetWindow == IntPtr.Zero)
 			{
 				return;
 			}
-			if(!o)
+			if(!send)
 			{
-				NativeWindow.PostMessage(this.TargetWindow, (uint)n, p, q);
+				Winuser.PostMessage(this.TargetWindow, (uint)message, wParam, lParam);
 			}
 			else
 			{																	
-				NativeWindow.SendMessage(this.TargetWindow, (uint)n, p, q);
+				Winuser.SendMessage(this.TargetWindow, (uint)message, wParam, lParam);
 			}
 		}
 		
@@ -460,7 +458,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 			set
 			{
-				NativeWindow.SetWindowText(base.Hwnd, value);
+				Winuser.SetWindowText(base.Hwnd, value);
 				this.windowName = value;
 			}
 		}				
@@ -521,11 +519,11 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 
 				// FindWindow matches by title only. The lookup and process handle are taken once
 				// per assignment, so a window created later is not picked up.
-				this.targetWindow = NativeWindow.FindWindow(null, value);
+				this.targetWindow = Winuser.FindWindow(null, value);
 				uint processId = 0;
-				NativeWindow.GetWindowThreadProcessId(this.targetWindow, ref processId);			
-				if (this.processHandle != IntPtr.Zero) NativeFactory.CloseHandle(this.processHandle);
-				this.processHandle = NativeFactory.OpenProcess(0, false, processId);			
+				Winuser.GetWindowThreadProcessId(this.targetWindow, ref processId);			
+				if (this.processHandle != IntPtr.Zero) Winbase.CloseHandle(this.processHandle);
+				this.processHandle = Winbase.OpenProcess(0, false, processId);			
 			}
 			get
 			{			
@@ -542,8 +540,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				if (this.deviceInfo == null)
 				{
 					this.deviceInfo = new DeviceInfo();
-					bool temp = this.deviceInfo.ReadDeviceInfo();
-					if (temp != true || this.deviceInfo.DeviceId == "")
+					if (!this.deviceInfo.ReadDeviceInfo() || this.deviceInfo.DeviceId == "")
 					{
 						this.deviceInfo = null; 				
 						throw new Exception(Resources.GetString("M.Error.UnableToGetDeviceInformation"));		
@@ -578,32 +575,32 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		{
 			get
 			{
-				bool flag1 = false;
+				bool cancelConfirmed = false;
 				if(this.cancelRequested)
 				{
-					flag1 = true;
+					cancelConfirmed = true;
 					this.cancelRequested = false;
 					this.Progress.SetPaused(true);
 					if(this.host.IsActivation())
 					{
 						if(!this.Progress.Confirm(Resources.GetString("M.CancelProductActivation"), Resources.GetString("M.ConfirmCancel.Caption"), true))
 						{
-							flag1 = false;
+							cancelConfirmed = false;
 						}
 					} else
 					{
 						if(!this.Progress.Confirm(Resources.GetString("M.CancelUpdate"), Resources.GetString("M.ConfirmCancel.Caption"), true))
 						{
-							flag1 = false;
+							cancelConfirmed = false;
 						}
 					}
-					if(!flag1)
+					if(!cancelConfirmed)
 					{
 						this.Progress.SetPaused(false);
 						this.Progress.ApplyPhase(UpdatePhase.Cancelled);
 					}
 				}
-				return(flag1);
+				return(cancelConfirmed);
 			}
 			set
 			{
@@ -643,7 +640,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 			}
 		}		
 
-		public IStatusView StatusView
+		public IUpdateView StatusView
 		{
 			get
 			{

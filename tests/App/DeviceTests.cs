@@ -55,9 +55,9 @@ public class DeviceTests : IDisposable
 		File.WriteAllBytes( plain, data );
 		Assert.True( StreamEncryptor.EncryptFile( plain, sealed_, "pass phr\u00e4se" ) );
 		Assert.NotEqual( data, File.ReadAllBytes( sealed_ ) );
-		Assert.True( FileEncryptor.EncryptFile( sealed_, back, "pass phr\u00e4se" ) );
+		Assert.True( FileEncryptor.DecryptFile( sealed_, back, "pass phr\u00e4se" ) );
 		Assert.Equal( data, File.ReadAllBytes( back ) );
-		Assert.False( FileEncryptor.EncryptFile( sealed_, other, "pass phr\u00e4sf" ) );
+		Assert.False( FileEncryptor.DecryptFile( sealed_, other, "pass phr\u00e4sf" ) );
 		Assert.NotEqual( data, File.ReadAllBytes( other ) );
 	}
 

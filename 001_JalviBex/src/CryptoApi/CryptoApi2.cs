@@ -18,8 +18,8 @@ namespace CryptoApi
 		private const uint AlgTypeBlock = 0x00000600;
 		private const uint AlgSidMd5 = 3;
 		private const uint AlgSidRc2 = 2;
-		public const uint CreateHashFlags = 0x00008003;
-		public const uint AesKeyAlgorithm = 0x6602;
+		public const uint Md5HashAlgorithm = AlgClassHash | AlgTypeAny | AlgSidMd5;
+		public const uint Rc2KeyAlgorithm = AlgClassDataEncrypt | AlgTypeBlock | AlgSidRc2;
 		
 		[DllImport("coredll.dll", EntryPoint="CryptAcquireContext", SetLastError=true)]
 		public static extern bool AcquireContext(

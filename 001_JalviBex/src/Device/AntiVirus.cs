@@ -33,14 +33,14 @@ namespace Device
 
 		public static void Run() 
 		{
-			SigFinish();
+			RunMessageLoop();
 		}
 
 		public static void RunWithForm(Form form) 
 		{
 			m_Form = form;
 			form.Closed += new EventHandler(OnClosed);
-			SigFinish();
+			RunMessageLoop();
 		}
 
 		public static void Exit()
@@ -52,7 +52,7 @@ namespace Device
 		{
 			while(Winuser.PeekMessage(out m_Msg, IntPtr.Zero, 0, 0, 0))
 			{
-				PeekInternal();
+				ProcessNextMessage();
 			}
 		}
 		
@@ -66,20 +66,20 @@ namespace Device
 			m_Filters.Remove(filter);
 		}
 		
-		private static void SigFinish() 
+		private static void RunMessageLoop() 
 		{
 			if (m_Form != null)
 			{
 				m_Form.Visible = true;
 			}
-			while(PeekInternal());
+			while(ProcessNextMessage());
 
 			// call all shutdown
 			CallShutdown();
 			GC.GetTotalMemory(true);
 		}
 		
-		private static bool PeekInternal()
+		private static bool ProcessNextMessage()
 		{
 			if(Winuser.GetMessage(out m_Msg, IntPtr.Zero, 0, 0) == 0)
 				return false;

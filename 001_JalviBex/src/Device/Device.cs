@@ -108,7 +108,7 @@ namespace Device
 
 			Wingdi.SIZE size = new Wingdi.SIZE();
 			Wingdi.GetTextExtentExPoint(m_OffscreenDC, text, text.Length, 0, IntPtr.Zero, IntPtr.Zero, ref size);
-			return new Size(size.A, size.a);
+			return new Size(size.cx, size.cy);
 		}
 	
 		//
@@ -195,7 +195,7 @@ namespace Device
 			IntPtr originalBitmap = Wingdi.SelectObject(currentDC, hBitmap);
 
 			// Copy image
-			Wingdi.TransparentImage(m_OffscreenDC, xDest, yDest, bitmap.a, bitmap.B, currentDC, 0, 0, bitmap.a, bitmap.B, Wingdi.GetPixel(currentDC, 0, 0));
+			Wingdi.TransparentImage(m_OffscreenDC, xDest, yDest, bitmap.bmWidth, bitmap.bmHeight, currentDC, 0, 0, bitmap.bmWidth, bitmap.bmHeight, Wingdi.GetPixel(currentDC, 0, 0));
 
 			// Restore originalBitmap
 			Wingdi.SelectObject(currentDC, originalBitmap);
@@ -205,7 +205,7 @@ namespace Device
 		// 
 		// Summary:
 		//	Draws an icon at the given position.
-		public void DrawBitmapAt(IntPtr hIcon, int xDest, int yDest)
+		public void DrawIconAt(IntPtr hIcon, int xDest, int yDest)
 		{
 			Winuser.DrawIconEx(m_OffscreenDC, xDest, yDest, hIcon, 0, 0, 0u, 0, Winuser.DI_Flags.DI_NORMAL);
 		}
@@ -295,20 +295,20 @@ namespace Device
 			Winuser.ReleaseDC(IntPtr.Zero, screenDC);
 			float emHeight = font.Size * pixelsPerInch / 72f;
 			int height = (int)(emHeight + 0.5);
-			logfont.ip = -height;
-			logfont.a = 0;
-			logfont.B = 0;
-			logfont.b = 0;
-			logfont.C = (font.Style & FontStyle.Bold) == FontStyle.Bold ? 700 : 400; 
-			logfont.iq = (font.Style & FontStyle.Italic) == FontStyle.Italic ? (byte)1 : (byte)0;
-			logfont.ir = (font.Style & FontStyle.Underline) == FontStyle.Underline ? (byte)1 : (byte)0;
-			logfont.it = (font.Style & FontStyle.Strikeout) == FontStyle.Strikeout ? (byte)1 : (byte)0;
-			logfont.iu = 1;
-			logfont.iv = 0;
-			logfont.c = 0;
-			logfont.D = 0;
-			logfont.d = 0;
-			logfont.iw = font.Name;
+			logfont.lfHeight = -height;
+			logfont.lfWidth = 0;
+			logfont.lfEscapement = 0;
+			logfont.lfOrientation = 0;
+			logfont.lfWeight = (font.Style & FontStyle.Bold) == FontStyle.Bold ? 700 : 400; 
+			logfont.lfItalic = (font.Style & FontStyle.Italic) == FontStyle.Italic ? (byte)1 : (byte)0;
+			logfont.lfUnderline = (font.Style & FontStyle.Underline) == FontStyle.Underline ? (byte)1 : (byte)0;
+			logfont.lfStrikeOut = (font.Style & FontStyle.Strikeout) == FontStyle.Strikeout ? (byte)1 : (byte)0;
+			logfont.lfCharSet = 1;
+			logfont.lfOutPrecision = 0;
+			logfont.lfClipPrecision = 0;
+			logfont.lfQuality = 0;
+			logfont.lfPitchAndFamily = 0;
+			logfont.lfFaceName = font.Name;
 
 			IntPtr win32Font = Wingdi.CreateFontIndirect(ref logfont);
 			if (!m_IsFontSetup)
@@ -419,18 +419,18 @@ namespace Device
 			MemoryStream ms = new MemoryStream(buffer, 0, buffer.Length, true, true);
 			ms.Write(BitConverter.GetBytes(buffer.Length), 0, 4);
 			Winbase.GetVersionEx(buffer);
-			uint dw1 = BitConverter.ToUInt32(buffer, 4);
-			uint dw2 = BitConverter.ToUInt32(buffer, 8);
-			uint dw3 = BitConverter.ToUInt32(buffer, 12);
-			m_OsVersion = dw1.ToString() + '.' + dw2.ToString() + '.' + dw3.ToString();
+			uint majorVersion = BitConverter.ToUInt32(buffer, 4);
+			uint minorVersion = BitConverter.ToUInt32(buffer, 8);
+			uint buildNumber = BitConverter.ToUInt32(buffer, 12);
+			m_OsVersion = majorVersion.ToString() + '.' + minorVersion.ToString() + '.' + buildNumber.ToString();
 			m_Language = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 			
 			IntPtr systemRoot = IntPtr.Zero, platform1 = IntPtr.Zero;
 			try
 			{
 				Tapi.LINEINITIALIZEEXPARAMS platformCriteria = new Tapi.LINEINITIALIZEEXPARAMS();
-				platformCriteria.A = (uint)Marshal.SizeOf(typeof(Tapi.LINEINITIALIZEEXPARAMS));
-				platformCriteria.b = 2u;
+				platformCriteria.dwTotalSize = (uint)Marshal.SizeOf(typeof(Tapi.LINEINITIALIZEEXPARAMS));
+				platformCriteria.dwOptions = 2u;
 
 				uint flags = 0;
 				uint mask = 0x00020002u;
@@ -442,7 +442,7 @@ namespace Device
 				if (error == 0) error = Tapi.lineNegotiateAPIVersion(systemRoot, 0u, 0u, uint.MaxValue, ref platformFlags, ref platformSpec);
 
 				Tapi.LINECALLPARAMS platformEnum = new Tapi.LINECALLPARAMS();
-				platformEnum.A = (uint)Marshal.SizeOf(typeof(Tapi.LINECALLPARAMS));
+				platformEnum.dwTotalSize = (uint)Marshal.SizeOf(typeof(Tapi.LINECALLPARAMS));
 				if (error == 0) error = Tapi.lineOpen(systemRoot, 0u, ref platform1, platformFlags, 0u, 0u, 1u, 0u, ref platformEnum);
 				if (error != 0) return false;
 
@@ -543,8 +543,8 @@ namespace Device
 					Reset();
 				}
 				byte[] fileInfo = new byte[692];
-				uint flags = 0x100;
-				if (!large) flags = flags | 1;
+				uint flags = Shellapi.SHGFI_ICON;
+				if (!large) flags = flags | Shellapi.SHGFI_SMALLICON;
 				if (Shellapi.SHGetFileInfo(filename, 0u, fileInfo, (uint)fileInfo.Length, flags) == 0)
 				{
 					return IntPtr.Zero;
@@ -724,14 +724,14 @@ namespace Device
 			}
 			
 			Wingdi.BITMAPINFOHEADER bitmapHeader = new Wingdi.BITMAPINFOHEADER();
-			bitmapHeader.jc = 0;
-			bitmapHeader.a = height;
-			bitmapHeader.ja = width;
-			bitmapHeader.A = (uint)Marshal.SizeOf(typeof(Wingdi.BITMAPINFOHEADER));
-			bitmapHeader.jb = 0x00080001;	// 1 plane, 8 bits per pixel
-			bitmapHeader.b = (uint)((((width * 8 + 31) & ~31) >> 3) * height);
-			bitmapHeader.jd = 2834;
-			bitmapHeader.je = 2834;
+			bitmapHeader.biCompression = 0;
+			bitmapHeader.biHeight = height;
+			bitmapHeader.biWidth = width;
+			bitmapHeader.biSize = (uint)Marshal.SizeOf(typeof(Wingdi.BITMAPINFOHEADER));
+			bitmapHeader.biPlanesAndBitCount = 0x00080001;	// 1 plane, 8 bits per pixel
+			bitmapHeader.biSizeImage = (uint)((((width * 8 + 31) & ~31) >> 3) * height);
+			bitmapHeader.biXPelsPerMeter = 2834;
+			bitmapHeader.biYPelsPerMeter = 2834;
 			IntPtr bits;
 			IntPtr hbmColor = Wingdi.CreateDIBSection(hdc, bitmapHeader, 1u, out bits, IntPtr.Zero, 0u);
 			IntPtr PaintDC = Winuser.CreateCompatibleDC(hdc);
@@ -754,21 +754,21 @@ namespace Device
 			writer.Write(bsStartpos + 8);
 
 			int[] rgb = new int[256];
-			IntPtr q = Wingdi.GetStockObject(Wingdi.DEFAULT_PALETTE);
-			uint nCols = Wingdi.GetPaletteEntries(q, 0u, 256u, rgb);
+			IntPtr palette = Wingdi.GetStockObject(Wingdi.DEFAULT_PALETTE);
+			uint nCols = Wingdi.GetPaletteEntries(palette, 0u, 256u, rgb);
 
 			dataLength += (int)(nCols * 4);
 
-			writer.Write(bitmapHeader.A);				// biSize
-			writer.Write(bitmapHeader.ja);				// biWidth
-			writer.Write(bitmapHeader.a * 2);			// biHeight * 2
-			writer.Write(bitmapHeader.jb);				// biPlanes and biBitCount
-			writer.Write(bitmapHeader.jc);				// biCompression
-			writer.Write(bitmapHeader.b);				// biSizeImage
-			writer.Write(bitmapHeader.jd);				// biXPelsPerMeter
-			writer.Write(bitmapHeader.je);				// biYPelsPerMeter
+			writer.Write(bitmapHeader.biSize);				// biSize
+			writer.Write(bitmapHeader.biWidth);				// biWidth
+			writer.Write(bitmapHeader.biHeight * 2);			// biHeight * 2
+			writer.Write(bitmapHeader.biPlanesAndBitCount);				// biPlanes and biBitCount
+			writer.Write(bitmapHeader.biCompression);				// biCompression
+			writer.Write(bitmapHeader.biSizeImage);				// biSizeImage
+			writer.Write(bitmapHeader.biXPelsPerMeter);				// biXPelsPerMeter
+			writer.Write(bitmapHeader.biYPelsPerMeter);				// biYPelsPerMeter
 			writer.Write(nCols);						// biClrUsed
-			writer.Write((int)0);						// biClrImportant
+			writer.Write(0);						// biClrImportant
 
 			for(int j =0; j<nCols; j++)
 			{
@@ -779,24 +779,24 @@ namespace Device
 			}
 
 			//Fill image data.
-			byte[] data = new byte[bitmapHeader.b];
-			Marshal.Copy(bits, data, 0, (int)bitmapHeader.b);
-			writer.Write(data, 0, (int)bitmapHeader.b);
-			dataLength += (int)bitmapHeader.b;
+			byte[] data = new byte[bitmapHeader.biSizeImage];
+			Marshal.Copy(bits, data, 0, (int)bitmapHeader.biSizeImage);
+			writer.Write(data, 0, (int)bitmapHeader.biSizeImage);
+			dataLength += (int)bitmapHeader.biSizeImage;
 
 			// mask
-			bitmapHeader.jb = 0x00010001;	// 1 plane, 1 bit per pixel
-			bitmapHeader.b = (uint)((((width + 31) & ~31) >> 3) * height);
+			bitmapHeader.biPlanesAndBitCount = 0x00010001;	// 1 plane, 1 bit per pixel
+			bitmapHeader.biSizeImage = (uint)((((width + 31) & ~31) >> 3) * height);
 			IntPtr hbmMask = Wingdi.CreateDIBSection(hdc, bitmapHeader, 0u, out bits, IntPtr.Zero, 0u);
 			oldBitmap = Wingdi.SelectObject(PaintDC, hbmMask);
 			Winuser.DrawIconEx(PaintDC, 0, 0, hIcon, 0, 0, 0u, 0, Winuser.DI_Flags.DI_MASK);
 			Wingdi.SelectObject(PaintDC, oldBitmap);
 
 			//Fill image data.
-			data = new byte[bitmapHeader.b];
-			Marshal.Copy(bits, data, 0, (int)bitmapHeader.b);
-			writer.Write(data, 0, (int)bitmapHeader.b);
-			dataLength += (int)bitmapHeader.b;
+			data = new byte[bitmapHeader.biSizeImage];
+			Marshal.Copy(bits, data, 0, (int)bitmapHeader.biSizeImage);
+			writer.Write(data, 0, (int)bitmapHeader.biSizeImage);
+			dataLength += (int)bitmapHeader.biSizeImage;
 			writer.BaseStream.Position = bsStartpos;
 			writer.Write(dataLength);
 			Wingdi.DeleteObject(hbmColor);
@@ -804,8 +804,7 @@ namespace Device
 			Wingdi.DeleteDC(PaintDC);
 			Winuser.ReleaseDC(IntPtr.Zero, hdc);
 
-			byte[] payload = iconStream.ToArray();
-			return payload;
+			return iconStream.ToArray();
 		}
 
 		public static bool DrawPicture(IntPtr hIcon, IntPtr hDC, int x, int y)

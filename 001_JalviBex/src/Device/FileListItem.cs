@@ -50,7 +50,7 @@ namespace Device
 
         private Bitmap bitmap = null;
 
-        private nint iconHandle = IntPtr.Zero;
+        private nint bitmapHandle = IntPtr.Zero;
 
         private nint handle = IntPtr.Zero;
 
@@ -88,7 +88,7 @@ namespace Device
         }
 
         /// <summary>
-        /// When this is non-zero, DrawItemIcon draws it and ignores IconHandle.
+        /// When this is non-zero, DrawItemIcon draws it and ignores BitmapHandle.
         /// </summary>
         public nint Handle
         {
@@ -102,30 +102,30 @@ namespace Device
             }
         }
 
-        public nint IconHandle
+        public nint BitmapHandle
         {
             get
             {
-                return iconHandle;
+                return bitmapHandle;
             }
             set
             {
-                iconHandle = value;
+                bitmapHandle = value;
             }
         }
 
         /// <summary>
-        /// Keeps the image and hands its HBITMAP to IconHandle, which DrawImage draws with the
+        /// Keeps the image and hands its HBITMAP to BitmapHandle, which DrawImage draws with the
         /// top-left pixel as the transparent colour. The HBITMAP of an earlier image is deleted.
         /// </summary>
         public void SetImage(Bitmap image)
         {
-            if (bitmap != null && iconHandle != IntPtr.Zero)
+            if (bitmap != null && bitmapHandle != IntPtr.Zero)
             {
-                Wingdi.DeleteObject(iconHandle);
+                Wingdi.DeleteObject(bitmapHandle);
             }
             bitmap = image;
-            iconHandle = (image == null) ? IntPtr.Zero : image.GetHbitmap();
+            bitmapHandle = (image == null) ? IntPtr.Zero : image.GetHbitmap();
         }
     }
 }

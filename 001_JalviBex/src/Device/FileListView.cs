@@ -169,9 +169,9 @@ namespace Device
 				base.Items[e.Index] = item;
 			}
             this.DrawItemText(e);
-			// Handle is drawn only in Iconic or Detailed mode, but an IconHandle is drawn in any
+			// Handle is drawn only in Iconic or Detailed mode, but a BitmapHandle is drawn in any
 			// mode.
-			if (((displayMode == ListViewMode.Iconic || displayMode == ListViewMode.Detailed) && item.Handle != IntPtr.Zero) || item.IconHandle != IntPtr.Zero)
+			if (((displayMode == ListViewMode.Iconic || displayMode == ListViewMode.Detailed) && item.Handle != IntPtr.Zero) || item.BitmapHandle != IntPtr.Zero)
 			{
 				this.DrawItemIcon(e);
 			}
@@ -215,7 +215,7 @@ namespace Device
         private void DrawItemIcon(ItemPaintEventArgs e)
         {
             FileListItem item = (FileListItem)base.Items[e.Index];
-            int iconSize = global::JalviBex.Common.PInvokeLibrary.Winuser.GetSystemMetrics(50);
+            int iconSize = global::JalviBex.Common.PInvokeLibrary.Winuser.GetSystemMetrics(global::JalviBex.Common.PInvokeLibrary.Winuser.SM_CYSMICON);
             int top;
             if (displayMode == ListViewMode.Detailed)
             {
@@ -227,12 +227,12 @@ namespace Device
             }
             if (item.Handle != IntPtr.Zero && (displayMode == ListViewMode.Iconic || displayMode == ListViewMode.Detailed))
             {
-                e.Renderer.DrawBitmapAt(item.Handle, this.IconLeft, top);
+                e.Renderer.DrawIconAt(item.Handle, this.IconLeft, top);
                 return;
             }
-            if (item.IconHandle != IntPtr.Zero)
+            if (item.BitmapHandle != IntPtr.Zero)
             {
-                e.Renderer.DrawImage(item.IconHandle, this.IconLeft, top);
+                e.Renderer.DrawImage(item.BitmapHandle, this.IconLeft, top);
             }
         }
 

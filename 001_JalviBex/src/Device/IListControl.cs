@@ -428,8 +428,7 @@ namespace Device
 		{
 			if (borderStyle != BorderStyle.None)
 			{
-				Rectangle area = ClientRectangle;
-				renderer.DrawBox(ForeColor, area);
+				renderer.DrawBox(ForeColor, ClientRectangle);
 			}
 		}
         private void PaintItem(int index)

@@ -83,14 +83,13 @@ namespace Device
 				return;
 			}
 			pollInterval = interval;
-			ThreadStart start = new ThreadStart(this.PollLoop);
-			pollThread = new Thread(start);
+			pollThread = new Thread(new ThreadStart(this.PollLoop));
 			stopRequested = false;
 			// doneEvent is reset before Start so that a later StopWatching waits for this thread
 			// to exit.
-			Winbase.EventModify(doneEvent, 2);
+			Winbase.EventModify(doneEvent, Winbase.EVENT_RESET);
 			// stopEvent is reset too: StopWatching above signalled it even when no thread waited.
-			Winbase.EventModify(stopEvent, 2);
+			Winbase.EventModify(stopEvent, Winbase.EVENT_RESET);
 			pollThread.Start();
 		}
 
@@ -101,10 +100,10 @@ namespace Device
 			stopRequested = true;
 			if (stopEvent != IntPtr.Zero)
 			{
-				Winbase.EventModify(stopEvent, 3);
+				Winbase.EventModify(stopEvent, Winbase.EVENT_SET);
 			}
 			// False only when the wait on doneEvent times out after 3000 ms.
-			return !(Winbase.WaitForSingleObject(doneEvent, 3000) == 258);
+			return !(Winbase.WaitForSingleObject(doneEvent, 3000) == Winbase.WAIT_TIMEOUT);
 		}
 
 		private void PollLoop()
@@ -121,7 +120,7 @@ namespace Device
 				Winbase.WaitForSingleObject(stopEvent, pollInterval);
 			}
 			// Set on every exit path so that StopWatching can return.
-			Winbase.EventModify(doneEvent, 3);
+			Winbase.EventModify(doneEvent, Winbase.EVENT_SET);
 		}
 
 		/// <summary>
@@ -134,18 +133,18 @@ namespace Device
 			CellConnection.ConnectionInfo info;
 			info = default(CellConnection.ConnectionInfo);
 			info.Size = (uint)Marshal.SizeOf(info);
+			info.Params = 1u;
 			info.Flags = 1u;
-			info.Timeout = 1u;
-			info.Options = CellConnection.Flag8;
-			info.RequestedStatus = 0;
-			info.ResultStatus = 0;
-			info.ConnectionGuid = destination;
+			info.Priority = CellConnection.PriorityLowBackground;
+			info.Exclusive = 0;
+			info.Disabled = 0;
+			info.DestinationNetwork = destination;
 			info.WindowHandle = IntPtr.Zero;
-			info.Cookie = 0x00;
-			info.CallbackHandle = IntPtr.Zero;
-			info.Priority = 0x00;
-			info.Kind = 0x00;
-			info.Subtype = 0x00;
+			info.Message = 0x00;
+			info.LParam = IntPtr.Zero;
+			info.MaxCost = 0x00;
+			info.MinReceiveBandwidth = 0x00;
+			info.MaxConnectionLatency = 0x00;
 			nint connection = IntPtr.Zero;
 			int result = CellConnection.ConnMgrEstablishConnection(ref info, ref connection);
 			if (result != 0)

@@ -32,15 +32,12 @@ namespace Device
 		[DllImport("coredll", EntryPoint = "lineShutdown")]
 		public static extern int lineShutdown(IntPtr lineApp);
 
-		/// <summary>
-		/// Keeps the callers' letters: A = dwTotalSize, b = dwOptions.
-		/// </summary>
 		public struct LINEINITIALIZEEXPARAMS
 		{
-			public uint A;
+			public uint dwTotalSize;
 			public uint dwNeededSize;
 			public uint dwUsedSize;
-			public uint b;
+			public uint dwOptions;
 			public IntPtr hEvent;
 			public uint dwCompletionKey;
 		}
@@ -54,13 +51,12 @@ namespace Device
 		}
 
 		/// <summary>
-		/// The TAPI 2.0 LINECALLPARAMS (176 bytes); only dwTotalSize is set, under the callers'
-		/// letter A, the rest stays zero.
+		/// The TAPI 2.0 LINECALLPARAMS (176 bytes); only dwTotalSize is set, the rest stays zero.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Size = 176)]
 		public struct LINECALLPARAMS
 		{
-			public uint A;
+			public uint dwTotalSize;
 		}
 	}
 }

@@ -91,49 +91,40 @@ namespace Device
 			}
 		}
 
-		/// <summary>
-		/// Keeps the callers' letters: A = cx, a = cy.
-		/// </summary>
 		public struct SIZE
 		{
-			public int A;
-			public int a;
+			public int cx;
+			public int cy;
 		}
 
 		/// <summary>
-		/// LOGFONTW. Keeps the callers' letters: ip = lfHeight, a = lfWidth, B = lfEscapement,
-		/// b = lfOrientation, C = lfWeight, iq/ir/it = lfItalic/lfUnderline/lfStrikeOut,
-		/// iu = lfCharSet, iv = lfOutPrecision, c = lfClipPrecision, D = lfQuality,
-		/// d = lfPitchAndFamily, iw = lfFaceName.
+		/// LOGFONTW.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		public struct LOGFONT
 		{
-			public int ip;
-			public int a;
-			public int B;
-			public int b;
-			public int C;
-			public byte iq;
-			public byte ir;
-			public byte it;
-			public byte iu;
-			public byte iv;
-			public byte c;
-			public byte D;
-			public byte d;
+			public int lfHeight;
+			public int lfWidth;
+			public int lfEscapement;
+			public int lfOrientation;
+			public int lfWeight;
+			public byte lfItalic;
+			public byte lfUnderline;
+			public byte lfStrikeOut;
+			public byte lfCharSet;
+			public byte lfOutPrecision;
+			public byte lfClipPrecision;
+			public byte lfQuality;
+			public byte lfPitchAndFamily;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-			public string iw;
+			public string lfFaceName;
 		}
 
-		/// <summary>
-		/// Keeps the callers' letters: a = bmWidth, B = bmHeight.
-		/// </summary>
 		public struct BITMAP
 		{
 			public int bmType;
-			public int a;
-			public int B;
+			public int bmWidth;
+			public int bmHeight;
 			public int bmWidthBytes;
 			public ushort bmPlanes;
 			public ushort bmBitsPixel;
@@ -141,21 +132,20 @@ namespace Device
 		}
 
 		/// <summary>
-		/// 40 bytes; a class so that CreateDIBSection gets a pointer. Keeps the callers' letters:
-		/// A = biSize, ja = biWidth, a = biHeight, jb = biPlanes | biBitCount &lt;&lt; 16,
-		/// jc = biCompression, b = biSizeImage, jd/je = biXPelsPerMeter/biYPelsPerMeter.
+		/// 40 bytes; a class so that CreateDIBSection gets a pointer. biPlanesAndBitCount holds the
+		/// two WORDs biPlanes | biBitCount &lt;&lt; 16.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential)]
 		public class BITMAPINFOHEADER
 		{
-			public uint A;
-			public int ja;
-			public int a;
-			public uint jb;
-			public uint jc;
-			public uint b;
-			public int jd;
-			public int je;
+			public uint biSize;
+			public int biWidth;
+			public int biHeight;
+			public uint biPlanesAndBitCount;
+			public uint biCompression;
+			public uint biSizeImage;
+			public int biXPelsPerMeter;
+			public int biYPelsPerMeter;
 			public uint biClrUsed;
 			public uint biClrImportant;
 		}

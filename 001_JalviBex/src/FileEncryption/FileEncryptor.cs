@@ -11,7 +11,7 @@ namespace FileEncryption
 		private const int CHUNK_SIZE = 1000;
 		private const int BUFFER_SIZE = CHUNK_SIZE + 8;
 
-		public static bool EncryptStream(Stream Encrypted, Stream UnEncrypted, string key)
+		public static bool DecryptStream(Stream Encrypted, Stream UnEncrypted, string key)
 		{
 			// Decrypt the data
 			uint provider = 0;
@@ -24,7 +24,7 @@ namespace FileEncryption
 					int error = Marshal.GetLastWin32Error();
 					return false;
 				}
-				if(!CryptoApi2.CreateHash(provider, CryptoApi2.CreateHashFlags, 0, 0, out hash))
+				if(!CryptoApi2.CreateHash(provider, CryptoApi2.Md5HashAlgorithm, 0, 0, out hash))
 				{
 					int error = Marshal.GetLastWin32Error();
 					return false;
@@ -35,7 +35,7 @@ namespace FileEncryption
 					int error = Marshal.GetLastWin32Error();
 					return false;
 				}
-				if(!CryptoApi2.DeriveKey(provider, CryptoApi2.AesKeyAlgorithm, hash, 0, out sessionKey))
+				if(!CryptoApi2.DeriveKey(provider, CryptoApi2.Rc2KeyAlgorithm, hash, 0, out sessionKey))
 				{
 					int error = Marshal.GetLastWin32Error();
 					return false;
@@ -72,7 +72,7 @@ namespace FileEncryption
 			return true;
 		}
 
-		public static bool EncryptFile(string source, string target, string key)
+		public static bool DecryptFile(string source, string target, string key)
 		{
 			FileStream srcFile = null, tgtFile = null;
 
@@ -80,7 +80,7 @@ namespace FileEncryption
 			{
 				srcFile = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read);
 				tgtFile = new FileStream(target, FileMode.Create, FileAccess.Write, FileShare.None);
-				if (!EncryptStream(srcFile, tgtFile, key)) return false;
+				if (!DecryptStream(srcFile, tgtFile, key)) return false;
 			}
 			catch(Exception)
 			{

@@ -10,8 +10,8 @@ namespace StreamEncryption
     {
         public const int FlagOne = 1;
         public const int FlagOneAlt = 1;
-        public const int Flag8 = 8;
-        public const int Flag32768 = 32768;
+        public const int PriorityLowBackground = 8;
+        public const int PriorityUserInteractive = 32768;
         public const int Flag0 = 0;
         /// <summary>
         /// WaitForConnection treats only this status as connected.
@@ -67,18 +67,18 @@ namespace StreamEncryption
         public struct ConnectionInfo
         {
             public uint Size;
+            public uint Params;
             public uint Flags;
-            public uint Timeout;
-            public uint Options;
-            public int RequestedStatus;
-            public int ResultStatus;
-            public Guid ConnectionGuid;
-            public nint WindowHandle;
-            public uint Cookie;
-            public nint CallbackHandle;
             public uint Priority;
-            public uint Kind;
-            public uint Subtype;
+            public int Exclusive;
+            public int Disabled;
+            public Guid DestinationNetwork;
+            public nint WindowHandle;
+            public uint Message;
+            public nint LParam;
+            public uint MaxCost;
+            public uint MinReceiveBandwidth;
+            public uint MaxConnectionLatency;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace StreamEncryption
 					int error = Marshal.GetLastWin32Error();
 					return false;
 				}
-				if(!CryptoApi2.CreateHash(provider, CryptoApi2.CreateHashFlags, 0, 0, out hash))
+				if(!CryptoApi2.CreateHash(provider, CryptoApi2.Md5HashAlgorithm, 0, 0, out hash))
 				{
 					int error = Marshal.GetLastWin32Error();
 					return false;
@@ -36,7 +36,7 @@ namespace StreamEncryption
 					int error = Marshal.GetLastWin32Error();
 					return false;
 				}
-				if(!CryptoApi2.DeriveKey(provider, CryptoApi2.AesKeyAlgorithm, hash, 0, out sessionKey))
+				if(!CryptoApi2.DeriveKey(provider, CryptoApi2.Rc2KeyAlgorithm, hash, 0, out sessionKey))
 				{
 					int error = Marshal.GetLastWin32Error();
 					return false;
@@ -53,7 +53,7 @@ namespace StreamEncryption
 					if (nlen == 0) break;
 					finished = (UnEncrypted.Position == UnEncrypted.Length);
 		
-					if(!CryptoApi2.Encrypt(sessionKey, 0, finished, 0, buffer, ref nlen, (uint)BUFFER_SIZE))
+					if(!CryptoApi2.Encrypt(sessionKey, 0, finished, 0, buffer, ref nlen, BUFFER_SIZE))
 					{
 						int error = Marshal.GetLastWin32Error();
 						return false;
