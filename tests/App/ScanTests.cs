@@ -137,10 +137,10 @@ public class ScanTests : IDisposable
 
 	static object[] Alert( ActivityKind kind, bool confirmed )
 	{
-		ScheduledScan alert = new ScheduledScan( DateTime.Now, confirmed );
+		InfectionAlert alert = new InfectionAlert( DateTime.Now, confirmed );
 		alert.SetKind( kind );
 		BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-		return new object[] { typeof( ScheduledScan ).GetField( "buttons", flags ).GetValue( alert ), typeof( ScheduledScan ).GetField( "icon", flags ).GetValue( alert ) };
+		return new object[] { typeof( InfectionAlert ).GetField( "buttons", flags ).GetValue( alert ), typeof( InfectionAlert ).GetField( "icon", flags ).GetValue( alert ) };
 	}
 
 	[Fact]

@@ -223,7 +223,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void StartFeatures()
 		{
 			this.protectionStarted = this.settings.IsRealTimeEnabled();
-			FeatureBase feature = this.protectionStarted ? (FeatureBase)new BasicProtectionFeature(this) : new DisabledFeature(this);
+			FeatureBase feature = this.protectionStarted ? new BasicProtectionFeature(this) : new DisabledFeature(this);
 			feature.AddStartupFeature();
 			this.features.Add(feature);
 			this.features.AddRange(feature.GetFeatures());

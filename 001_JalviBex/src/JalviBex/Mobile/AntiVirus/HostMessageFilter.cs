@@ -8,11 +8,11 @@ namespace JalviBex.Mobile.AntiVirus
 	/// </summary>
 	public class HostMessageFilter : MessageHooks.IMessageFilter
 	{
-        private HostContext mainDialog;
+        private HostContext context;
 		
-        public HostMessageFilter(HostContext pd)
+        public HostMessageFilter(HostContext context)
 		{
-		    this.mainDialog = pd;
+		    this.context = context;
 		}
 		/// <summary>
 		/// This is our notification or message delivery window process.
@@ -22,18 +22,17 @@ namespace JalviBex.Mobile.AntiVirus
 
 		public bool ProcessMessage(ref Microsoft.WindowsCE.Forms.Message m)
 		{
-			int msg = m.Msg;
-            switch(msg)
+            switch(m.Msg)
             { 
                 // Hot key messages are passed to the engine, and its result decides whether they
                 // count as handled.
                 case 786:
-                    return this.mainDialog.HandleHotKey(ref m);
+                    return this.context.HandleHotKey(ref m);
 				case 0x3FF:
 					break;
 				// This message brings the main window forward.
 				case 0x8001:
-    			    this.mainDialog.ShowMainWindow();
+    			    this.context.ShowMainWindow();
     			    return true;
 			}
 			return false;

@@ -40,7 +40,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// Alerts wait here, oldest first, while another alert is open.
         /// </summary>
         private static ArrayList pendingAlerts = new ArrayList();
-        private static ScheduledScan runningAlert;
+        private static InfectionAlert runningAlert;
 
         /// <summary>
         /// Opens the Notification view for an infection found by real-time scanning: the file, the
@@ -51,11 +51,11 @@ namespace JalviBex.Mobile.AntiVirus
         /// </summary>
         public static void ShowAlert(HostContext engine, uint id, string path, string threatName)
         {
-            ScheduledScan alert = new ScheduledScan(DateTime.Now, true);
+            InfectionAlert alert = new InfectionAlert(DateTime.Now, true);
             alert.SetEngine(engine);
             alert.SetItemId(id);
-            alert.SetCaption(path + "\n\n" + Device.Resources.GetString("M.InfectionsDetected"));
-            alert.SetMessage(threatName);
+            alert.SetMessage(path + "\n\n" + Device.Resources.GetString("M.InfectionsDetected"));
+            alert.SetCaption(threatName);
             alert.SetKind(ActivityKind.Infected);
             alert.AddProgressChanged(new ProgressHandler(OnAlertAnswered));
             pendingAlerts.Add(alert);
@@ -67,14 +67,14 @@ namespace JalviBex.Mobile.AntiVirus
         private static void StartNextAlert()
         {
             if (pendingAlerts.Count == 0) return;
-            runningAlert = (ScheduledScan)pendingAlerts[0];
+            runningAlert = (InfectionAlert)pendingAlerts[0];
             pendingAlerts.RemoveAt(0);
             runningAlert.Start();
         }
 
         private static void OnAlertAnswered(object sender, ProgressEventArgs e)
         {
-            ScheduledScan alert = (ScheduledScan)sender;
+            InfectionAlert alert = (InfectionAlert)sender;
             alert.Stop();
             runningAlert = null;
             if ((DialogResult)e.GetProgress() == DialogResult.Yes)

@@ -4,17 +4,17 @@ namespace JalviBex.Mobile.AntiVirus
 	using System.Windows.Forms;
 	using Device;
 	
-	// File Information class. Contains information about single file.
-	public class ScheduledScan : IScanJob, System.IComparable
+	// Infection alert. Contains information about single file.
+	public class InfectionAlert : IScanJob, System.IComparable
 	{
 		private ScanCallback ScanProgressChangedHandler;
-		private ProgressHandler ScannedHandler;
+		private ProgressHandler ProgressChangedHandler;
 
 		/// <summary>
 		/// The time is stored in UTC so ordering is not affected by time zone changes. It is
 		/// converted back to local time on read.
 		/// </summary>
-		public ScheduledScan(System.DateTime detectionTime, bool currentlyInfected)
+		public InfectionAlert(System.DateTime detectionTime, bool currentlyInfected)
 		{
 			this.detectionTime = detectionTime.ToUniversalTime();
 			this.SetIsConfirmed(currentlyInfected);
@@ -38,22 +38,22 @@ namespace JalviBex.Mobile.AntiVirus
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public void AddProgressChanged(ProgressHandler handler)
 		{
-			this.ScannedHandler = (ProgressHandler) System.Delegate.Combine(this.ScannedHandler, handler);
+			this.ProgressChangedHandler = (ProgressHandler) System.Delegate.Combine(this.ProgressChangedHandler, handler);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public void RemoveProgressChanged(ProgressHandler handler)
 		{
-			this.ScannedHandler = (ProgressHandler) System.Delegate.Remove(this.ScannedHandler, handler);
+			this.ProgressChangedHandler = (ProgressHandler) System.Delegate.Remove(this.ProgressChangedHandler, handler);
 		}
 		
 		#region Property Go-Set
 
-		public System.DateTime GetScheduledTime()
+		public System.DateTime GetDetectionTime()
 		{
 			return this.detectionTime.ToLocalTime();
 		}
 		
-		public void SetScheduledTime(System.DateTime detectionTime)
+		public void SetDetectionTime(System.DateTime detectionTime)
 		{
 			this.detectionTime = detectionTime.ToUniversalTime();
 		}
@@ -128,12 +128,12 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		public HostContext GetEngine()
 		{
-			return this.md;
+			return this.engine;
 		}
 		
-		public void SetEngine(HostContext md)
+		public void SetEngine(HostContext engine)
 		{
-			this.md = md;
+			this.engine = engine;
 		}
 		
 		public uint GetItemId()
@@ -146,41 +146,41 @@ namespace JalviBex.Mobile.AntiVirus
 			this.virusId = virusId;
 		}
 		
-		public string GetMessage()
+		public string GetCaption()
 		{
 			return this.threatName;
 		}
 		
-		public void SetMessage(string threatName)
+		public void SetCaption(string threatName)
 		{
 			this.threatName = threatName;
 		}
 		
 		public bool GetIsRunning()
 		{
-			return this.isSelected;
+			return this.isRunning;
 		}
 		
-		public void SetIsRunning(bool isSelected)
+		public void SetIsRunning(bool isRunning)
 		{
-			this.isSelected = isSelected;
+			this.isRunning = isRunning;
 		}
 
-		public void SetCaption(string fileName)
+		public void SetMessage(string fileName)
 		{
 			this.fileName = fileName;
 		}
 		
-		public string GetCaption()
+		public string GetMessage()
 		{
 			return this.fileName;
 		}
 		#endregion
-		private bool isSelected;
+		private bool isRunning;
 		private System.DateTime detectionTime;
 		private bool reportable;
 		private uint virusId;
-		private HostContext md;
+		private HostContext engine;
 		private string fileName;
 		private string threatName;
 		private ActivityKind actionState = ActivityKind.None;
@@ -200,28 +200,25 @@ namespace JalviBex.Mobile.AntiVirus
 			// Create dynamic delegate for progress during scanning 
 			this.ScanProgressChangedHandler = new ScanCallback(this.OnScanProgressChanged);
 			object[] args = new object[]{icon, buttons, fileName, threatName, this.ScanProgressChangedHandler};
-			md.GetViews().Open(FeatureId.Notification, args);
+			engine.GetViews().Open(FeatureId.Notification, args);
 		}
 		
 		public void Stop()
 		{
 			this.SetIsRunning(false); // Mark as inactive
-			md.GetViews().Close(FeatureId.Notification);
+			engine.GetViews().Close(FeatureId.Notification);
 		}
 		
 		#region IComparable implementation (for "IComparable.Sort()")
 
 		/// <summary>
-		/// Orders by UTC detection time. A non-ScheduledScan compares as equal.
+		/// Orders by UTC detection time. A non-InfectionAlert compares as equal.
 		/// </summary>
 		public int CompareTo(System.Object obj)
 		{
-			ScheduledScan tmpObj;
-			if (obj is ScheduledScan)
+			if (obj is InfectionAlert)
 			{
-				tmpObj = (ScheduledScan) obj;
-				int Result = this.detectionTime.Ticks.CompareTo(tmpObj.detectionTime.Ticks);
-				return Result;
+				return this.detectionTime.Ticks.CompareTo(((InfectionAlert) obj).detectionTime.Ticks);
 			}
 			else
 			{
@@ -233,10 +230,10 @@ namespace JalviBex.Mobile.AntiVirus
 		/// <summary>
 		/// Progress is truncated to an int before being raised.
 		/// </summary>
-		private void OnScanProgressChanged(object sender, StatusEventArgs ae)
+		private void OnScanProgressChanged(object sender, StatusEventArgs e)
 		{
-			if (this.ScannedHandler != null)
-				this.ScannedHandler(this, new ProgressEventArgs((int) ae.Result));
+			if (this.ProgressChangedHandler != null)
+				this.ProgressChangedHandler(this, new ProgressEventArgs((int) e.Result));
 		}
 	}
 }

@@ -17,8 +17,7 @@ namespace JalviBex.Mobile.AntiVirus
         public NativeInfoWindow(HostContext host)
         {
             context = host;
-            int i = NativeScanApi.Register(Hwnd);
-            switch (i)
+            switch (NativeScanApi.Register(Hwnd))
             {
                 case (int)NativeScanApi.ResultCode.Success:
                     break;

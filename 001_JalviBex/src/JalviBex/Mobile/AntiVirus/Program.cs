@@ -21,7 +21,6 @@ namespace JalviBex.Mobile.AntiVirus
 			// past Initialize.
 			int retries = 4;
 			bool started = false;
-			int remaining;
 			do
 			{
 				IntPtr mutex = IntPtr.Zero;
@@ -70,10 +69,9 @@ namespace JalviBex.Mobile.AntiVirus
 				{
 					break;
 				}
-				remaining = retries - 1;
-				retries = remaining;
+				retries--;
 			}
-			while (remaining >= 0);
+			while (retries >= 0);
 		}
 
 		private static bool Initialize(string[] args)

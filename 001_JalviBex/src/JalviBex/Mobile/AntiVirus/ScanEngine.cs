@@ -27,7 +27,7 @@ namespace JalviBex.Mobile.AntiVirus
 
         /// <summary>0 started, 4 database missing or broken (not started), other = error code.</summary>
         [DllImport("fssce.dll", EntryPoint = "ScanEngineStart")]
-        public static extern int Start(IntPtr hwnd, string firstValue, string secondValue);
+        public static extern int Start(IntPtr hwnd, string databaseFolder, string tempFolder);
 
         [DllImport("fssce.dll", EntryPoint = "ScanEngineStop")]
         public static extern int Stop();
@@ -37,7 +37,7 @@ namespace JalviBex.Mobile.AntiVirus
 
         /// <summary>0 installed, 4 not applied, other = error code.</summary>
         [DllImport("fssce.dll", EntryPoint = "ScanEngineUpdate")]
-        public static extern int UpdateDatabase(string updateFile, string firstValue, string secondValue);
+        public static extern int UpdateDatabase(string updateFile, string databaseFolder, string tempFolder);
 
         [DllImport("fssce.dll", EntryPoint = "ScanEngineSetCancel")]
         public static extern void SetCancel(bool cancel);

@@ -27,7 +27,7 @@ namespace JalviBex.Mobile.AntiVirus
         event EventHandler ManualScanFinished;
         bool RealTimeScanningEnabled { get; set; }
         void Close();
-        bool UpdateDatabase(string updateFile, string firstValue, string secondValue);
+        bool UpdateDatabase(string updateFile, string databaseFolder, string tempFolder);
         bool Scan(string path, bool recursive, EventHandler handler);
         void CancelScan(bool silent);
         bool IsInitialized();
@@ -44,7 +44,7 @@ namespace JalviBex.Mobile.AntiVirus
     }
 
     /// <summary>
-    /// A job shown to the user, such as the infection alert (ScheduledScan).
+    /// A job shown to the user, such as the InfectionAlert.
     /// </summary>
     public interface IScanJob
     {
@@ -53,7 +53,7 @@ namespace JalviBex.Mobile.AntiVirus
     }
 
     /// <summary>
-    /// Raised by ScheduledScan with the alert's chosen button.
+    /// Raised by InfectionAlert with the alert's chosen button.
     /// </summary>
     public delegate void ProgressHandler(object sender, ProgressEventArgs e);
 

@@ -73,8 +73,8 @@ namespace JalviBex.Mobile.AntiVirus
             liveUpdateTimer.Tick += new EventHandler(OnLiveUpdateTimerTick);
             // The engine is started with this window's handle, so the messages handled in WndProc
             // arrive here.
-            int i = ScanEngine.Start(Hwnd, host.GetSettings().GetEngineDatabaseFolder(), host.GetSettings().GetEngineTempFolder());
-            switch (i)
+            int result = ScanEngine.Start(Hwnd, host.GetSettings().GetEngineDatabaseFolder(), host.GetSettings().GetEngineTempFolder());
+            switch (result)
             {
                 case 0:
                     ScanEngine.SetRealTimeEnabled(host.GetSettings().IsRealTimeEnabled());
@@ -90,7 +90,7 @@ namespace JalviBex.Mobile.AntiVirus
                     engineStarted = false;
                     // Any other result aborts construction, with the code formatted into the
                     // message.
-                    throw new Exception(string.Format(Device.Resources.GetString("M.Error.StartingAvFailed"), i));
+                    throw new Exception(string.Format(Device.Resources.GetString("M.Error.StartingAvFailed"), result));
             }
         }
 
@@ -118,7 +118,7 @@ namespace JalviBex.Mobile.AntiVirus
         /// Returns true only when the database was installed, or when the engine was started from
         /// it. Failures are logged and reported as false rather than thrown.
         /// </summary>
-        public bool UpdateDatabase(string updateFile, string firstValue, string secondValue)
+        public bool UpdateDatabase(string updateFile, string databaseFolder, string tempFolder)
         {
             if (context == null) return false;
 
@@ -130,18 +130,18 @@ namespace JalviBex.Mobile.AntiVirus
                 if (!engineStarted)
                 {
                     //init, don't use UpdateDatabase()
-                    string s = AppPaths.GetInstallFolder() + "\\fsavppc.dat";
-                    uint at = Winbase.GetFileAttributes(s);
+                    string databaseFile = AppPaths.GetInstallFolder() + "\\fsavppc.dat";
+                    uint attributes = Winbase.GetFileAttributes(databaseFile);
                     // The read-only bit is cleared first, since the copy would fail on a read-only
                     // target.
-                    if ((at & 1) != 0)
+                    if ((attributes & 1) != 0)
                     {
-                        at &= 0xFFFFFFFE;  //0xFFFFFFFF - FileAttributes.ReadOnly
-                        Winbase.SetFileAttributes(s, at);
+                        attributes &= 0xFFFFFFFE;  //0xFFFFFFFF - FileAttributes.ReadOnly
+                        Winbase.SetFileAttributes(databaseFile, attributes);
                     }
-                    System.IO.File.Copy(updateFile, s, true);
+                    System.IO.File.Copy(updateFile, databaseFile, true);
 
-                    err = ScanEngine.Start(Hwnd, firstValue, secondValue);
+                    err = ScanEngine.Start(Hwnd, databaseFolder, tempFolder);
                     switch (err)
                     {
                         case 0:
@@ -155,7 +155,7 @@ namespace JalviBex.Mobile.AntiVirus
                         default: throw new Exception();
                     }
                 }
-                err = ScanEngine.UpdateDatabase(updateFile, firstValue, secondValue);
+                err = ScanEngine.UpdateDatabase(updateFile, databaseFolder, tempFolder);
                 switch (err)
                 {
                     case 0: return true;
@@ -243,31 +243,30 @@ namespace JalviBex.Mobile.AntiVirus
                 return;
             }
 
-            uint FlShieldNumFiles;
-            uint FlShieldNumInfectedFiles;
+            uint infectionId;
+            uint threatCount;
             switch (m.Msg)
             {
                 case WM_FLSHIELD_SCAN:
                     // The engine's infection id and its threat count. Through ToInt32 the conversion
                     // to uint keeps the bit pattern.
-                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
-                    FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
-                    context.GetInfections().AddInfection(FlShieldNumFiles, FlShieldNumInfectedFiles);
+                    infectionId = (uint)m.WParam.ToInt32();
+                    threatCount = (uint)m.LParam.ToInt32();
+                    context.GetInfections().AddInfection(infectionId, threatCount);
                     context.GetActivityLog().Add(DateTime.Now, ActivityKind.RealTimeScanned, null);
                     break;
                 case WM_FLSHIELD_LIVE_UPDATE:
-                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
-                    FlShieldNumInfectedFiles = (uint)m.LParam.ToInt32();
-                    context.GetInfections().AddInfection(FlShieldNumFiles, FlShieldNumInfectedFiles);
+                    infectionId = (uint)m.WParam.ToInt32();
+                    threatCount = (uint)m.LParam.ToInt32();
+                    context.GetInfections().AddInfection(infectionId, threatCount);
                     break;
                 case WM_FLSHIELD_INVALIDATE:
-                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
-                    string[] TempLogParams = { FlShieldNumFiles.ToString() };
-                    context.GetActivityLog().Add(DateTime.Now, ActivityKind.RealTimeInvalidated, TempLogParams);
+                    infectionId = (uint)m.WParam.ToInt32();
+                    context.GetActivityLog().Add(DateTime.Now, ActivityKind.RealTimeInvalidated, new string[] { infectionId.ToString() });
                     break;
                 case WM_FLSHIELD_INFECT:
-                    FlShieldNumFiles = (uint)m.WParam.ToInt32();
-                    context.GetInfections().ShowInfectionAlert(FlShieldNumFiles);
+                    infectionId = (uint)m.WParam.ToInt32();
+                    context.GetInfections().ShowInfectionAlert(infectionId);
                     break;
                 case WM_FLSHIELD_STOP_LIVE_UPDATE:
                     // A stop that arrives with no pending timer is logged. Otherwise it just
@@ -294,10 +293,10 @@ namespace JalviBex.Mobile.AntiVirus
                 liveUpdateTimer.Enabled = false;
                 return;
             }
-            int i = context.GetInfections().GetCount();
+            int countBefore = context.GetInfections().GetCount();
             context.GetInfections().Reload();
             // Logged only when the value read from context.GetInfections() changes across Reload().
-            if (context.GetInfections().GetCount() != i)
+            if (context.GetInfections().GetCount() != countBefore)
                 context.GetActivityLog().Add(DateTime.Now, ActivityKind.InfectionsChanged, null);
             // One-shot: the timer is disabled after each tick.
             liveUpdateTimer.Enabled = false;
@@ -316,9 +315,8 @@ namespace JalviBex.Mobile.AntiVirus
                 {
                     // Subdirectories that cannot be listed are skipped silently. The enumeration
                     // stops at the first subtree that reports cancellation.
-                    string[] ds = System.IO.Directory.GetDirectories(directory);
-                    foreach (string s in ds)
-                        if (!ScanDirectoryTree(s, recursive, handler))
+                    foreach (string subdirectory in System.IO.Directory.GetDirectories(directory))
+                        if (!ScanDirectoryTree(subdirectory, recursive, handler))
                             return false;
                 }
                 catch { }
@@ -344,8 +342,7 @@ namespace JalviBex.Mobile.AntiVirus
                         uint attributes = BitConverter.ToUInt32(findData, 0);
                         string name = System.Text.Encoding.Unicode.GetString(findData, 40, 520);
                         // The name is cut at its first null character.
-                        int j = name.IndexOf('\0');
-                        name = directory + name.Substring(0, j);
+                        name = directory + name.Substring(0, name.IndexOf('\0'));
                         if ((attributes & (uint)System.IO.FileAttributes.Directory) == 0 && (attributes & RomFileAttributes) == 0)
                             if (!ScanFile(name, handler))
                                 return false;
@@ -369,18 +366,18 @@ namespace JalviBex.Mobile.AntiVirus
             if (cancelRequested)
                 return false;
 
-            uint firstCount;
-            uint secondCount;
-            ScanEngine.ScanOutcome outcome = (ScanEngine.ScanOutcome)ScanEngine.ScanFile(path, out firstCount, out secondCount);
+            uint infectionId;
+            uint threatCount;
+            ScanEngine.ScanOutcome outcome = (ScanEngine.ScanOutcome)ScanEngine.ScanFile(path, out infectionId, out threatCount);
             if (cancelRequested)
                 return false;
 
             switch (outcome)
             {
                 case ScanEngine.ScanOutcome.Scanned:
-                    // Outcome Scanned with a first count of zero, or a hit that context.GetInfections()
+                    // Outcome Scanned with an infection id of zero, or a hit that context.GetInfections()
                     // does not take (its own quarantined copy), is a clean file.
-                    if (firstCount == 0 || !context.GetInfections().AddInfection(firstCount, secondCount))
+                    if (infectionId == 0 || !context.GetInfections().AddInfection(infectionId, threatCount))
                         scanEventArgs.SetStatus(ScanStatus.F_File);
                     else
                         scanEventArgs.SetStatus(ScanStatus.F);
