@@ -39,14 +39,14 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 		}
 
-    public AboutForm(HostContext mob)
+    public AboutForm(HostContext mobileContext)
     {
-			mobileContext = mob;
+			this.mobileContext = mobileContext;
       InitializeComponent();
       PlaceControls();
       // A null engine selects the licence-terms mode, so SetupUI, which dereferences
       // mobileContext, runs only when an engine is given.
-      m_debugMode = mob == null;
+      m_debugMode = mobileContext == null;
       if (m_debugMode)
       {
         SetupDebugUI();
@@ -242,15 +242,15 @@ namespace JalviBex.Mobile.AntiVirus
 			m_linkLabel.Bounds = new Rectangle(0, LabelPainter.ScaleY(130), LabelPainter.ScaleX(182), LabelPainter.ScaleY(20));
 			m_linkLabel.ForeColor = linkColor;
 			m_linkLabel.Font = linkFont;
-			((IListControl)m_linkLabel).ItemHeight = LabelPainter.ScaleY(20);
+			m_linkLabel.ItemHeight = LabelPainter.ScaleY(20);
       m_linkLabel.Parent = this;
       m_linkLabel.DisplayMode = FileListView.ListViewMode.Plain;
       m_linkLabel.Click += new System.EventHandler(this.anyLink_LinkClick);
       m_linkLabel.TopReached += new System.EventHandler(this.OnBackEvent);
 			m_linkLabel.GotFocus += new System.EventHandler(this.anyLink_GotFocus);
-			FileListItem tmpEvent = new FileListItem();
-			tmpEvent.Name = Resources.GetString("F.About.Hyperlink");
-			m_linkLabel.Items = new ArrayList(new FileListItem[] { tmpEvent });
+			FileListItem linkItem = new FileListItem();
+			linkItem.Name = Resources.GetString("F.About.Hyperlink");
+			m_linkLabel.Items = new ArrayList(new FileListItem[] { linkItem });
     }
 
     private void PlaceControls()

@@ -19,7 +19,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private FileListView m_infectedFilesListScrollView;
 		private string m_filePath;
 
-    private IconHandleCache m_fileManipulationsInProgress;
+    private IconHandleCache m_iconCache;
 
     private System.EventHandler m_listener;
 
@@ -29,12 +29,12 @@ namespace JalviBex.Mobile.AntiVirus
 
     private System.Windows.Forms.Label m_info_label;
     private System.Windows.Forms.TextBox m_path;
-    private System.Windows.Forms.Label m_name_label;
+    private System.Windows.Forms.Label m_folder_label;
     private System.Windows.Forms.Label m_file_status;
-    private System.Windows.Forms.Label m_path_label;
+    private System.Windows.Forms.Label m_status_label;
     private System.Windows.Forms.MenuItem m_release_item;
     private System.Windows.Forms.TextBox m_name;
-    private System.Windows.Forms.MenuItem menuItem1;
+    private System.Windows.Forms.MenuItem m_menu_item;
 
 		public override FeatureId Kind
 		{
@@ -44,15 +44,15 @@ namespace JalviBex.Mobile.AntiVirus
 			}
 		}
 
-    public InfectedFileDetailsForm(HostContext setContext, uint setIndex)
+    public InfectedFileDetailsForm(HostContext mobileContext, uint index)
     {
-      mobileContext = setContext;
-      m_index = setIndex;
+      this.mobileContext = mobileContext;
+      m_index = index;
       InitializeComponent();
       PlaceControls();
       update_titles();
 
-      Resources.Translate((string)null, this);
+      Resources.Translate(null, this);
 
 			m_infectedFilesListScrollView = new FileListView();
 			m_infectedFilesListScrollView.Parent = this;
@@ -60,9 +60,9 @@ namespace JalviBex.Mobile.AntiVirus
 			// The list fills the area below scaled Y 140, under the info label at 120.
 			m_infectedFilesListScrollView.Bounds = new Rectangle(0, LabelPainter.ScaleY(140), base.ClientSize.Width, base.ClientSize.Height - LabelPainter.ScaleY(140));
 			m_infectedFilesListScrollView.DisplayMode = FileListView.ListViewMode.Numbered;
-			((IListControl)m_infectedFilesListScrollView).ItemHeight = LabelPainter.ScaleY(20);
+			m_infectedFilesListScrollView.ItemHeight = LabelPainter.ScaleY(20);
 			m_infectedFilesListScrollView.TopReached += new EventHandler(OnBackEvent);
-			m_infectedFilesListScrollView.GotFocus += new EventHandler(anyLink_GotFocus);
+			m_infectedFilesListScrollView.GotFocus += new EventHandler(OnListGotFocus);
 
 			get_data();
 
@@ -74,7 +74,7 @@ namespace JalviBex.Mobile.AntiVirus
       mobileContext.GetInfections().AddItemsChanged(m_listener);
       mobileContext.GetInfections().AddStatusChanged(m_listener);
 
-      m_fileManipulationsInProgress = new IconHandleCache();
+      m_iconCache = new IconHandleCache();
     }
 
 		protected override void Dispose(bool disposing)
@@ -83,7 +83,7 @@ namespace JalviBex.Mobile.AntiVirus
 			{
 				mobileContext.GetInfections().RemoveItemsChanged(m_listener);
 				mobileContext.GetInfections().RemoveStatusChanged(m_listener);
-				m_fileManipulationsInProgress.Dispose();
+				m_iconCache.Dispose();
 			}
 			base.Dispose(disposing);
 		}
@@ -95,11 +95,11 @@ namespace JalviBex.Mobile.AntiVirus
 			// Capture is set briefly so the window can be read for drawing the file icon, then
 			// released.
 			this.Capture = true;
-			IntPtr captureBitmap = JalviBex.Common.PInvokeLibrary.Winuser.GetCapture();
+			IntPtr windowHandle = JalviBex.Common.PInvokeLibrary.Winuser.GetCapture();
 			this.Capture = false;
 			
-			IntPtr fileIcon = m_fileManipulationsInProgress.GetIconHandle(m_filePath, true);
-			IconFactory.DrawPicture(fileIcon, captureBitmap, LabelPainter.ScaleX(4), LabelPainter.ScaleY(40));
+			IntPtr fileIcon = m_iconCache.GetIconHandle(m_filePath, true);
+			IconFactory.DrawPicture(fileIcon, windowHandle, LabelPainter.ScaleX(4), LabelPainter.ScaleY(40));
     }
 
 		private void OnBackEvent(object sender, System.EventArgs e)
@@ -108,7 +108,7 @@ namespace JalviBex.Mobile.AntiVirus
 			m_path.Focus();
 		}
     
-		private void anyLink_GotFocus(object sender, System.EventArgs e)
+		private void OnListGotFocus(object sender, System.EventArgs e)
 		{
 			m_infectedFilesListScrollView.SetSelectedIndex(0);
 			m_infectedFilesListScrollView.SelectItem(0);
@@ -205,7 +205,7 @@ namespace JalviBex.Mobile.AntiVirus
 				FileListItem tmpItem = new FileListItem();
 				tmpItem.Name = infection;
         tmpItem.Rank = index;
-        ((FileListItems)m_infectedFilesListScrollView).Items[index] = tmpItem;
+        m_infectedFilesListScrollView.Items[index] = tmpItem;
         index++;
       }
 
@@ -227,8 +227,8 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		private void PlaceControls()
 		{
-			m_name_label.Location = new System.Drawing.Point(LabelPainter.ScaleX(4), LabelPainter.ScaleY(80));
-			m_name_label.Size = new System.Drawing.Size(LabelPainter.ScaleX(64), LabelPainter.ScaleY(16));
+			m_folder_label.Location = new System.Drawing.Point(LabelPainter.ScaleX(4), LabelPainter.ScaleY(80));
+			m_folder_label.Size = new System.Drawing.Size(LabelPainter.ScaleX(64), LabelPainter.ScaleY(16));
 
 			m_info_label.Location = new System.Drawing.Point(LabelPainter.ScaleX(8), LabelPainter.ScaleY(120));
 			m_info_label.Size = new System.Drawing.Size(LabelPainter.ScaleX(110), LabelPainter.ScaleY(16));
@@ -236,8 +236,8 @@ namespace JalviBex.Mobile.AntiVirus
 			m_path.Location = new System.Drawing.Point(LabelPainter.ScaleX(76), LabelPainter.ScaleY(78));
       m_path.Size = new System.Drawing.Size(LabelPainter.ScaleX(92), LabelPainter.ScaleY(22));            
 
-			m_path_label.Size = new System.Drawing.Size(LabelPainter.ScaleX(64), LabelPainter.ScaleY(16));
-			m_path_label.Location = new System.Drawing.Point(LabelPainter.ScaleX(4), LabelPainter.ScaleY(100));
+			m_status_label.Size = new System.Drawing.Size(LabelPainter.ScaleX(64), LabelPainter.ScaleY(16));
+			m_status_label.Location = new System.Drawing.Point(LabelPainter.ScaleX(4), LabelPainter.ScaleY(100));
 
 			m_file_status.Size = new System.Drawing.Size(LabelPainter.ScaleX(92), LabelPainter.ScaleY(16));
 			m_file_status.Location = new System.Drawing.Point(LabelPainter.ScaleX(76), LabelPainter.ScaleY(100));
@@ -248,7 +248,7 @@ namespace JalviBex.Mobile.AntiVirus
 
     private void update_titles()
     {
-      menuItem1.Text = Resources.GetString("SP.Menu.Menu");
+      m_menu_item.Text = Resources.GetString("SP.Menu.Menu");
       m_back_item.Text = Resources.GetString("SP.Menu.Done");
       m_release_item.Text = Resources.GetString("F.InfectedFiles.MI.Release");
       m_delete_item.Text = Resources.GetString("F.InfectedFiles.MI.Delete");
@@ -258,12 +258,12 @@ namespace JalviBex.Mobile.AntiVirus
     {
 			m_name = new System.Windows.Forms.TextBox();
 			m_name.Parent = this;
-      m_name_label = new System.Windows.Forms.Label();
-			m_name_label.Parent = this;
+      m_folder_label = new System.Windows.Forms.Label();
+			m_folder_label.Parent = this;
       m_path = new System.Windows.Forms.TextBox();
 			m_path.Parent = this;
-      m_path_label = new System.Windows.Forms.Label();
-			m_path_label.Parent = this;
+      m_status_label = new System.Windows.Forms.Label();
+			m_status_label.Parent = this;
       m_file_status = new System.Windows.Forms.Label();
 			m_file_status.Parent = this;
       m_info_label = new System.Windows.Forms.Label();
@@ -272,25 +272,25 @@ namespace JalviBex.Mobile.AntiVirus
       this.m_mainMenu = new System.Windows.Forms.MainMenu();
       this.m_back_item = new System.Windows.Forms.MenuItem();
       this.m_delete_item = new System.Windows.Forms.MenuItem();
-      this.menuItem1 = new System.Windows.Forms.MenuItem();
+      this.m_menu_item = new System.Windows.Forms.MenuItem();
       this.m_release_item = new System.Windows.Forms.MenuItem();
 
 			this.m_name.ReadOnly = true;
 			this.m_name.Text = "";
 
-      this.m_name_label.Font = new System.Drawing.Font("Nina", 9f, System.Drawing.FontStyle.Regular);
-      this.m_name_label.ForeColor = System.Drawing.SystemColors.WindowText;
-      this.m_name_label.Text = "F.NotScannedFileDetails.Folder";
-      this.m_name_label.TextAlign = ContentAlignment.TopRight;
+      this.m_folder_label.Font = new System.Drawing.Font("Nina", 9f, System.Drawing.FontStyle.Regular);
+      this.m_folder_label.ForeColor = System.Drawing.SystemColors.WindowText;
+      this.m_folder_label.Text = "F.NotScannedFileDetails.Folder";
+      this.m_folder_label.TextAlign = ContentAlignment.TopRight;
 
       this.m_path.Font = new System.Drawing.Font("Nina", 9f, System.Drawing.FontStyle.Regular);
       this.m_path.ReadOnly = true;
       this.m_path.Text = "";
       
-      this.m_path_label.Font = new System.Drawing.Font("Nina", 9f, System.Drawing.FontStyle.Regular);
-      this.m_path_label.ForeColor = System.Drawing.SystemColors.WindowText;
-      this.m_path_label.Text = "F.NotScannedFileDetails.Status";
-      this.m_path_label.TextAlign = ContentAlignment.TopRight;			
+      this.m_status_label.Font = new System.Drawing.Font("Nina", 9f, System.Drawing.FontStyle.Regular);
+      this.m_status_label.ForeColor = System.Drawing.SystemColors.WindowText;
+      this.m_status_label.Text = "F.NotScannedFileDetails.Status";
+      this.m_status_label.TextAlign = ContentAlignment.TopRight;			
 			
 			this.m_file_status.Font = new System.Drawing.Font("Nina", 9f, System.Drawing.FontStyle.Regular);
 
@@ -299,14 +299,14 @@ namespace JalviBex.Mobile.AntiVirus
       this.m_info_label.Text = "F.Main.Infections";
 
 			this.m_mainMenu.MenuItems.Add(this.m_back_item);
-			this.m_mainMenu.MenuItems.Add(this.menuItem1);
+			this.m_mainMenu.MenuItems.Add(this.m_menu_item);
 
       this.m_back_item.Text = "";
       this.m_back_item.Click += new System.EventHandler(this.OnFileDetailsDoneClick);
 
-			this.menuItem1.MenuItems.Add(m_release_item);
-			this.menuItem1.MenuItems.Add(m_delete_item);
-			this.menuItem1.Text = "";
+			this.m_menu_item.MenuItems.Add(m_release_item);
+			this.m_menu_item.MenuItems.Add(m_delete_item);
+			this.m_menu_item.Text = "";
 			
 			this.m_release_item.Text = "";
 			this.m_release_item.Click += new System.EventHandler(this.OnFileReleaseClick);

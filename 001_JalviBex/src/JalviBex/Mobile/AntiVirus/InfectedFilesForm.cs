@@ -48,7 +48,7 @@ namespace JalviBex.Mobile.AntiVirus
 		}
 		#endregion
 
-		private HostContext __mainUI;
+		private HostContext mainUI;
 		
 		private System.EventHandler selectedItemChangedHandler;
 		private System.EventHandler mainStatusChangedHandler;
@@ -61,12 +61,12 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		#region Constructor & Dispose
 
-		public InfectedFilesForm(HostContext __mainUI) : base()
+		public InfectedFilesForm(HostContext mainUI) : base()
 		{
 			this.InitializeComponent();
 			this.SetMenuNames();
 			
-			this.__mainUI = __mainUI;
+			this.mainUI = mainUI;
 			
 			this.selectedItemChangedHandler = new System.EventHandler(this.OnSelectedItemChanged);
 			this.mainStatusChangedHandler = new System.EventHandler(this.OnMainStatusChanged);
@@ -79,7 +79,7 @@ namespace JalviBex.Mobile.AntiVirus
 			this.listScreen.Bounds = new Rectangle(0, DisplayHelper.Height + 1, this.ClientSize.Width, this.ClientSize.Height - DisplayHelper.Height);
 			this.listScreen.SetSelectedIndex(0);
 			this.listScreen.DisplayMode = FileListView.ListViewMode.Detailed;
-			((IListControl)this.listScreen).ItemHeight = LabelPainter.ScaleY(40);
+			this.listScreen.ItemHeight = LabelPainter.ScaleY(40);
 			this.listScreen.Click += new System.EventHandler(this.listScreen_Click);
 			
 			this.listScreen.ItemRequested += new FileListItems.ItemFillHandler(this.GetItem);
@@ -117,7 +117,7 @@ namespace JalviBex.Mobile.AntiVirus
 			this.DetachEvents();
 			// Records how many infections the user has now seen. The count is the one taken at the
 			// last reload, not a fresh one.
-			this.__mainUI.GetInfections().SetViewedCount(this.totalInfectedFiles);
+			this.mainUI.GetInfections().SetViewedCount(this.totalInfectedFiles);
 		}
 
 		private void listScreen_Click(object sender, System.EventArgs e)
@@ -143,7 +143,7 @@ namespace JalviBex.Mobile.AntiVirus
 			item = null;
 			int _currentTotal;
 		    string fileNamePath;
-		    uint Threat;
+		    uint id;
 		    FileAction action;
 		    bool isRecently;
 		    string[] Descriptions;
@@ -152,7 +152,7 @@ namespace JalviBex.Mobile.AntiVirus
 			
 			// Holds the infections sync root so the count and the entry read next cannot go out of
 			// step with each other.
-			lock(this.__mainUI.GetInfections().GetSyncRoot())
+			lock(this.mainUI.GetInfections().GetSyncRoot())
 			{
                 // items have been loaded already
                 if (this.listScreen.Items[index] != null)
@@ -161,9 +161,9 @@ namespace JalviBex.Mobile.AntiVirus
                     return;
                 }
                     
-                _currentTotal = this.__mainUI.GetInfections().GetCount();
-				this.__mainUI.GetInfections().GetEntry(_currentTotal - 1 - index,
-                    out Threat,
+                _currentTotal = this.mainUI.GetInfections().GetCount();
+				this.mainUI.GetInfections().GetEntry(_currentTotal - 1 - index,
+                    out id,
                     out fileNamePath,
                     out action,
                     out isRecently,
@@ -179,7 +179,7 @@ namespace JalviBex.Mobile.AntiVirus
 				item = new FileListItem();
 				item.Name = Path.GetFileName(fileNamePath);
 				item.Subtitle = actionIs;
-				item.Rank = (int) Threat;
+				item.Rank = (int) id;
                 item.Selected = !CurrentlyInfected;
                 item.Handle = this.iconCache.GetIconHandle(fileNamePath, false);
 			}
@@ -192,7 +192,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// </summary>
 		private void OnMiDelete_Click(object sender, System.EventArgs e)
 		{
-			System.Collections.ArrayList virusIDs = this.DeleteRelevantFiles();
+			System.Collections.ArrayList virusIDs = this.GetSelectedIds();
 			switch (virusIDs.Count)
 			{
 			    // The single-file path keeps the status handler attached and does not reload here,
@@ -200,7 +200,7 @@ namespace JalviBex.Mobile.AntiVirus
 			    case 1:
 				    try
 				    {
-       					InfectionActions.DeleteFile(this.__mainUI, (uint)virusIDs[0]);							    
+       					InfectionActions.DeleteFile(this.mainUI, (uint)virusIDs[0]);							    
 				    }
 				    catch {}
 				    break;
@@ -212,11 +212,11 @@ namespace JalviBex.Mobile.AntiVirus
        			default:
 				    try
 				    {
-				        this.__mainUI.GetInfections().RemoveStatusChanged(this.mainStatusChangedHandler);
-				        InfectionActions.DeleteFiles(this.__mainUI, virusIDs);
+				        this.mainUI.GetInfections().RemoveStatusChanged(this.mainStatusChangedHandler);
+				        InfectionActions.DeleteFiles(this.mainUI, virusIDs);
 				    }
 				    catch {}
-				    this.__mainUI.GetInfections().AddStatusChanged(this.mainStatusChangedHandler);
+				    this.mainUI.GetInfections().AddStatusChanged(this.mainStatusChangedHandler);
 				    
 				    this.ReloadView(sender, e);
 				    break;
@@ -230,15 +230,15 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private void OnMiQuarantine_Click(object sender, System.EventArgs e)
 		{
-			System.Collections.ArrayList virusIDs = this.DeleteRelevantFiles();
+			System.Collections.ArrayList virusIDs = this.GetSelectedIds();
 			// The items-changed handler is detached so each Quarantine call does not trigger its
 			// own reload. The view is reloaded once at the end.
-			this.__mainUI.GetInfections().RemoveItemsChanged(this.selectedItemChangedHandler);
+			this.mainUI.GetInfections().RemoveItemsChanged(this.selectedItemChangedHandler);
 			foreach (uint virusID in virusIDs)
 			{
-				this.__mainUI.GetInfections().Quarantine(virusID);
+				this.mainUI.GetInfections().Quarantine(virusID);
 			}
-			this.__mainUI.GetInfections().AddItemsChanged(this.selectedItemChangedHandler);
+			this.mainUI.GetInfections().AddItemsChanged(this.selectedItemChangedHandler);
 			
 			this.ReloadItems();
 
@@ -246,20 +246,20 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		private void OnMiRelease_Click(object sender, EventArgs e)
 		{
-			System.Collections.ArrayList virusIDs = this.DeleteRelevantFiles();
+			System.Collections.ArrayList virusIDs = this.GetSelectedIds();
 			switch (virusIDs.Count)
 			{
 			    case 1:
-				    InfectionActions.ReleaseFile(this.__mainUI, (uint)virusIDs[0]);
+				    InfectionActions.ReleaseFile(this.mainUI, (uint)virusIDs[0]);
 				    break;
 			    case 0:
 				    break;
 			    // Same pattern as batch delete, but around the items-changed handler. There is no
 			    // try, so an exception leaves that handler detached.
 			    default:
-				    this.__mainUI.GetInfections().RemoveItemsChanged(this.selectedItemChangedHandler);
-				    InfectionActions.ReleaseFiles(this.__mainUI, virusIDs);
-				    this.__mainUI.GetInfections().AddItemsChanged(this.selectedItemChangedHandler);
+				    this.mainUI.GetInfections().RemoveItemsChanged(this.selectedItemChangedHandler);
+				    InfectionActions.ReleaseFiles(this.mainUI, virusIDs);
+				    this.mainUI.GetInfections().AddItemsChanged(this.selectedItemChangedHandler);
 				    this.ReloadView(sender, e);
 				    break;
 			}
@@ -274,9 +274,9 @@ namespace JalviBex.Mobile.AntiVirus
 		private void OnMiDetails_Click(object sender, System.EventArgs e)
 		{
 			uint recItem;
-			if (this.FileRecToInfo(out recItem))
+			if (this.TryGetSelectedId(out recItem))
 			{
-				this.__mainUI.ShowDetails(recItem);
+				this.mainUI.ShowDetails(recItem);
 			}
 		}		 
 
@@ -297,24 +297,24 @@ namespace JalviBex.Mobile.AntiVirus
 		
 		#endregion
 
-		#region DeleteRelevantFiles & FileRecToInfo()
+		#region GetSelectedIds & TryGetSelectedId()
 
 		/// <summary>
-		/// Despite the name, this only collects the ids to act on: every infection id when all are
+		/// Collects the ids to act on: every infection id when all are
 		/// selected, else the highlighted row's id, else an empty list.
 		/// </summary>
-		private System.Collections.ArrayList DeleteRelevantFiles()
+		private System.Collections.ArrayList GetSelectedIds()
 		{
 			System.Collections.ArrayList newIDs = new System.Collections.ArrayList();
 			if (this.listScreen.AlwaysHighlight)
 			{
-				newIDs = this.__mainUI.GetInfections().GetAllIds();
+				newIDs = this.mainUI.GetInfections().GetAllIds();
 			} 
 			else 
 			{
 				newIDs.Clear();
 				uint stillSelectedID;
-				if (FileRecToInfo(out stillSelectedID))
+				if (TryGetSelectedId(out stillSelectedID))
 				{
 					newIDs.Add(stillSelectedID);
 				}
@@ -326,7 +326,7 @@ namespace JalviBex.Mobile.AntiVirus
 		/// Returns false only when the list is empty. It assumes the selected index holds a loaded
 		/// item. An unloaded slot would be null here.
 		/// </summary>
-		private bool FileRecToInfo(out uint recItem)
+		private bool TryGetSelectedId(out uint recItem)
 		{
 			recItem = 0;
 			if (this.listScreen.Items.Count == 0) 
@@ -355,7 +355,7 @@ namespace JalviBex.Mobile.AntiVirus
 		private void ReloadItems()
 		{
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-			this.totalInfectedFiles = this.__mainUI.GetInfections().GetCount();
+			this.totalInfectedFiles = this.mainUI.GetInfections().GetCount();
 
 			this.listScreen.Items = new System.Collections.ArrayList(new FileListItem[totalInfectedFiles]);
 			// With nothing to show, the menu is disabled so no action can run on an empty list.
@@ -390,14 +390,14 @@ namespace JalviBex.Mobile.AntiVirus
 
 		private void AttachEvents()
 		{
-			this.__mainUI.GetInfections().AddItemsChanged(this.selectedItemChangedHandler);
-			this.__mainUI.GetInfections().AddStatusChanged(this.mainStatusChangedHandler);
+			this.mainUI.GetInfections().AddItemsChanged(this.selectedItemChangedHandler);
+			this.mainUI.GetInfections().AddStatusChanged(this.mainStatusChangedHandler);
 		}
 
 		private void DetachEvents()
 		{
-			this.__mainUI.GetInfections().RemoveItemsChanged(this.selectedItemChangedHandler);
-			this.__mainUI.GetInfections().RemoveStatusChanged(this.mainStatusChangedHandler);
+			this.mainUI.GetInfections().RemoveItemsChanged(this.selectedItemChangedHandler);
+			this.mainUI.GetInfections().RemoveStatusChanged(this.mainStatusChangedHandler);
 		}
 		
 		#endregion

@@ -81,7 +81,7 @@ namespace JalviBex.Mobile.AntiVirus
 			this.infectedFilesSummary.Bounds = new Rectangle(0, DisplayHelper.Height + 1, this.ClientSize.Width, this.ClientSize.Height - DisplayHelper.Height);
 			this.infectedFilesSummary.SetSelectedIndex(0);
 			this.infectedFilesSummary.DisplayMode = FileListView.ListViewMode.Detailed;
-			((IListControl)this.infectedFilesSummary).ItemHeight = (this.ClientSize.Height - DisplayHelper.Height) / 4;
+			this.infectedFilesSummary.ItemHeight = (this.ClientSize.Height - DisplayHelper.Height) / 4;
 			// Four empty slots are reserved so the Set*Variables methods can assign by index.
 			this.infectedFilesSummary.Items = new System.Collections.ArrayList(new FileListItem[4]);
 			this.infectedFilesSummary.Click += new System.EventHandler(this.OnListClicked);

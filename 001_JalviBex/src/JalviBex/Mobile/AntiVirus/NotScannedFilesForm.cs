@@ -31,7 +31,7 @@ namespace JalviBex.Mobile.AntiVirus {
 			// list never covers the title.
 			this.listView.Bounds = new Rectangle( 0, DisplayHelper.Height + 1, base.ClientSize.Width, base.ClientSize.Height - DisplayHelper.Height );
 			this.listView.DisplayMode = FileListView.ListViewMode.Iconic;
-			( (IListControl)this.listView ).ItemHeight = LabelPainter.ScaleY( 20 );
+			this.listView.ItemHeight = LabelPainter.ScaleY( 20 );
 			this.listView.Click += new System.EventHandler( this.OnListClick );
 			// Items are filled on demand: the list asks FillItem for each row as it is needed.
 			this.listView.ItemRequested += new FileListItems.ItemFillHandler( this.FillItem );
@@ -81,7 +81,7 @@ namespace JalviBex.Mobile.AntiVirus {
 			path = string.Empty;
 			int index = this.listView.SelectedIndex;
 			// No selection, or an index past the list's items, opens nothing.
-			if( index >= 0 && index < ( (FileListItems)this.listView ).Items.Count ) {
+			if( index >= 0 && index < this.listView.Items.Count ) {
 				path = (string)this.files[index];
 				return true;
 			}

@@ -81,7 +81,7 @@ namespace JalviBex.Mobile.AntiVirus {
 			// panel.
 			clientRect.Width -= 1;
 			clientRect.Height -= 1;
-			using( Font font = new Font( "Nina", (float)10, FontStyle.Bold ) ) {
+			using( Font font = new Font( "Nina", 10f, FontStyle.Bold ) ) {
 				LabelPainter.DrawLabelWithFont( e.Graphics, clientRect, Resources.GetString( "F.Scan.Statistics" ), Color.Black, font );
 			}
 		}
@@ -219,13 +219,13 @@ namespace JalviBex.Mobile.AntiVirus {
 				this.title = Resources.GetString( "SP.Scan.ScanningResults.AllCaps" );
 				// An abort is shown first, even when infections were found before it.
 				if( this.State == ScanState.Aborted ) {
-					this.statusImage = (Bitmap)Icons.GetWarningImage();
+					this.statusImage = Icons.GetWarningImage();
 					this.statusLabel.Text = Resources.GetString( "SP.Scan.ScanningWasAbortedByUser" );
 				} else if( this.counters.Infected > 0) {
-					this.statusImage = (Bitmap)Icons.GetErrorImage();
+					this.statusImage = Icons.GetErrorImage();
 					this.statusLabel.Text = Resources.GetString( "SP.Scan.InfectionsWereDetected" );
 				} else {
-					this.statusImage = (Bitmap)Icons.GetOkImage();
+					this.statusImage = Icons.GetOkImage();
 					this.statusLabel.Text = Resources.GetString( "SP.Scan.NoInfectionsWereDetected" );
 				}
 				// Asked on both completion and abort; Yes opens the infected-files list directly.
@@ -288,12 +288,12 @@ namespace JalviBex.Mobile.AntiVirus {
 			this.menuMenuItem = new MenuItem();
 			this.infectedFilesMenuItem = new MenuItem();
 			this.notScannedMenuItem = new MenuItem();
-			this.notScannedLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.notScannedLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.notScannedLabel.ForeColor = SystemColors.WindowText;
 			this.notScannedLabel.Text = "F.Scan.NotScanned";
-			this.infectedCountLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.infectedCountLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.infectedCountLabel.ForeColor = SystemColors.WindowText;
-			this.notScannedCountLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.notScannedCountLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.notScannedCountLabel.ForeColor = SystemColors.WindowText;
 			this.mainMenu.MenuItems.Add( this.stopMenuItem );
 			this.mainMenu.MenuItems.Add( this.menuMenuItem );
@@ -306,15 +306,15 @@ namespace JalviBex.Mobile.AntiVirus {
 			this.infectedFilesMenuItem.Click += new System.EventHandler( this.OnInfectedFilesClick );
 			this.notScannedMenuItem.Text = "";
 			this.notScannedMenuItem.Click += new System.EventHandler( this.OnNotScannedFilesClick );
-			this.scannedCountLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.scannedCountLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.scannedCountLabel.ForeColor = SystemColors.WindowText;
-			this.scannedLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.scannedLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.scannedLabel.ForeColor = SystemColors.WindowText;
 			this.scannedLabel.Text = "F.Scan.Scanned";
-			this.infectedLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.infectedLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.infectedLabel.ForeColor = SystemColors.WindowText;
 			this.infectedLabel.Text = "F.Scan.Infected";
-			this.statusLabel.Font = new Font( "Nina", (float)10, FontStyle.Regular );
+			this.statusLabel.Font = new Font( "Nina", 10f, FontStyle.Regular );
 			this.statusLabel.ForeColor = SystemColors.WindowText;
 			this.Menu = this.mainMenu;
 			this.Load += new System.EventHandler( this.OnFormLoad );
