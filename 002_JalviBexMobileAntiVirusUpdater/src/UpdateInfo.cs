@@ -119,7 +119,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 		}
 
 		// Parse XML file, get required fields
-		public void Parse(string n)
+		public void Parse(string response)
 		{			
 			// Every element below must occur exactly once. A missing or repeated element throws,
 			// and each has its own code (4 to 19) in the order read.
@@ -128,7 +128,7 @@ namespace JalviBex.Mobile.AntiVirus.Updater
 				Service.XmlResponseReader reader = new Service.XmlResponseReader();
 				// Any exception from loading is handled by the outer catch, the same as a missing
 				// element.
-				reader.Load(n);
+				reader.Load(response);
 
 				// /avupdate/product/license_information/devicechanged
 				string[] values = reader.SelectValues("avupdate/product/license_information/devicechanged");

@@ -66,11 +66,11 @@ namespace JalviBex.Common
     public static void DrawFrameWithCaption(Graphics graphics, Rectangle rectangle, string caption, Color color, Font font)
 		{
 			// Calculate the lenght of the caption with the font
-			SizeF sizeTahoma = graphics.MeasureString(caption, font);
+			SizeF captionSize = graphics.MeasureString(caption, font);
 						
 			// Calculate the corner points
-			Point corner1 = new Point(rectangle.Left+4+4+(int)sizeTahoma.Width+4,
-				rectangle.Top+(int)(sizeTahoma.Height/2));
+			Point corner1 = new Point(rectangle.Left+4+4+(int)captionSize.Width+4,
+				rectangle.Top+(int)(captionSize.Height/2));
 			// The top line starts right of the caption (8 px inset, text width, 4 px gap) at half
 			// the text height, so the line passes behind the caption's vertical centre.
 			Point corner2 = new Point(rectangle.Right, corner1.Y);

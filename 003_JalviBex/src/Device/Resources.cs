@@ -24,10 +24,10 @@ namespace Device
 			}
 		}
 
-		public static string GetString(string s)
+		public static string GetString(string key)
 		{
 			// Throws if ResourceManager was never assigned; returns null for a missing key.
-			return m_resourceManager.GetString(s);
+			return m_resourceManager.GetString(key);
 		}
 
 		/// <summary>
