@@ -660,14 +660,14 @@ namespace Device
 			imgList.Dispose();
 		}
 
-		public static int ScaleX(int cd)
+		public static int ScaleX(int x)
 		{
-			return (int)(cd * DOT_PER_INCH_X);
+			return (int)(x * DOT_PER_INCH_X);
 		}
 
-		public static int ScaleY(int cd)
+		public static int ScaleY(int y)
 		{
-			return (int)(cd * DOT_PER_INCH_Y);
+			return (int)(y * DOT_PER_INCH_Y);
 		}
 	
 		private LabelPainter() { }
