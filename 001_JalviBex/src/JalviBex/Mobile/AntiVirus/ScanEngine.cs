@@ -15,7 +15,7 @@ namespace JalviBex.Mobile.AntiVirus
     public static class ScanEngine
     {
         /// <summary>
-        /// Result of ScanFile: Scanned (first count 0 = clean, else the infection id),
+        /// Result of ScanFile: Scanned (infection id 0 = clean),
         /// Aborted (stops the whole scan), UnableToScan.
         /// </summary>
         public enum ScanOutcome
